@@ -1,0 +1,18 @@
+namespace Evernote.UI
+{
+    /// <summary>
+    /// Commands in the category context menu.
+    /// </summary>
+    public enum CategoryMenuItem
+    {
+        Create,
+        Remane,
+        Delete,
+        Properties,
+        Export,
+        Publishing,
+        Clear,
+        Restore,
+        Hide
+    }
+}

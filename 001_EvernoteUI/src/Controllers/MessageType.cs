@@ -1,0 +1,9 @@
+namespace Evernote.UI.Controllers
+{
+    public enum MessageType
+    {
+        None,
+        Free,
+        Premium
+    }
+}

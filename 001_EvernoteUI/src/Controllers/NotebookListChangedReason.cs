@@ -1,0 +1,13 @@
+namespace Evernote.UI.Controllers
+{
+    /// <summary>
+    /// Why the notebook list was raised as changed.
+    /// </summary>
+    public enum NotebookListChangedReason
+    {
+        NotebookDeleted,
+        NotebookUpdated,
+        NotebookCreated,
+        Other
+    }
+}

@@ -1,0 +1,12 @@
+namespace Evernote.UI.Controllers
+{
+    /// <summary>
+    /// How the tags of a note change.
+    /// </summary>
+    public enum TagChanging
+    {
+        Add,
+        AddRemove,
+        Remove
+    }
+}

@@ -1,0 +1,20 @@
+using System.Windows.Controls;
+
+namespace Evernote.UI.Controls
+{
+	public class CustomCheckBox : CheckBox
+	{
+		/// <summary>
+		/// Ignores key presses while not focusable, so a checkbox made non-focusable cannot be
+		/// toggled by keyboard while it still holds focus.
+		/// </summary>
+		protected override void OnKeyDown(System.Windows.Input.KeyEventArgs e)
+		{
+			// fix for bug #119937
+			// when user click on CheckBox with Permission and make is Disabled.
+			// the CheckBox has focus :(((((((((((((((((
+			if (Focusable)
+				base.OnKeyDown(e);
+		}
+	}
+}

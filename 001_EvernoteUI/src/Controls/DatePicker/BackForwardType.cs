@@ -1,0 +1,11 @@
+namespace Evernote.UI.Controls.DatePicker
+{
+    /// <summary>
+    /// Direction of date navigation.
+    /// </summary>
+    internal enum BackForwardType
+    {
+        Back,
+        Forward
+    }
+}

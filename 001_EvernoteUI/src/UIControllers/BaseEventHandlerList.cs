@@ -1,0 +1,53 @@
+using System;
+using System.Collections;
+
+namespace Evernote.UI.UIControllers
+{
+    public class BaseEventHandlerList : IDisposable
+    {
+        private Hashtable eventHandlers = new Hashtable();
+
+        public Delegate this[object key]
+        {
+            get
+            {
+                if (eventHandlers == null)
+                    return null;
+                // After Dispose the table is null and every key reads as null.
+                return eventHandlers[key] as Delegate;
+            }
+        }
+        public void AddHandler(object key, Delegate value)
+        {
+            // The first handler for a key is stored as is; later ones are combined into one
+            // multicast delegate.
+            Delegate delegate1 = eventHandlers[key] as Delegate;
+            if (delegate1 == null)
+                eventHandlers[key] = value;
+            else
+                eventHandlers[key] = Delegate.Combine(delegate1, value);
+        }
+
+        public void Dispose()
+        {
+            if (eventHandlers != null)
+            {
+                eventHandlers.Clear();
+                eventHandlers = null;
+            }
+        }
+
+        /// <summary>
+        /// Calling this after Dispose throws, because the table is null.
+        /// </summary>
+        public void RemoveHandler(object key, Delegate value)
+        {
+            Delegate delegate1 = eventHandlers[key] as Delegate;
+            if (delegate1 == null)
+                return;
+            // Removing the last handler leaves null stored under the key, which reads the same as
+            // an absent key.
+            eventHandlers[key] = Delegate.Remove(delegate1, value);
+        }
+    }
+}

@@ -1,0 +1,14 @@
+namespace Evernote.UI.UIControllers
+{
+    /// <summary>
+    /// When a controller is attached to its control: at construction, initialization or load.
+    /// </summary>
+    public enum ControllerAssignTime
+    {
+        Constructor,
+
+        ControlItialized,
+
+        ControlLoaded
+    }
+}

@@ -1,0 +1,12 @@
+namespace Evernote.UI.UIControllers
+{
+    /// <summary>
+    /// Scrollbar visibility policy for the browser control.
+    /// </summary>
+    public enum ScrollbarMode
+    {
+        ScrollbarAuto,
+        ScrollbarAlwaysOff,
+        ScrollbarAlwaysOn
+    }
+}

@@ -1,0 +1,14 @@
+namespace Evernote.UI.UIControllers
+{
+    /// <summary>
+    /// Ordered stages of a three step process.
+    /// </summary>
+    public enum Steps
+    {
+        Fisrt,
+
+        Second,
+
+        Third
+    }
+}

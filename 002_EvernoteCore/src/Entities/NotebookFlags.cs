@@ -1,0 +1,29 @@
+using System;
+
+namespace Evernote.Core.Entities
+{
+  /// <seealso cref="RootNotebook">Notebook</seealso>
+  [Flags]
+  public enum NotebookFlags : int
+  {
+    DefaultNotebook = 0x00000001,
+    /// <summary>
+    /// Type is a two-bit field under this mask. Synchronized is 0, so test with (flags &amp;
+    /// NotebookTypeMask) == value and not HasFlag.
+    /// </summary>
+    NotebookTypeMask = 0x00000006,
+    SynchronizedNotebook = 0x00000000,
+    LocalNotebook = 0x00000002,
+    PublishedNotebook = 0x00000004,
+
+    /// <summary>
+    /// Sort bits are read through SortFlagsMask (0x30). Zero means created date, descending.
+    /// </summary>
+    SortByUpdated = 0x00000010,
+    SortAscending = 0x00000020,
+    SortFlagsMask = 0x00000030,
+
+    AllNotebooks = 0x00001000,
+    ErrorValue = 0x10000000,
+  }
+}

@@ -1,0 +1,21 @@
+namespace Evernote.Core.Entities
+{
+  public enum UserPrivilegeLevel
+  {
+    /// <summary>Значение не определено</summary>
+    Undefined = -1,
+
+    //Внимание! Индексы используются в БД, не менять индексы если нет готовой процедуры конвертирования
+
+    //Внутренние уровни
+    None   = 0,
+    /// <summary>
+    /// The values are stored in the database with gaps between them, so renumbering needs a data
+    /// conversion.
+    /// </summary>
+    Normal = 1, //Free account
+    Premium = 3,
+    VIP = 7, //Unlimited account
+    Admin = 9,
+  }
+}
