@@ -5,12 +5,9 @@ namespace Evernote.Core.Entities {
 
     using System.Collections.Specialized;
     using System.Windows;
-    using SautinSoft;
 
     using Evernote.Common;
     using Evernote.Common.Logging;
-    using Evernote.ENEditor;
-    using Evernote.ENML;
     using Evernote.Core.Helpers;
 
     /// <summary>

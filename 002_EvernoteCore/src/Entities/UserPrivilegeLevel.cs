@@ -14,6 +14,7 @@ namespace Evernote.Core.Entities
     /// conversion.
     /// </summary>
     Normal = 1, //Free account
+    Free = Normal,
     Premium = 3,
     VIP = 7, //Unlimited account
     Admin = 9,

@@ -9,6 +9,12 @@ namespace Evernote.Core.Managers
 		#region Constructors
 		protected BaseManager(Facade facade)
 		{
+			// Every manager needs a facade, because CurrentENBase and the event wiring in
+			// subclasses depend on it.
+			if (facade == null)
+			{
+				throw new ArgumentNullException("facade");
+			}
 			_facade = facade;
 			// Registers with the facade during construction, before derived constructors run.
 			_facade.RegisterManager(this);

@@ -2,7 +2,6 @@ using System;
 using Evernote.Common.Logging;
 using Evernote.Core.Entities;
 using Evernote.Core.NativeObjects;
-using Evernote.Core.ResourceFilters.Wraps;
 using System.Text;
 
 namespace Evernote.Core.Managers

@@ -1387,7 +1387,7 @@ namespace Evernote.Core.NativeObjects
                     // The NotebookInfo has already copied what it needs from info, so the native
                     // element can be released while the loop is still running.
                     MarshalUtils.DeleteNativeObject(p);
-                    Marshal.DestroyStructure(p, typeof(NoteInfoInternal));
+                    Marshal.DestroyStructure(p, typeof(NotebookInfoInternal));
                 }
 
                 Marshal.FreeCoTaskMem(ptr);

@@ -34,7 +34,7 @@ namespace Evernote.Core.NativeObjects
             return 0;
         }
 
-        public static DateTime? DateTimeFromDouble(double date, bool allowNull)
+        public static DateTime? DateTimeFromDouble(this double date, bool allowNull)
         {
             if (date == 0 && allowNull)
             {
@@ -44,7 +44,7 @@ namespace Evernote.Core.NativeObjects
 
         }
 
-        public static DateTime DateTimeFromDouble(double date)
+        public static DateTime DateTimeFromDouble(this double date)
         {
             if (date == 0)
             {
