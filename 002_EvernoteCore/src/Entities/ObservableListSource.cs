@@ -303,7 +303,7 @@ namespace Evernote.Core.Entities {
                             OnSameItem(item);
                         } else {
                             CheckReentrancy();
-                            Remove(newItem);
+                            Remove(item);
                             Add(newItem);
                             OnSameItem(item);
                         }                        
