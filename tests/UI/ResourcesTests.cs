@@ -1,0 +1,57 @@
+using System;
+using System.Collections;
+using System.Drawing;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using Evernote.UI.Properties;
+using Xunit;
+
+namespace Tests.UI
+{
+    public class ResourcesTests
+    {
+        [Fact]
+        public void Lookup_ReturnsTheShippedText()
+        {
+            Assert.Equal("Sync complete", Resources.SyncStatus_Complete);
+        }
+
+        [Fact]
+        public void FormatHelper_FillsItsPlaceholders()
+        {
+            Assert.Equal("Version 1.2 (build 345)", Resources.AboutDialog_VersionFormat("1.2", 345));
+        }
+
+        [Fact]
+        public void EveryResourceName_HasAnEntry()
+        {
+            var entries = Resources.ResourceManager.GetResourceSet(CultureInfo.InvariantCulture, true, true)
+                .Cast<DictionaryEntry>().ToDictionary(e => (string)e.Key, e => e.Value);
+            var names = typeof(Resources.ResourceNames).GetFields(BindingFlags.Public | BindingFlags.Static)
+                .Where(f => f.IsLiteral).Select(f => (string)f.GetRawConstantValue()).ToList();
+
+            Assert.Equal(893, names.Count);
+            var missing = names.Where(n => !entries.ContainsKey(n) || entries[n] == null || "".Equals(entries[n])).ToList();
+            Assert.Empty(missing);
+            Assert.IsType<Bitmap>(Resources.ScreenCapture_XHairTip);
+            Assert.IsType<Bitmap>(Resources.AdBrowser_Default);
+        }
+
+        // A template with a placeholder beyond the helper's arguments throws FormatException; one
+        // without a placeholder drops the argument.
+        [Fact]
+        public void EveryFormatHelper_FillsEachArgument()
+        {
+            var helpers = typeof(Resources).GetMethods(BindingFlags.Public | BindingFlags.Static)
+                .Where(m => m.Name.EndsWith("Format") && !m.IsSpecialName).ToList();
+            Assert.NotEmpty(helpers);
+            foreach (var helper in helpers)
+            {
+                var args = helper.GetParameters().Select((p, i) => (object)("<" + i + ">")).ToArray();
+                var text = (string)helper.Invoke(null, args);
+                Assert.True(args.All(a => text.Contains((string)a)), helper.Name + ": " + text);
+            }
+        }
+    }
+}
