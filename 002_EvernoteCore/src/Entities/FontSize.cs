@@ -38,7 +38,11 @@ namespace Evernote.Core.Entities
     {
         public enum RetValue
         {
-            Upper, Lower, Near, Exact
+            Upper, Lower, Near, Exact,
+            Bigger = Upper,
+            Less = Lower,
+            Both = Near,
+            Chrome = Exact
         }
 
         public const int MinNumber = 0;

@@ -46,7 +46,8 @@ namespace Evernote.Core.Entities
             /// <summary>
             /// Normally created within the application.
             /// </summary>
-            Normal
+            Normal,
+            User = Normal
         }
 
         public CreatedBy Creator { get; set; }

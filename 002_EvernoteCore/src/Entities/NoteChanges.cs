@@ -43,6 +43,31 @@ namespace Evernote.Core.Entities
     GeoCountry       = 0x00100000,
     GeoAdminLevel1   = 0x00200000,
     GeoAdminLevel2   = 0x00400000,
-    GeoAdminLevel3   = 0x00800000
+    GeoAdminLevel3   = 0x00800000,
+    CryptedContentsRemove = 0x00020000,
+    ReminderOrder    = 0x00040000,
+
+    // The names the UI uses for the same changes.
+    Notebook_Changed       = Notebook,
+    Author_Changed         = Author,
+    SourceUrl_Changed      = SourceURL,
+    Title_Changed          = Title,
+    Name                   = Title,
+    Content_Changed        = Content,
+    ContentChange          = Content,
+    Tags_Changed           = Tags,
+    AD_Flags               = Tags, // set when a tag is added to or deleted from the note
+    DateCreated_Changed    = DateCreated,
+    DateUpdated_Changed    = DateUpdated,
+    DateChanged            = DateUpdated,
+    Longitude_Changed      = Longitude,
+    Latitude_Changed       = Latitude,
+    Altitude_Changed       = Altitude,
+    CryptedContent_Changed = CryptedContents,
+    CryptedContentsChange  = CryptedContents,
+    GeoCountry_Changed     = GeoCountry,
+    GeoAdminLevel1_Changed = GeoAdminLevel1,
+    GeoAdminLevel2_Changed = GeoAdminLevel2,
+    GeoAdminLevel3_Changed = GeoAdminLevel3
   }
 }

@@ -74,6 +74,11 @@ namespace Evernote.Core.Entities
                  GeoAdminLevel1 |
                  GeoAdminLevel2 |
                  GeoAdminLevel3,
-
+                 // The field sets the UI asks for.
+                 Basic = Notebook | Title | DateCreated | DateUpdated | Size | Sync,
+                 More = Author | Source | SourceApp | SourceURL | Tags | DueDate | Longitude | Latitude | Altitude,
+                 Preview = Content | ContentType,
+                 Savable = Basic | More | Content | Resources,
+                 AllWithHtmlContent = Full
   }
 }

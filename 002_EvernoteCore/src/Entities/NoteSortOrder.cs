@@ -12,5 +12,6 @@ namespace Evernote.Core.Entities
     /// Alias of SortByCreated, which is 0, so an unset value sorts by creation date.
     /// </summary>
     SortDefault = SortByCreated,
+    UpdatedDate = SortByUpdated
   }
 }

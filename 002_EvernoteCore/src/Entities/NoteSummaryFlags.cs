@@ -46,6 +46,18 @@ namespace Evernote.Core.Entities
     /// 0xFF00, covering 0x0100 to 0x8000.
     /// </summary>
     ContentTypeMask     = 0xFF,
-    AttachmentTypeMask  = 0xFF00
+    AttachmentTypeMask  = 0xFF00,
+    HasAudioTag             = 0x00010000,
+    HasCalendarTag          = 0x00020000,
+    TaskTag                 = 0x00040000,
+
+    // The names the UI uses for the same flags.
+    None                    = 0,
+    HasImage                = HasGraphicsContent,
+    HasAudio                = HasAudioContent,
+    HasPdf                  = HasPDFAttachment,
+    HasWord                 = HasWordAttachment,
+    HasExcel                = HasExcelAttachment,
+    HasPowerPoint           = HasPowerPointAttachment
   }
 }

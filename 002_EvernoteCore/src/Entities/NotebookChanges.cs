@@ -15,6 +15,7 @@ namespace Evernote.Core.Entities
     IsDefault    = 0x00000008,
     Description  = 0x00000010,
     Type         = 0x00000020,
-    Url          = 0x00000040
+    Url          = 0x00000040,
+    IsDefaultNotebook = IsDefault
   }
 }

@@ -25,5 +25,21 @@ namespace Evernote.Core.Entities
 
     AllNotebooks = 0x00001000,
     ErrorValue = 0x10000000,
+    IsEnabled = 0x00000100,
+    IsExtendedShared = 0x00000200,
+    Starred = 0x00000400,
+    REMOTE = 0x00000800,
+    IMPORTING = 0x00002000,
+    Missing = 0x00004000,
+
+    // The names the UI uses for the same flags.
+    None = 0,
+    Synchronized = SynchronizedNotebook,
+    Normal = SynchronizedNotebook,
+    IsLocal = LocalNotebook,
+    local = LocalNotebook,
+    Published = PublishedNotebook,
+    published = PublishedNotebook,
+    all = AllNotebooks
   }
 }

@@ -43,6 +43,14 @@ namespace Evernote.Core.Entities
       | FileName
       | DisplayName
       | IsAttachment
-      | DataSize
+      | DataSize,
+      Loaded = 131072,
+
+      // The names the UI uses for the same fields.
+      MimeData = Mime,
+      RLContent = Content,
+      RLFileInfo = FileName,
+      RLWithAlternativeData = AltContent,
+      AllNoData = Full & ~Content
   }
 }

@@ -11,6 +11,7 @@ namespace Evernote.Core.Entities
     None         = 0x00000000,
     Notebook     = 0x00000001,
     Description  = 0x00000010,
-    Query        = 0x00000100
+    Query        = 0x00000100,
+    Parent       = 0x00001000
   }
 }

@@ -15,8 +15,16 @@ namespace Evernote.Core.Entities
     /// </summary>
     Normal = 1, //Free account
     Free = Normal,
+    Plus = 2,
     Premium = 3,
     VIP = 7, //Unlimited account
     Admin = 9,
+
+    // The names the UI uses for the same levels.
+    NORMAL = Normal,
+    FREE = Normal,
+    PLUS = Plus,
+    PREMIUM = Premium,
+    MANAGER = Admin,
   }
 }

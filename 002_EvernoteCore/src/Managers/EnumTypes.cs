@@ -11,7 +11,9 @@ namespace Evernote.Core.Managers
         DontWaitForSyncAndClose = 0,
         WaitForSyncAndClose = 1,
         DontClose = 2,
-        Quit = 3
+        Quit = 3,
+        CancelSilent = 4,
+        CancelSilentImmediately = 5
     }
 
     public delegate byte[] GetImageFromUrl(string url);
@@ -27,7 +29,12 @@ namespace Evernote.Core.Managers
         Alt = 1,
         Ctrl = 2,
         Shift = 4,
-        Win = 8
+        Win = 8,
+        // The Win32 names of the same flags.
+        MOD_ALT = Alt,
+        MOD_CONTROL = Ctrl,
+        MOD_SHIFT = Shift,
+        MOD_WIN = Win
     }
 
     public enum MailError
@@ -52,7 +59,11 @@ namespace Evernote.Core.Managers
         Completed,
         Failed,
         DefaultSubject,
-        DefaultSubjectMulti
+        DefaultSubjectMulti,
+        OK,
+        NotesSent,
+        Successful,
+        Complete = Completed
     }
 
     public enum SyncMsg
@@ -67,7 +78,17 @@ namespace Evernote.Core.Managers
         FailedDueToServiceDown,
         CouldnotConnectToServer,
         ConnectionToServerLost,
-        InvalidProtocolVersion
+        InvalidProtocolVersion,
+        begin,
+        listItems,
+        putClientItems,
+        putServerItems,
+        end,
+        cancelled,
+        discardChanges,
+        invalidAuth = FailedDueToInvalidAuth,
+        invalidServiceURL = CouldnotConnectToServer,
+        failed = FailedForUnknownReason
     }
 
     public enum SyncStatus
@@ -83,7 +104,21 @@ namespace Evernote.Core.Managers
         Complete,
         Cancelled,
         Disabled,
-        Failed
+        Failed,
+        sync_status_querying_local,
+        sync_status_wait,
+        Registering,
+        InvalidToken,
+
+        // The names the UI uses for the same states.
+        sync_status_none = None,
+        sync_status_authenticating = Authenticating,
+        sync_status_querying_server = LoadChangesList,
+        sync_status_sending = SyncClientItems,
+        sync_status_receiving = SyncServerItems,
+        sync_status_ok = Complete,
+        sync_status_cancelled = Cancelled,
+        sync_status_error = Failed
     }
 
     public enum UpdateNoteResult

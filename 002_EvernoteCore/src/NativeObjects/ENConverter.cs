@@ -30,14 +30,19 @@ namespace Evernote.Core.NativeObjects
         public enum ConvertEnml2HtmlMode
         {
             All,
-            InnerHtml
+            InnerHtml,
+            DropLinks
         }
 
         public enum ConvertHtml2EnmlMode
         {
             All,
             RichText,
-            AllInternalPaste
+            AllInternalPaste,
+            CONVERT_PLAINTEXT,
+            PreventWarning,
+            RawENMLPaste = AllInternalPaste,
+            RawENMLpaste = AllInternalPaste
         }
 
         /// <summary>

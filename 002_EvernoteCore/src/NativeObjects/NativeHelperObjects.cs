@@ -11,7 +11,23 @@ namespace Evernote.Core.NativeObjects
         Timeout,
         CheckVersionError,
         UnknownError,
-        Success
+        Success,
+        ResultWrongCode,
+
+        // The names the sign-in and password dialogs use for the same results.
+        ResultSuccess = Success,
+        ResultTransportError = TransportError,
+        AuthFailTransportError = TransportError,
+        AuthFailWrongUserName = WrongUserName,
+        ResultWrongPassword = WrongPassword,
+        AuthFailWrongPassword = WrongPassword,
+        ResultTimeoutError = Timeout,
+        AuthFailConnectionTimeOut = Timeout,
+        ResultProtocolVersionError = CheckVersionError,
+        AuthFailSyncOutOfDate = CheckVersionError,
+        ResultOther = UnknownError,
+        AuthFailUnknownError = UnknownError,
+        Failed = UnknownError
     }
 
     public delegate void ClipboardCaptureCreatedEventHandler(IntPtr pCtrl);
@@ -68,7 +84,8 @@ namespace Evernote.Core.NativeObjects
         Default,
         OneNoteImport,
         Normalization,
-        HtmlPackageCreation
+        HtmlPackageCreation,
+        PLAIN_TEXT
     }
 
     public delegate void ENBaseClosingEventHandler(IntPtr enbase);
@@ -110,7 +127,9 @@ namespace Evernote.Core.NativeObjects
         Exception5,
         ImportLimitReached,
         CommitError,
-        ExportCantWriteStream
+        ExportCantWriteStream,
+        NO_SPACE_ON_DISK,
+        EDAM_LIMIT_REACHED = ImportLimitReached
     }
 
     /// <summary>
@@ -147,7 +166,7 @@ namespace Evernote.Core.NativeObjects
 
     public delegate void MailStartingEventHandler();
 
-    public enum NoteType { ActiveNote, DeletedNote, HistoryNote, DraftNote }
+    public enum NoteType { ActiveNote, DeletedNote, HistoryNote, DraftNote, General = ActiveNote, NORMAL = ActiveNote }
 
 
 
@@ -189,7 +208,11 @@ namespace Evernote.Core.NativeObjects
         NotesChanged = 0x04,
         ResourcesChanged = 0x08,
         SearchesChanged = 0x10,
-        AdsChanged = 0x20
+        AdsChanged = 0x20,
+        DidSync = 0x40,
+        Stacks = 0x80,
+        Notebooks = NotebooksChanged,
+        LSH_HINT_SAVED_SEARCH = SearchesChanged
     }
 
     public delegate void SyncLogMsgEventHandler(Managers.SyncMsg msg);

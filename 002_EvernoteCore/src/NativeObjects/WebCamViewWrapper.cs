@@ -70,7 +70,8 @@ namespace Evernote.Core.NativeObjects
         {
             captureStopped = 0,
             captureRunning,
-            capturePaused
+            capturePaused,
+            Previewing = captureRunning
         }
         
         /// <summary>

@@ -10,6 +10,14 @@ namespace Evernote.Core.TaskProcessorCore
         Normal = 2,
         BelowNormal = 3,
         Lowest = 4,
-        Idle = 5
+        Idle = 5,
+        // The names the UI uses; a lower value runs first.
+        Critical = Highest,
+        HIGHEST = Highest,
+        SynchTask = Highest,
+        High = AboveNormal,
+        NoteLoadSort = AboveNormal,
+        SingleInvokeNotifications = Normal,
+        LOW = BelowNormal
     }
 }
