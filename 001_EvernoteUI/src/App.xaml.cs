@@ -27,7 +27,6 @@ using Evernote.Common.Constants;
 using System.Windows.Interop;
 using Evernote.Core;
 using Evernote.Core.NativeObjects;
-using Evernote.Core.TaskProcessorCore.File;
 
 namespace Evernote.UI
 {

@@ -8,6 +8,7 @@ using Evernote.Core.Entities;
 using Evernote.Core.Helpers;
 using Evernote.Core.Managers;
 using Evernote.Common.Logging;
+using Evernote.UI.Controllers;
 using Attribute = Evernote.Core.Entities.Attribute;
 
 

@@ -8,11 +8,8 @@ namespace Evernote.UI
 	using Evernote.UI.UIControllers;
 
 	using Evernote.Core.Entities;
-	using Evernote.Core.ExceptionHandling;
 	using Evernote.Common.Utils;
-	using Evernote.Common.StoreApplication;
 	using Evernote.Common.Logging;
-	using Evernote.Core.Utils;
 	public partial class ClipperWindow : System.Windows.Window
 	{
 		ClipperController _controller;

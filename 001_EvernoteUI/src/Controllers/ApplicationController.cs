@@ -25,7 +25,6 @@ using Evernote.Core.Helpers;
 using Evernote.Core.IPC;
 using Evernote.Core.Managers;
 using Evernote.Core.TaskProcessorCore;
-using Evernote.Core.TaskProcessorCore.Proxy;
 using Evernote.UI.Dialogs;
 using Evernote.UI.Entities;
 using Evernote.UI.Entities.Localization;
@@ -33,7 +32,6 @@ using Evernote.UI.Properties;
 using Evernote.UI.Tasks.UI;
 using Evernote.UI.UIControllers;
 using Microsoft.Win32;
-using Evernote.UI.Helpers;
 using Thread=System.Threading.Thread;
 
 namespace Evernote.UI.Controllers

@@ -8,6 +8,7 @@ namespace Evernote.UI.Controllers
         DropIntoNote,
         DropIntoApp,
         PasteIntoNote,
-        FileExport
+        FileExport,
+        FileRead
     }
 }

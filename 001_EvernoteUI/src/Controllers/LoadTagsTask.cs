@@ -1,6 +1,4 @@
 using Evernote.Core.TaskProcessorCore.Database;
-using BusinessManager;
-using Evernote.Core.Interfaces;
 
 namespace Evernote.UI.Controllers
 {

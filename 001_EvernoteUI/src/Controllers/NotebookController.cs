@@ -15,8 +15,6 @@ using Evernote.Core.Entities;
 using Evernote.Core.Helpers;
 using Evernote.Core.Managers;
 using Evernote.Core.NativeObjects;
-using Evernote.Core.Security;
-using Evernote.Core.Utils;
 using Evernote.UI.Dialogs;
 using Evernote.UI.Properties;
 using Evernote.UI.UIControllers;

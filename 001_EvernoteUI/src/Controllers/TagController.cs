@@ -17,16 +17,6 @@ namespace Evernote.UI.Controllers
     using Evernote.UI.Utils;
     using Evernote.UI.Properties;
 
-    #region enum
-
-    public enum TagViewSort
-    {
-        SortByAlphabet,
-        SortByNoteCount
-    }
-
-    #endregion
-
     public class TagController
     {
         #region fields

@@ -6,6 +6,9 @@ namespace Evernote.UI.Controllers
     public enum TagViewSort
     {
         SortByName,
-        SortByNoteCount
+        SortByNoteCount,
+        // The default and the tag list's "no sort" menu item both mean by name.
+        ByName = SortByName,
+        NoSort = SortByName
     }
 }

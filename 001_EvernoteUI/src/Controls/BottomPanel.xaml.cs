@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Evernote.UI.Controls.LogConsole;
 using System.Windows.Threading;
 using Evernote.Common;
 using Evernote.UI.UIControllers;

@@ -7,6 +7,7 @@ namespace Evernote.UI.Controls
     {
         IconAndText,
         IconOnly,
-        TextOnly
+        TextOnly,
+        TextAndIcon = IconAndText
     }
 }

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using Evernote.UI.UIControllers;
-using Evernote.Common.Diagnostic;
 using Evernote.Common.Logging;
 using System.Windows.Controls.Primitives;
 using Evernote.UI.Dialogs;

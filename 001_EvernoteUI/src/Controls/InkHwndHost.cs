@@ -6,19 +6,12 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
 using Evernote.Core.Entities;
-using Evernote.UI.Converters;
 using Evernote.UI.UIControllers;
-using Evernote.UI.Viewers;
-using Evernote.UI.Controls.Viewer;
-using Evernote.UI.Services;
 
-using Evernote.UI.Drawing;
 using Evernote.UI.Utils;
 using System.Drawing;
 using System.Windows.Threading;
 using System.Windows.Resources;
-using Evernote.UI.Views;
-using EvernoteServices = Evernote.UI.EvernoteServices;
 using Evernote.UI.Controllers;
 using System.Drawing.Imaging;
 
@@ -28,7 +21,6 @@ using Evernote.Common.Logging;
 
 using System.Diagnostics;
 using System.Windows.Media;
-using NativeNote.Interop.Structures;
 using Evernote.Core;
 using System.Windows.Media.Animation;
 

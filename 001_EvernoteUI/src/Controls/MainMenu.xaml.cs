@@ -4,8 +4,6 @@ using System.Windows.Controls;
 using Evernote.Common;
 using Evernote.Common.Logging;
 using Evernote.UI.Dialogs;
-using Evernote.UI.Support;
-using Evernote.UI.Helpers;
 using Evernote.UI.UIControllers;
 
 namespace Evernote.UI.Controls

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Evernote.Common.Logging;
 using Evernote.UI.Controls.CustomTreeView;
-using Evernote.UI.Extentions;
 using Evernote.UI.UIControllers;
 using Evernote.UI.Utils;
 

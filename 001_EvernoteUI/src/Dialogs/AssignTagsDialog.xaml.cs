@@ -20,7 +20,7 @@ namespace Evernote.UI.Dialogs
             InitializeComponent();
             new BaseWindowDecorator(this).DecoreateWindow();
             ResizeMode = ResizeMode.CanResizeWithGrip;
-            Title = Resources.AssignTagsDialog_Title;
+            Title = Properties.Resources.AssignTagsDialog_Title;
             Controller = new AssignTagsDialogController( this );
         }       
     }

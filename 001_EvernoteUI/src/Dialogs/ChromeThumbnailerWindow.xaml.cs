@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Evernote.Common.Logging;
 using Evernote.Core.Helpers;
-using Evernote.Core.Tools;
 using Evernote.UI.Controllers;
 using Evernote.UI.Controls;
 using Evernote.UI.UIControllers;

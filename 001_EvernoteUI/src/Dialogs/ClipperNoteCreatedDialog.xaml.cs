@@ -6,8 +6,6 @@ using System.Windows.Media.Animation;
 using Evernote.Common.Logging;
 using Evernote.Core.Entities;
 using Evernote.UI.Controllers;
-using Evernote.UI.Tools;
-using Evernote.Utilities.Management;
 
 #endregion
 

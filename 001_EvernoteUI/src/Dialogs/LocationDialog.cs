@@ -1,9 +1,6 @@
-using Evernote.@delegate;
-using Evernote.Services;
 using Evernote.UI;
 using Evernote.UI.Controls;
 using Evernote.UI.Dialogs;
-using Evernote.UI.Helpers;
 using Evernote.UI.Properties;
 using Evernote.UI.UIControllers;
 using System.CodeDom.Compiler;

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using Evernote.Common.Utils;
 using Evernote.Core.Entities;
 using Evernote.Core.Helpers;
-using Evernote.Core.Helpers.NoteDialog;
 using Evernote.UI.Controllers;
 using Evernote.UI.UIControllers;
 

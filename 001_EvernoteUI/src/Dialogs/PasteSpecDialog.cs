@@ -1,5 +1,4 @@
 using Evernote.UI.Controllers;
-using Evernote.UI.Services;
 using System.CodeDom.Compiler;
 using System.Runtime.CompilerServices;
 using System.Windows;

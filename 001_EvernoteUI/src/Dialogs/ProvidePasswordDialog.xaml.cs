@@ -22,7 +22,7 @@ namespace Evernote.UI.Dialogs
             var opt = DecorationOptions.DefaultOptions;
             opt.WindowStartupLocation = WindowStartupLocation.Manual;
             decorator.DecoreateWindow(opt);
-            Title = Resources.ProvidePassword_Title;
+            Title = Properties.Resources.ProvidePassword_Title;
         }
 
         public PasswordDialogController Controller { get; private set; }

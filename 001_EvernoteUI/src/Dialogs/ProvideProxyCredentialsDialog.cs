@@ -1,5 +1,4 @@
 using Evernote.UI.Controls;
-using Evernote.UI.Helpers;
 using Evernote.UI.Properties;
 using Evernote.UI.UIControllers;
 using System.CodeDom.Compiler;

@@ -1,7 +1,5 @@
 using System.Windows;
-using Evernote.Model.Search;
 using Evernote.UI.Controllers;
-using Evernote.UI.Helpers;
 
 namespace Evernote.UI.Dialogs
 {

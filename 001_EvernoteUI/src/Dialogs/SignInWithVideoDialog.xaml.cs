@@ -5,14 +5,12 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using Evernote.Common.Logging;
 using Evernote.Common.Utils;
-using Evernote.IO;
 using Evernote.UI.Utils;
 
 namespace Evernote.UI.Dialogs
 {
     using System.Security.Cryptography;
 
-    using Evernote.UI.Dispatchers;
     using Evernote.UI.UIControllers;
 
     /// <summary>

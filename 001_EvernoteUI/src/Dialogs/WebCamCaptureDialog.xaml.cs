@@ -6,7 +6,6 @@ using System.Windows.Shapes;
 
 using Evernote.Common.Logging;
 using Evernote.Common.Utils;
-using Evernote.IO;
 using Evernote.UI.Controls;
 using Evernote.UI.UIControllers;
 using Evernote.UI.Utils;
@@ -17,7 +16,6 @@ using Path = System.IO.Path;
 
 namespace Evernote.UI.Dialogs
 {
-    using Evernote.UI.Dispatchers;
 
     /// <summary>
     /// Interaction logic for WebCamCaptureDialog.xaml

@@ -1,5 +1,4 @@
 using Evernote.Common.Logging;
-using Evernote.Common.Storage;
 using Evernote.Common.Utils;
 using System;
 using System.Security;

@@ -1,7 +1,4 @@
 using System.Collections.Generic;
-using Evernote.EDAM.Edam_Business;
-using Evernote.Utility;
-using Evernote.Localization;
 using Evernote.UI.Helper;
 using Evernote.UI.Controllers;
 using System.Windows.Documents;
@@ -12,7 +9,7 @@ namespace Evernote.UI.Entities
     {
         private enum TokenType { TokenTypeRegular=0, TokenTypeNegated }
 
-        public static void Traverse(IEnumerable<QueryToken> queryTokens, UIControllers.IQueryDefinitionBuilder builder)
+        public static void Traverse(IEnumerable<QueryToken> queryTokens, IQueryDefinitionBuilder builder)
         {
             // Tokens with the any-operator are not listed in the sentence. They only switch the
             // wording to "any" through SetAnyOrAll. Notebook tokens are dropped entirely.
@@ -88,7 +85,7 @@ namespace Evernote.UI.Entities
         /// that matches. Buckets are written in a fixed order: titles, prefix words, phrases, tags,
         /// sources, types, created, updated, then other operators.
         /// </summary>
-        static void ProcessTokens(UIControllers.IQueryDefinitionBuilder builder, IEnumerable<QueryToken> tokens, TokenType tokenType)
+        static void ProcessTokens(IQueryDefinitionBuilder builder, IEnumerable<QueryToken> tokens, TokenType tokenType)
         {
             List<QueryToken> tagTokens = new List<QueryToken>();
             List<QueryToken> createdTokens = new List<QueryToken>();
@@ -274,7 +271,7 @@ namespace Evernote.UI.Entities
         /// reads as "in the past", and any other negated term reads "before". With several tokens,
         /// each reads "due before" or "due since" using the mapped attribute string.
         /// </summary>
-        static void BuildDueExplanation(List<QueryToken> dateTokens, UIControllers.IQueryDefinitionBuilder builder)
+        static void BuildDueExplanation(List<QueryToken> dateTokens, IQueryDefinitionBuilder builder)
         {
             if (dateTokens.Count > 0) 
             {

@@ -5,7 +5,6 @@ using System.Net.Mime;
 using System.Windows;
 using System.Windows.Resources;
 
-using Evernote.EDAM.Type;
 
 namespace Evernote.UI.Entities
 {

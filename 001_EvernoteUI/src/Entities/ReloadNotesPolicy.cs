@@ -7,6 +7,7 @@ namespace Evernote.UI.Entities
     {
         Reload,
 
-        NotReload
+        NotReload,
+        ReloadNotes = Reload
     }
 }

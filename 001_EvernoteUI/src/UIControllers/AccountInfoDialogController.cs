@@ -11,7 +11,6 @@ using Evernote.Core.TaskProcessorCore;
 using Evernote.UI.Controllers;
 using Evernote.UI.Dialogs;
 using Evernote.UI.Entities;
-using Evernote.UI.Enums;
 using Evernote.UI.Properties;
 using Evernote.UI.Utils;
 

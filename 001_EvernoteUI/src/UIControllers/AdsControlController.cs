@@ -4,17 +4,14 @@ using System.Windows.Threading;
 using System.Windows.Forms;
 using System.IO;
 using Evernote.UI.Controls;
-using Evernote.UI.Managers;
 using Evernote.UI.Controllers;
 using Evernote.Common;
 using Evernote.Common.Constants;
 using Evernote.Common.Logging;
-using Evernote.Common.Helpers;
 using Evernote.UI.Properties;
 using Evernote.Core.Entities;
 using Evernote.Core.Managers;
 using Evernote.Core.NativeObjects;
-using Evernote.Core.Enums;
 
 namespace Evernote.UI.UIControllers
 {

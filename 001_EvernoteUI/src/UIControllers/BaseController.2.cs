@@ -6,10 +6,8 @@ using System.Windows.Controls;
 using System.Windows.Interop;
 using Evernote.Common.Logging;
 using Evernote.Common.Utils;
-using Evernote.Core.Exception;
 using Evernote.Core.Helpers;
 using Evernote.UI.Controllers;
-using NHunspell;
 
 namespace Evernote.UI.UIControllers
 {

@@ -20,9 +20,6 @@ namespace Evernote.UI.UIControllers
 	using Application = System.Windows.Application;
 	using Cursors = System.Windows.Input.Cursors;
 	using MenuItem = System.Windows.Controls.MenuItem;
-	using WPF = Evernote.Common.UI.WPF;
-	using Evernote.Core.ExceptionHandling;
-	using Evernote.Core.Utils;
 
 	/// <summary>
 	/// Base for UI controllers: window lookup, enabling windows again, and tracked event handlers.

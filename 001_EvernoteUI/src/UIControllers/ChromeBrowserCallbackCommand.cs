@@ -13,6 +13,7 @@ namespace Evernote.UI.UIControllers
 
         BackroundSync,
 
-        NotACommand
+        NotACommand,
+        RegistrationDone
     }
 }

@@ -11,7 +11,6 @@ using System.Windows.Input;
 using Evernote.Common.Logging;
 using Evernote.Core;
 using Evernote.Core.Entities;
-using Evernote.Core.Entities.Managers;
 using Evernote.Core.Helpers;
 using Evernote.Core.NativeObjects.PDFView;
 using Evernote.Core.TaskProcessorCore;

@@ -5,7 +5,6 @@ using System.Windows.Input;
 using Evernote.Common.Logging;
 using Evernote.Core;
 using Evernote.Core.Entities;
-using Evernote.Core.Facades;
 using Evernote.Core.Managers;
 using Evernote.Core.NativeObjects;
 using Evernote.Core.TaskProcessorCore;

@@ -8,8 +8,6 @@ using Evernote.UI.Controllers;
 using Evernote.Common.Utils;
 using Evernote.Core;
 using Evernote.UI.Dialogs;
-using Evernote.UI.Managers;
-using Evernote.UI.Resources;
 using System.Windows.Controls;
 using System.Threading;
 using System.ComponentModel;

@@ -5,6 +5,7 @@ using Evernote.Common.Logging;
 using Evernote.Core;
 using Evernote.Core.Entities;
 using Evernote.UI.Dialogs;
+using Evernote.UI.Controllers;
 
 namespace Evernote.UI.UIControllers
 {

@@ -8,7 +8,6 @@ using Evernote.Common.Logging;
 using System.Windows.Input;
 using Evernote.UI.Controllers;
 using Evernote.UI.Entities;
-using Evernote.UI.Managers;
 using System.Windows.Media.Imaging;
 using System.Windows.Interop;
 using System.Windows.Media.Animation;

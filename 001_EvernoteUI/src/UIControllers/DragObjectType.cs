@@ -13,5 +13,7 @@ namespace Evernote.UI.UIControllers
         TagList,
 
         Res,
+        NotebookSharingWrapper,
+        Util
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using Evernote.Common.Logging;
-using Evernote.UI.Common;
 using Evernote.UI.Entities;
 using Evernote.UI.Helper;
 

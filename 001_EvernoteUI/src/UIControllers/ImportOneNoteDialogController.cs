@@ -8,7 +8,6 @@ using System.Windows.Input;
 using Evernote.Common.Logging;
 using Evernote.Core.Entities;
 using Evernote.Core.ImportExport;
-using Evernote.Core.MarkOperations.Html;
 using Evernote.Core.NativeObjects;
 using Evernote.UI.Controls;
 using Evernote.UI.Controllers;

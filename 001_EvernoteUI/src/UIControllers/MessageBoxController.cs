@@ -7,7 +7,6 @@ using Evernote.UI.Properties;
 using System.ComponentModel;
 using System.Windows.Controls;
 using Evernote.UI.Entities;
-using Evernote.Core.Tracking;
 using Evernote.UI.Controllers;
 using Evernote.Core.Entities;
 using Evernote.UI.Entities.Localization;
@@ -27,7 +26,7 @@ namespace Evernote.UI.UIControllers
         /// matching factory methods below. Every other dialog keeps Other, which the constructor
         /// assigns.
         /// </summary>
-        public enum MessageBoxType { WrongAttachment, ResourceAlreadyOpened, NoteLimit, ClipWhenLogedOut, ConfirmDeleteDialog, Other }
+        public enum MessageBoxType { WrongAttachment, ResourceAlreadyOpened, NoteLimit, ClipWhenLogedOut, ConfirmDeleteDialog, Other, General, QuotaExceeded, NoteWrongAttachmentDialog = WrongAttachment }
 
         private Action<Object, MessageBoxResult> _closed;
         private Window _logicalOwner;

@@ -12,14 +12,10 @@ using System.Windows.Controls.Primitives;
 using Evernote.UI.Controls;
 using Evernote.UI.Entities;
 using Evernote.Core.TaskProcessorCore;
-using Evernote.UI.Controllers.Events;
-using Evernote.UI.Dragging;
 using Evernote.Common.Logging;
 using System.Threading;
 using Evernote.Common;
 using Evernote.UI.Utils;
-using Evernote.UI.Entities.Events;
-using Evernote.UI.Entities.ExtendedControls;
 
 
 namespace Evernote.UI.UIControllers

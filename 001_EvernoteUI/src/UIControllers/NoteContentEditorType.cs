@@ -19,6 +19,7 @@ namespace Evernote.UI.UIControllers
         /// <summary>
         /// Specifies a chrome browser control.
         /// </summary>
-        ChromeBrowser
+        ChromeBrowser,
+        Default = IntegratedEditor
     }
 }

@@ -8,5 +8,6 @@ namespace Evernote.UI.UIControllers
         Add,
 
         Remove,
+        Nochange
     }
 }

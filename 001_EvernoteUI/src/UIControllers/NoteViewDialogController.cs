@@ -312,7 +312,7 @@ namespace Evernote.UI.UIControllers
 		{
 			try
 			{
-				if (obj.ChangeReason == NotebookListChangeReason.Deleted
+				if (obj.ChangeReason == NotebookListChangedReason.Deleted
 					&& obj.Notebook != null
 					&& CurrentNote != null
 					&& obj.Notebook.Uid == CurrentNote.NotebookID)

@@ -3,7 +3,6 @@ using Evernote.Common;
 using Evernote.Common.Logging;
 using Evernote.UI.Entities;
 using System.Windows;
-using Evernote.Formatting;
 using Evernote.Core.Entities;
 
 namespace Evernote.UI.UIControllers

@@ -11,6 +11,7 @@ namespace Evernote.UI.UIControllers
         /// <summary>
         /// Default is an alias that shares its value with List.
         /// </summary>
-        Default = List
+        Default = List,
+        Summary = List
     }
 }

@@ -7,7 +7,6 @@ using Evernote.UI.Controllers;
 using Evernote.UI.Dialogs;
 using Evernote.UI.Entities;
 using Evernote.UI.Properties;
-using Evernote.UI.ViewModels;
 using System;
 using System.Collections;
 using System.Collections.Generic;

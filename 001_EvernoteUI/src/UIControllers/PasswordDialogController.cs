@@ -8,7 +8,6 @@ using Evernote.UI.Tasks.Database;
 using Evernote.UI.Tasks;
 using Evernote.Core.NativeObjects;
 using Evernote.Core;
-using Evernote.UI.Managers;
 using Evernote.Core.TaskProcessorCore;
 using Evernote.Core.Managers;
 
@@ -53,7 +52,7 @@ namespace Evernote.UI.UIControllers
 
 		public override void Dispose()
 		{
-			_control.Activated -= this.OnControlActivated;
+			_control.Activated -= OnControlActivated;
 			Facade.OnAfterDatabaseClose -= this.Facade_OnAfterDatabaseClose;
 			base.Dispose();
 		}

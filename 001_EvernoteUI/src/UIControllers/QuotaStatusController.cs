@@ -270,7 +270,7 @@ namespace Evernote.UI.UIControllers
       {
         return (null != task
           && task is Evernote.UI.Tasks.UI.ShowMessageBox
-          && ((Evernote.UI.Tasks.UI.ShowMessageBox)task).Type == Evernote.UI.Tasks.UI.MessageBoxType.QuotaExceeded);
+          && ((Evernote.UI.Tasks.UI.ShowMessageBox)task).Type == MessageBoxController.MessageBoxType.QuotaExceeded);
       }, "Default");
 
       if (null != foundtasks
@@ -281,7 +281,7 @@ namespace Evernote.UI.UIControllers
       }
 
       ShowMessageBox messageBox = new ShowMessageBox();
-      messageBox.Type = MessageBoxType.QuotaExceeded;
+      messageBox.Type = MessageBoxController.MessageBoxType.QuotaExceeded;
       messageBox.FindLogicalParent = true;
       messageBox.Text = msg;
       messageBox.Caption = Evernote.UI.Properties.Resources.Application_Title;

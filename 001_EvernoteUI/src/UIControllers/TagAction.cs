@@ -10,5 +10,8 @@ namespace Evernote.UI.UIControllers
         Add,
 
         Remove,
+        Cancel = Remove, // Escape drops the entry box
+        Change = Add,    // Enter on a suggestion
+        Update = Adding  // Enter on typed text, which opens the next entry box
     }
 }

@@ -208,7 +208,7 @@ namespace Evernote.UI.UIControllers
 		{
 			// Only a change of selected notebook can move the trash count; other reasons are
 			// ignored.
-			if (e.ChangeReason != NotebookListChangeReason.Selection)
+			if (e.ChangeReason != NotebookListChangedReason.Selection)
 			{
 				return;
 			}

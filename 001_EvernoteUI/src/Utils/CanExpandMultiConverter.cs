@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Data;
 using Evernote.UI.Controls;
+using CustomTreeView = Evernote.UI.Controls.CustomTreeView;
 
 namespace Evernote.UI.Utils
 {

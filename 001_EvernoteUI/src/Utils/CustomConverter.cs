@@ -7,7 +7,7 @@ namespace Evernote.UI.Utils
 {
 	public static class CustomConverter
 	{
-		public static double ToDouble(object o, double defVal)
+		public static double ToDouble(this object o, double defVal)
 		{
 			try
 			{

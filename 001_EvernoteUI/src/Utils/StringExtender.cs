@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 using Evernote.Core.Entities;
-using Evernote.Core.Sync.Client;
 using Evernote.Common.Logging;
 using Evernote.Common;
 

@@ -10,8 +10,6 @@ using Evernote.Core.Entities;
 using System.Windows.Media;
 using System.Windows.Controls;
 using System.Windows;
-using Evernote.Core.Sync;
-using Evernote.Core.Helper;
 using Evernote.UI;
 using Evernote.UI.Dialogs;
 using System.Windows.Input;

@@ -12,7 +12,7 @@ namespace Evernote.UI.Utils
         /// Depth-first search that returns the first descendant of type T, checking each child
         /// before searching below it.
         /// </summary>
-        public static T FindVisualChild<T>(DependencyObject obj)
+        public static T FindVisualChild<T>(this DependencyObject obj)
             where T : DependencyObject
         {
             if (obj == null)

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using Evernote.Core.Entities;
-using Evernote.UI.Settings;
 
 namespace Evernote.UI.Controls.Options
 {

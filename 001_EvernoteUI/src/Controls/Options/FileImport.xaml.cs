@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using Evernote.Core.Entities;
-using Evernote.UI.Settings;
 
 namespace Evernote.UI.Controls.Options
 {

@@ -4,6 +4,7 @@ using Evernote.UI.UIControllers;
 using System;
 using System.Collections.Generic;
 using System.Windows;
+using MessageBoxType = Evernote.UI.UIControllers.MessageBoxController.MessageBoxType;
 
 namespace Evernote.UI.Tasks.UI
 {
