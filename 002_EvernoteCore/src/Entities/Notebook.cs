@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace Evernote.Core.Entities
 {
@@ -27,6 +28,94 @@ namespace Evernote.Core.Entities
             _notebookFlags = flags;
             _isDefaultNotebook = (flags & NotebookFlags.DefaultNotebook) == NotebookFlags.DefaultNotebook;
             NotebookChanges = NotebookChanges.None;
+            Items = new NotebookListSource { Parent = this };
+        }
+
+        /// <summary>
+        /// The notebooks listed under this one in the notebook tree.
+        /// </summary>
+        public NotebookListSource Items { get; private set; }
+
+        /// <summary>
+        /// The entry this notebook is listed under, when that is not the tree's top level.
+        /// </summary>
+        public Notebook Parent { get; set; }
+
+        public bool IsLocal
+        {
+            get { return (_notebookFlags & NotebookFlags.NotebookTypeMask) == NotebookFlags.LocalNotebook; }
+        }
+
+        /// <summary>
+        /// Copies the name, flags, default mark, notes, address and description into the
+        /// destination while it is in edit mode, then clears its changes.
+        /// </summary>
+        public void Copy(Notebook destination)
+        {
+            if (destination == null)
+                return;
+            try
+            {
+                destination.BeginEdit();
+                destination.Name = Name;
+                destination.NotebookFlags = NotebookFlags;
+                destination.IsDefaultNotebook = IsDefaultNotebook;
+                destination.Notes = Notes;
+                destination.Url = Url;
+                destination.Description = Description;
+                destination.NotebookChanges = NotebookChanges.None;
+            }
+            finally
+            {
+                destination.EndEdit();
+            }
+        }
+
+        /// <summary>
+        /// Depth-first search of the tree; the first notebook with that uid, or null.
+        /// </summary>
+        public static Notebook FindNotebookByUid(IEnumerable<Notebook> notebooks, int uid)
+        {
+            if (notebooks == null)
+                return null;
+            foreach (var notebook in notebooks)
+            {
+                if (notebook.Uid == uid)
+                    return notebook;
+                var found = FindNotebookByUid(notebook.Items, uid);
+                if (found != null)
+                    return found;
+            }
+            return null;
+        }
+
+        public static Notebook FindNotebookByName(IEnumerable<Notebook> notebooks, string name)
+        {
+            return FindNotebookByName(notebooks, name, null, StringComparison.OrdinalIgnoreCase);
+        }
+
+        /// <summary>
+        /// Depth-first search of the tree, then of the extra list (such as the notebooks being
+        /// imported); the first notebook with that name, or null.
+        /// </summary>
+        public static Notebook FindNotebookByName(IEnumerable<Notebook> notebooks, string name, IEnumerable<Notebook> others, StringComparison comparison)
+        {
+            if (string.IsNullOrEmpty(name))
+                return null;
+            foreach (var list in new[] { notebooks, others })
+            {
+                if (list == null)
+                    continue;
+                foreach (var notebook in list)
+                {
+                    if (string.Equals(notebook.Name, name, comparison))
+                        return notebook;
+                    var found = FindNotebookByName(notebook.Items, name, null, comparison);
+                    if (found != null)
+                        return found;
+                }
+            }
+            return null;
         }
 
         public int Uid { get; set; }
