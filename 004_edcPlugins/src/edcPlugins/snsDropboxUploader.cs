@@ -161,9 +161,10 @@ namespace edcPlugins
 
                     if (!m_accessToken.oauth_token.Equals(string.Empty))
                     {
-                        // Only the secret ends up in savetoken; the first assignment is
-                        // overwritten before Write.
+                        // The token and its secret are saved under their own keys, the ones
+                        // TryLoadDropboxTokenfromProperties reads.
                         object savetoken = m_accessToken.oauth_token.ToString();
+                        m_send.Write("boot.save.dropbox.token", ref savetoken);
                         savetoken = m_accessToken.oauth_token_secret.ToString();
                         m_send.Write("boot.save.dropbox.secret", ref savetoken);
 
@@ -350,9 +351,9 @@ namespace edcPlugins
                     else
                     {
                         string dropboxMyPhotoPage = @"https://www.dropbox.com/home#!/";
-                        // The argument is ignored by GetUserHomePage, so this navigates to the
-                        // fixed home URL followed by the folder.
-                        NavigateTo(m_api.GetUserHomePage(dropboxMyPhotoPage) + m_destinationFolder);
+                        // The folder follows "#!/", e.g. ".../home#!/photos/", which
+                        // ProcessAutorizedURL reads back as the same folder.
+                        NavigateTo(dropboxMyPhotoPage + m_destinationFolder);
                     }
                     m_bLoggedIn = true;
                     return true;
