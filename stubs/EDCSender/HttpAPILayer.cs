@@ -78,6 +78,25 @@ namespace EasyDocumentCreator.SNS.Utility
             }
         }
 
+        /// <summary>POSTs a form body to url and returns the answer, or an empty string when the request fails.</summary>
+        public static string CallFunctionPostSync(string url, string body)
+        {
+            try
+            {
+                using (WebClient client = new WebClient())
+                {
+                    client.Encoding = Encoding.UTF8;
+                    client.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
+                    return client.UploadString(MapURL(url), body);
+                }
+            }
+            catch (WebException ex)
+            {
+                LOG.Debug("HttpAPILayer.CallFunctionPostSync {0}: {1}", url, ex.Message);
+                return string.Empty;
+            }
+        }
+
         /// <summary>
         /// A POST of a block of bytes that runs in the background and reports through WebClient's events.
         /// </summary>

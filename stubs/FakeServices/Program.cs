@@ -1,5 +1,5 @@
 // Starts the replacement server (ServicesServer) until the process is stopped.
-// FakeServices.exe --port 8790 --store DIR [--dropbox-app KEY:SECRET]...
+// FakeServices.exe --port 8790 --store DIR [--dropbox-app KEY:SECRET]... [--google-client ID:SECRET]... [--album NAME]...
 using System;
 using System.IO;
 using System.Threading;
@@ -22,6 +22,8 @@ namespace FakeServices
                     case "--port": port = int.Parse(value); break;
                     case "--store": store = value; break;
                     case "--dropbox-app": register += s => s.Dropbox.AddApp(pair[0], pair[1]); break;
+                    case "--google-client": register += s => s.Google.AddClient(pair[0], pair[1]); break;
+                    case "--album": register += s => Console.WriteLine("album {0}: {1}", s.Google.AddAlbum(value), GoogleService.AlbumPage(value)); break;
                     default:
                         Console.Error.WriteLine("unknown option " + args[i]);
                         return 2;

@@ -1,6 +1,6 @@
 // Replacement server for the web services the upload plug-ins talk to, which can't be had here (see
-// DropboxService). It listens on 127.0.0.1 and takes requests whose path starts with the original host
-// name, as the host stand-in sends them when SNS_SERVICES_URL points here:
+// DropboxService and GoogleService). It listens on 127.0.0.1 and takes requests whose path starts with
+// the original host name, as the host stand-in sends them when SNS_SERVICES_URL points here:
 // https://api.dropbox.com/1/account/info arrives as http://127.0.0.1:PORT/api.dropbox.com/1/account/info.
 // Uploaded files are kept under the store folder.
 using System;
@@ -34,12 +34,15 @@ namespace FakeServices
             BaseURL = "http://127.0.0.1:" + port;
             StoreFolder = storeFolder;
             Dropbox = new DropboxService(this);
+            Google = new GoogleService(this);
             m_services.Add(Dropbox.Handle);
+            m_services.Add(Google.Handle);
         }
 
         public string BaseURL { get; }
         public string StoreFolder { get; }
         public DropboxService Dropbox { get; }
+        public GoogleService Google { get; }
 
         public void Start()
         {
@@ -75,9 +78,9 @@ namespace FakeServices
                 {
                     return;
                 }
-                ServiceRequest request = new ServiceRequest(context);
                 try
                 {
+                    ServiceRequest request = new ServiceRequest(context);
                     lock (this)
                     {
                         if (!m_services.Any(handle => handle(request)))
@@ -86,9 +89,9 @@ namespace FakeServices
                         }
                     }
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    request.Respond(500, "text/plain", ex.Message);
+                    context.Response.Abort();
                 }
             }
         }

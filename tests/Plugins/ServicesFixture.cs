@@ -17,6 +17,8 @@ namespace Tests.Plugins
             Folder = Path.Combine(Path.GetTempPath(), "sns-tests-" + Guid.NewGuid().ToString("N"));
             Server = new ServicesServer(0, Path.Combine(Folder, "store"));
             Server.Dropbox.AddApp("YOUR_DROPBOX_APP_KEY", "YOUR_DROPBOX_APP_SECRET");
+            Server.Google.AddClient("YOUR_CLIENT_ID.apps.googleusercontent.com", "YOUR_CLIENT_SECRET");
+            Server.Google.AddAlbum("Holidays");
             Server.Start();
             Environment.SetEnvironmentVariable(HttpAPILayer.ServicesSetting, Server.BaseURL);
         }

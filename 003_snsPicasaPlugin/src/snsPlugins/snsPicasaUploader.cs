@@ -267,7 +267,7 @@ namespace snsPlugins
             }
             if (m_loggingState.Equals(LoginStatus.LOGGING_IN) && urlIncoming.Contains("accounts.google.com/o/oauth2/postmessageRelay?parent="))
             {
-                m_loggingState = LoginStatus.LOGGED_IN;
+                status = LoginStatus.LOGGED_IN;
             }
             if (m_loggingState.Equals(LoginStatus.LOGGING_IN_BY_DEVICE) && urlIncoming.Contains("lh/myphotos"))
             {
