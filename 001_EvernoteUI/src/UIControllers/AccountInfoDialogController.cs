@@ -348,7 +348,7 @@ namespace Evernote.UI.UIControllers
                 _control.txtEmailAddressHyperLink.Visibility = string.IsNullOrEmpty(data.UserIncomingEmailAddress) ? Visibility.Hidden : Visibility.Visible;
                 _control.DataContext = data;
                 // Upgrade is available only for account types ordered at or below Premium.
-                _control.btnUpgrade.IsEnabled = data.AccountType <= AccountType.Premium;
+                _control.btnUpgrade.IsEnabled = data.AccountType <= Evernote.Core.Entities.UserPrivilegeLevel.Premium;
                 var numeralsFormatter = new Entities.Localization.NumeralsFormatter();
                 // A negative day count shows as 0.
                 _control.txtDaysLeft.Text = string.Format(numeralsFormatter, Resources.AccountUsage_DaysLeftInCycle, data.DaysLeft > 0 ? data.DaysLeft : 0);

@@ -536,7 +536,7 @@ namespace Evernote.UI.UIControllers
             {
                 // This relies on the tier enum order: Premium and every tier above it skip the
                 // attachment check.
-                _isPremiumAccount = obj.AccountType >= PriceTier.Premium;
+                _isPremiumAccount = obj.AccountType >= UserPrivilegeLevel.Premium;
             }
             catch (Exception ex)
             {
