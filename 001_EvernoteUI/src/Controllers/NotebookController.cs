@@ -312,7 +312,7 @@ namespace Evernote.UI.Controllers
 								_notebookManager.UpdateNotebook(tran, newDefaultNb);
 							}
 						}
-						TagController.Instance.RemoveAllNotesFromTagsAndAddNewNoteToTags(tran, notebook.Notes);
+						TagController.Instance.RemoveAllNotesFromTagsAndAddNewNoteToTags(tran, notebook.Notes, null);
 					}
 
 					if (_updatedNotebooks.Count > 0)
@@ -960,7 +960,7 @@ namespace Evernote.UI.Controllers
 
 			foreach (int uidNote in vuidNotes)
 			{
-				_notebookManager.Facade.CurrentENBase.GetNoteResourceItems(uidNote, ref resources);
+				_notebookManager.Facade.CurrentENBase.GetNoteResourceItems(uidNote, out resources);
 
 				//  Look for a premium resource in the note:
 				bool hadAnyPremiumResources = false;
@@ -1068,7 +1068,7 @@ namespace Evernote.UI.Controllers
             {
                 // A privilege level of 1 or less is treated as a free account, and that user is
                 // offered an upgrade with a Yes/No dialog.
-                if (_notebookManager.Facade.CurrentENBase.GetUserPrivilegeLevel() <= 1)
+                if ((int)_notebookManager.Facade.CurrentENBase.GetUserPrivilegeLevel() <= 1)
                 {
                     var caption = Resources.ImportNotebook_DataImportSuccessful;
                     var text = Resources.ImportNotebookDontFit_freeAlertFormat(notebook.Name);
@@ -1202,7 +1202,7 @@ namespace Evernote.UI.Controllers
 		{
 			try
 			{
-				TagController.Instance.RemoveAllNotesFromTagsAndAddNewNoteToTags(notebook.Notes);
+				TagController.Instance.RemoveAllNotesFromTagsAndAddNewNoteToTags(notebook.Notes, null);
 
 				using (Transaction tran = ApplicationController.Instance.Facade.TransactionManager.CreateTransaction())
 				{
