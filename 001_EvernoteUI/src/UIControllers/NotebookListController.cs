@@ -353,7 +353,7 @@ namespace Evernote.UI.UIControllers
                 {
                     TreeListItem focused = (TreeListItem)Keyboard.FocusedElement;
                     Notebook nb = (Notebook)focused.DataContext;
-                    bool isSpecial = focused.Kind == StackTreeItem.ItemKind.Header || nb.Uid == 0;
+                    bool isSpecial = focused.Kind == ItemKind.Header || nb.Uid == 0;
                     bool canDelete = nb.IsLocal || NotebookController.Instance.AmountSyncNotebooks > 1;
 
                     focused.ContextMenu.Tag = nb;
@@ -1009,7 +1009,7 @@ namespace Evernote.UI.UIControllers
             {
                 foreach (var updatedNote in updatedNotes)
                 {
-                    if ((updatedNote.NoteChanges & NoteChangeType.Notebook) == NoteChangeType.Notebook && !updatedNote.IsDeletedNote)
+                    if ((updatedNote.NoteChanges & NoteChanges.Notebook) == NoteChanges.Notebook && !updatedNote.IsDeletedNote)
                     {
                         // First pass removes the moved note from whichever non-zero notebook still
                         // lists it; the second pass adds it to its new notebook. Both updates are
@@ -1027,7 +1027,7 @@ namespace Evernote.UI.UIControllers
 
                 foreach (var updatedNote in updatedNotes)
                 {
-                    if ((updatedNote.NoteChanges & NoteChangeType.Notebook) == NoteChangeType.Notebook && !updatedNote.IsDeletedNote)
+                    if ((updatedNote.NoteChanges & NoteChanges.Notebook) == NoteChanges.Notebook && !updatedNote.IsDeletedNote)
                     {
                         RefreshNoteNotebook(updatedNote.Note.NotebookID.Value, new int[] { updatedNote.Note.Uid }, false);
                     }
