@@ -1,3 +1,4 @@
+using System;
 using System.Runtime.InteropServices;
 
 namespace Evernote.UI.Controls.CustomNotifyIcon.Interop
@@ -21,5 +22,23 @@ namespace Evernote.UI.Controls.CustomNotifyIcon.Interop
         ///<returns>Returns true if successful, or false otherwise.</returns>
         [DllImport("shell32.Dll")]
         public static extern bool Shell_NotifyIcon(NotifyCommand cmd, [In] ref NotifyIconData data);
+
+        [DllImport("user32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
+        public static extern ushort RegisterClass(ref WindowClass lpWndClass);
+
+        [DllImport("user32.dll", CharSet = CharSet.Unicode)]
+        public static extern bool UnregisterClass(string lpClassName, IntPtr hInstance);
+
+        [DllImport("user32.dll", CharSet = CharSet.Unicode)]
+        public static extern IntPtr DefWindowProc(IntPtr hWnd, uint msg, IntPtr wParam, IntPtr lParam);
+
+        /// <summary>
+        /// Gives the id of a message every top-level window may receive, such as "TaskbarCreated".
+        /// </summary>
+        [DllImport("user32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
+        public static extern uint RegisterWindowMessage(string lpString);
+
+        [DllImport("user32.dll", SetLastError = true)]
+        public static extern bool DestroyWindow(IntPtr hWnd);
     }
 }
