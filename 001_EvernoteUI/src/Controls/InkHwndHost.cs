@@ -354,14 +354,14 @@ namespace Evernote.UI.Controls
 		        switch (msg)
 		        {
 
-		            case NativeMoveSizeForm.WM_SIZE:
+		            case (int) WinAPI.WinMessages.SIZE:
 		                _ink.FitParent();
 		                handled = true;
 		                break;
 		            case 0x0012:
 		                _ink.Dispose();
 		                break;
-		            case NativeMoveSizeForm.WM_COMMAND:
+		            case (int) WinAPI.WinMessages.COMMAND:
 
 		                if (WinAPI.HiWord((int) wParam) == EN_UPDATE && lParam == InkWrapper.GetInkHwnd() &&
 		                    (_inkEnUpdateReceived != null))
