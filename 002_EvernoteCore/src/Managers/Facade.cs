@@ -48,9 +48,21 @@ namespace Evernote.Core.Managers
         public event Action OnAfterDatabaseOpen;
         public event Action OnAfterDatabaseClose;
 
+        /// <summary>
+        /// Created on first use and kept until Dispose: the managers capture it when they are
+        /// built, and OpenDatabase and CloseDatabase open and close each database through it.
+        /// </summary>
         public ENBase CurrentENBase
         {
-            get { return _enBase; }
+            get
+            {
+                lock (_sync)
+                {
+                    if (_enBase == null && !IsDisposing)
+                        _enBase = new ENBase(null);
+                    return _enBase;
+                }
+            }
         }
 
         public bool Connected

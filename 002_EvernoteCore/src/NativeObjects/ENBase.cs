@@ -1015,7 +1015,8 @@ namespace Evernote.Core.NativeObjects
 
             // _path is updated only after a successful, non-throwing open, so DbPath never points
             // at a store that failed to open.
-            _path = database;
+            if (_connected)
+                _path = database;
             return _connected;
         }
 
