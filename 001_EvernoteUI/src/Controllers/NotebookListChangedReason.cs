@@ -8,6 +8,9 @@ namespace Evernote.UI.Controllers
         NotebookDeleted,
         NotebookUpdated,
         NotebookCreated,
-        Other
+        Other,
+        // The selected notebook changed; and the short name some handlers use for a deletion.
+        Selection,
+        Deleted = NotebookDeleted
     }
 }

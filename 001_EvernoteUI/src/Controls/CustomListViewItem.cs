@@ -222,7 +222,7 @@ namespace Evernote.UI.Controls
         {
             if (matrix == null)
             {
-                matrix = panel.GetMatrix();
+                matrix = panel.GetMatrix(-1);
             }
         }
 

@@ -332,6 +332,15 @@ namespace Evernote.UI.UIControllers
 			AddHandler(element, FrameworkElement.LoadedEvent, handler);
 		}
 
+		#region routed events, by the short names the controllers use
+		protected static readonly RoutedEvent LoadedEvent = FrameworkElement.LoadedEvent;
+		protected static readonly RoutedEvent DropEvent = UIElement.DropEvent;
+		protected static readonly RoutedEvent DragOverEvent = UIElement.DragOverEvent;
+		protected static readonly RoutedEvent MouseUpEvent = UIElement.MouseUpEvent;
+		protected static readonly RoutedEvent MouseRightButtonUpEvent = UIElement.MouseRightButtonUpEvent;
+		protected static readonly RoutedEvent MouseDoubleClickEvent = System.Windows.Controls.Control.MouseDoubleClickEvent;
+		#endregion
+
 		#region MOUSE BUTTON events
 		protected void AddMouseButtonEventHandler(UIElement element, RoutedEvent evt, MouseButtonEventHandler handler)
 		{

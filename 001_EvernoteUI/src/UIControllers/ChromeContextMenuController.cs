@@ -1265,7 +1265,7 @@ namespace Evernote.UI.UIControllers
 			int checkState = 0, itemNum = 0;
 			foreach (var img in imgs)
 			{
-				if (Resource.IsTodoItem(img.Src, ref checkState, ref itemNum))
+				if (Resource.IsTodoItem(img.Src, out checkState, out itemNum))
 				{
 					// Checkboxes already in the target state are skipped. Only the changed ones
 					// get a new image source.

@@ -259,7 +259,7 @@ namespace Evernote.UI.UIControllers
         {
             try
             {
-                if (obj.ChangeReason == NotebookListChangedEventArgs.Reason.Deleted)
+                if (obj.ChangeReason == NotebookListChangedReason.Deleted)
                 {
                     var notebookNotes = obj.Notebook.Notes;
                     foreach (int noteUid in notebookNotes)

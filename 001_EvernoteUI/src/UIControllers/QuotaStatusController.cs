@@ -266,7 +266,7 @@ namespace Evernote.UI.UIControllers
       
       // Every quota warning uses the QuotaExceeded type. Any quota box that is queued or on screen
       // blocks a new one, whatever its level.
-      List<Core.TaskProcessorCore.Task> foundtasks = TaskProcessorController.Instance.FindTasks<Core.TaskProcessorCore.Task>(delegate(Core.TaskProcessorCore.Task task)
+      List<Core.TaskProcessorCore.Task> foundtasks = TaskProcessorController.Instance.FindTasks(delegate(Core.TaskProcessorCore.Task task)
       {
         return (null != task
           && task is Evernote.UI.Tasks.UI.ShowMessageBox

@@ -1016,7 +1016,7 @@ namespace Evernote.UI.UIControllers
                 // Sign in / create account browser should be parent window for clipping error dialog 
                 var browser = ChromeBrowserController.FindFirstVisibleBrowser(ChromeBrowserType.InClientRegistration);
 
-                var owner = browser != null ? browser.Control : Control;
+                Window owner = browser != null ? browser.Control : Control;
                 
                 // there's no such modal dialog, so let's show one
                 clippingMessage = MessageBoxController.CreateMessageBoxSmall(

@@ -60,4 +60,15 @@ namespace Evernote.Core.Entities
     HasExcel                = HasExcelAttachment,
     HasPowerPoint           = HasPowerPointAttachment
   }
+
+  public static class NoteSummaryFlagsExtensions
+  {
+    /// <summary>
+    /// True when text is the only content or attachment kind the note summary reports.
+    /// </summary>
+    public static bool HasOnlyTextContent(this NoteSummaryFlags flags)
+    {
+      return (flags & (NoteSummaryFlags.ContentTypeMask | NoteSummaryFlags.AttachmentTypeMask)) == NoteSummaryFlags.HasTextContent;
+    }
+  }
 }

@@ -1,0 +1,34 @@
+using System.ComponentModel;
+using Evernote.UI.UIControllers;
+
+namespace Evernote.UI.Controls
+{
+    /// <summary>
+    /// The side panel's notebooks tree. Its controller is attached by ControllerMap when the control
+    /// is initialized.
+    /// </summary>
+    public partial class NotebookList : SidePanelList
+    {
+        public NotebookListController Controller
+        {
+            get
+            {
+                return GetController<NotebookListController>();
+            }
+        }
+
+        /// <summary>
+        /// The view of the notebooks the tree shows.
+        /// </summary>
+        public ICollectionView Notebooks
+        {
+            get => (ICollectionView)lstNotebooks.ItemsSource;
+            set => lstNotebooks.ItemsSource = value;
+        }
+
+        public NotebookList()
+        {
+            this.InitializeComponent();
+        }
+    }
+}

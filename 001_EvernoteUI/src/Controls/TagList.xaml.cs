@@ -1,0 +1,34 @@
+using System.ComponentModel;
+using Evernote.UI.UIControllers;
+
+namespace Evernote.UI.Controls
+{
+    /// <summary>
+    /// The side panel's tags tree. Its controller is attached by ControllerMap when the control
+    /// is initialized.
+    /// </summary>
+    public partial class TagList : SidePanelList
+    {
+        public TaglistController Controller
+        {
+            get
+            {
+                return GetController<TaglistController>();
+            }
+        }
+
+        /// <summary>
+        /// The view of the tags the tree shows.
+        /// </summary>
+        public ICollectionView Tags
+        {
+            get => (ICollectionView)lstTags.ItemsSource;
+            set => lstTags.ItemsSource = value;
+        }
+
+        public TagList()
+        {
+            this.InitializeComponent();
+        }
+    }
+}
