@@ -268,11 +268,11 @@ namespace Evernote.UI.UIControllers
 		}
 
 		/// <summary>
-		/// Exports the notes to a file; fromNotebook and name say they are a notebook's notes.
+		/// Exports the notes to a file; containsName and notebookName say they are a notebook's.
 		/// </summary>
-		public void ExportNotesToFile(int[] notes, bool? fromNotebook = null, string name = null)
+		public void ExportNotesToFile(int[] notes, bool? containsName = null, string notebookName = null)
 		{
-			throw new NotImplementedException("ROUND2B");
+			ExportController.Instance.ExportNotes(notes, containsName, notebookName);
 		}
 
 		public void PrintSelectedNotes()
