@@ -179,6 +179,7 @@ namespace Evernote.UI.Controllers
 					_selectedNotebook = value;
 					if (SelectedNotebookChanged != null)
 						SelectedNotebookChanged(_selectedNotebook);
+					FireNotebookListChanged(new NotebookListChangedEventArgs(NotebookListChangedReason.Selection, _selectedNotebook));
 				}
 			}
 		}

@@ -783,7 +783,7 @@ namespace Evernote.Core.Managers
 			return UpdateNote(note, note.NoteChanges);
 		}
 
-		private ENConverter.ImageAction_e enConverter_ResourceRecognized(ENConverter converter, ref String res, ref String md5, ref String type, Note note)
+		public ENConverter.ImageAction_e enConverter_ResourceRecognized(ENConverter converter, ref String res, ref String md5, ref String type, Note note)
 		{
 			try
 			{
