@@ -8,6 +8,24 @@ using Evernote.UI.Entities;
 
 namespace Evernote.UI.UIControllers
 {
+	using System.Diagnostics;
+	using System.Drawing.Imaging;
+	using System.Drawing.Printing;
+	using System.IO;
+	using System.Linq;
+	using System.Net;
+	using System.Text;
+	using System.Text.RegularExpressions;
+	using System.Windows.Input;
+	using Evernote.Common.Logging;
+	using Evernote.Core.Managers;
+	using Evernote.Core.NativeObjects;
+	using Evernote.Core.TaskProcessorCore;
+	using Evernote.UI.Dialogs;
+	using Evernote.UI.Tasks.UI;
+	using Evernote.UI.Utils;
+	using TextElement = System.Windows.Documents.TextElement;
+
 	/// <summary>
 	/// The commands of the main menu, the shortcuts, the toolbar, the context menus and the tray:
 	/// each hands on to the controller that does its work (the note list's, the note view's and
@@ -277,40 +295,211 @@ namespace Evernote.UI.UIControllers
 
 		public void PrintSelectedNotes()
 		{
-			throw new NotImplementedException("ROUND2B");
+			PrintNotes(false);
 		}
 
 		public void ShowPrintPreviewDialog()
 		{
-			throw new NotImplementedException("ROUND2B");
+			PrintNotes(true);
+		}
+
+		/// <summary>
+		/// The notes a command of the main window acts on: the note of a separate note window when
+		/// one has the focus, else the notes selected in the note list.
+		/// </summary>
+		private static int[] GetSelectedNoteUids()
+		{
+			NoteViewController noteViewController = NoteViewController.GetFocusedNoteController();
+			if (noteViewController != null && !noteViewController.IntegratedEditor)
+			{
+				return noteViewController.CurrentNote != null ? new[] { noteViewController.CurrentNote.Uid } : new int[0];
+			}
+			NoteContainerController noteContainerController = ExistingControllers.Instance.GetController<NoteContainerController>();
+			List<Note> notes = noteContainerController != null ? noteContainerController.GetSelectedNotes() : null;
+			return notes != null ? notes.Select(n => n.Uid).ToArray() : new int[0];
+		}
+
+		/// <summary>
+		/// Lays the notes out for printing in the hidden printer editor and, once the page has loaded,
+		/// prints it on the printer the user picks, or shows its preview.
+		/// </summary>
+		private void PrintNotes(bool preview)
+		{
+			try
+			{
+				int[] notes = GetSelectedNoteUids();
+				if (notes.Length == 0 || _printerController == null || _printerController.ChromeWrapper == null)
+					return;
+
+				// The notes are printed from the database, so the shown note's edits are saved first.
+				NoteViewController noteViewController = NoteViewController.GetFocusedOrIntegratedController;
+				if (noteViewController != null)
+					noteViewController.CommitChanges(true);
+
+				System.Windows.Forms.IWin32Window owner = BaseController.GetIWin32Window(GetFocusedWindow());
+				var document = new PrintDocument();
+				if (ApplicationContext.PrinterSettings != null)
+					document.PrinterSettings = ApplicationContext.PrinterSettings;
+				if (ApplicationContext.PageSettings != null)
+					document.DefaultPageSettings = ApplicationContext.PageSettings;
+				if (!preview)
+				{
+					using (var printDialog = new System.Windows.Forms.PrintDialog { Document = document, UseEXDialog = true })
+					{
+						if (printDialog.ShowDialog(owner) != System.Windows.Forms.DialogResult.OK)
+							return;
+					}
+					ApplicationContext.PrinterSettings = document.PrinterSettings;
+				}
+
+				// The page is laid out as wide as the space between the margins, in screen pixels (the
+				// page settings count in hundredths of an inch).
+				PageSettings page = document.DefaultPageSettings;
+				int width = (page.Bounds.Width - page.Margins.Left - page.Margins.Right) * 96 / 100;
+				string html;
+				using (var callback = new UrlGeneratingCallback { GetPdfCurrentPageNumber = GetPdfCurrentPageNumber })
+				{
+					ApplicationController.Instance.Facade.CurrentENBase.PrepareNotesForPrinting(notes, width, out html, callback);
+				}
+
+				ChromeController printer = _printerController;
+				ChromeWrapper wrapper = printer.ChromeWrapper;
+				Action loaded = null;
+				loaded = delegate
+				{
+					wrapper.HtmlLoaded -= loaded;
+					printer.BeginInvoke(new Action(() => PrintLoadedPage(wrapper, document, width, preview, owner)));
+				};
+				wrapper.HtmlLoaded += loaded;
+				printer.ChromiumHwndHost.SetSize(width, 0);
+				wrapper.SizeTo(width, (int)printer.ChromiumHwndHost.ActualHeight);
+				wrapper.LoadHTML(html);
+			}
+			catch (Exception ex)
+			{
+				Logger.Instance.Error(ex);
+			}
+		}
+
+		/// <summary>
+		/// Records the loaded page into a metafile and prints (or previews) it page by page: each
+		/// printed page shows the next slice of it, scaled to the space between the margins.
+		/// </summary>
+		private static void PrintLoadedPage(ChromeWrapper wrapper, PrintDocument document, int width, bool preview, System.Windows.Forms.IWin32Window owner)
+		{
+			try
+			{
+				int height = Math.Max(1, wrapper.GetPageRect().Height);
+				wrapper.SizeTo(width, height);
+				Metafile metafile;
+				using (System.Drawing.Graphics screen = System.Drawing.Graphics.FromHwnd(IntPtr.Zero))
+				{
+					IntPtr hdc = screen.GetHdc();
+					try
+					{
+						metafile = new Metafile(hdc, new System.Drawing.Rectangle(0, 0, width, height), MetafileFrameUnit.Pixel, EmfType.EmfPlusDual);
+					}
+					finally
+					{
+						screen.ReleaseHdc(hdc);
+					}
+				}
+				using (metafile)
+				using (document)
+				{
+					wrapper.GetEmf(metafile, width, height);
+					int top = 0;
+					document.BeginPrint += (sender, e) => top = 0;
+					document.PrintPage += (sender, e) =>
+					{
+						int slice = (int)(e.MarginBounds.Height * (double)width / e.MarginBounds.Width);
+						e.Graphics.DrawImage(metafile, e.MarginBounds, new System.Drawing.Rectangle(0, top, width, slice), System.Drawing.GraphicsUnit.Pixel);
+						top += slice;
+						e.HasMorePages = top < height;
+					};
+					if (preview)
+					{
+						using (var previewDialog = new System.Windows.Forms.PrintPreviewDialog { Document = document })
+						{
+							previewDialog.ShowDialog(owner);
+						}
+					}
+					else
+					{
+						document.Print();
+					}
+				}
+			}
+			catch (Exception ex)
+			{
+				Logger.Instance.Error(ex);
+			}
+		}
+
+		/// <summary>
+		/// The page of a PDF attachment that the focused editor shows, so that the print shows it too.
+		/// </summary>
+		private int GetPdfCurrentPageNumber(uint resourceUid)
+		{
+			ChromeController chromeController = GetChromeController();
+			if (chromeController != null && chromeController.ChromeWrapper != null)
+			{
+				foreach (ChromeImage image in chromeController.ChromeWrapper.GetImageCollection())
+				{
+					int index, page;
+					if (Resource.GetResourceIdFromUrl(image.Src, out index, out page) == resourceUid)
+						return Math.Max(page, 0);
+				}
+			}
+			return 0;
 		}
 
 		public void ShowPageSetupDialog()
 		{
-			throw new NotImplementedException("ROUND2B");
+			try
+			{
+				using (var dialog = new System.Windows.Forms.PageSetupDialog())
+				{
+					dialog.PrinterSettings = ApplicationContext.PrinterSettings ?? new PrinterSettings();
+					dialog.PageSettings = ApplicationContext.PageSettings ?? new PageSettings(dialog.PrinterSettings);
+					if (dialog.ShowDialog(BaseController.GetIWin32Window(GetFocusedWindow())) == System.Windows.Forms.DialogResult.OK)
+					{
+						ApplicationContext.PrinterSettings = dialog.PrinterSettings;
+						ApplicationContext.PageSettings = dialog.PageSettings;
+					}
+				}
+			}
+			catch (Exception ex)
+			{
+				Logger.Instance.Error(ex);
+			}
 		}
+
+		private ChromeController _printerController;
 
 		/// <summary>
 		/// The hidden editor that prints notes.
 		/// </summary>
 		public void SetPrinterController(ChromeController printerController)
 		{
-			throw new NotImplementedException("ROUND2B");
+			_printerController = printerController;
 		}
 
 		public void EmailNote(Window owner, Note note)
 		{
-			throw new NotImplementedException("ROUND2B");
+			EmailNoteDialogController.CreateDialog(owner, new[] { note.Uid }).Show();
 		}
 
 		public void EmailSelectedNote(Window owner)
 		{
-			throw new NotImplementedException("ROUND2B");
+			int[] notes = GetSelectedNoteUids();
+			if (notes.Length > 0)
+				EmailNoteDialogController.CreateDialog(owner, notes).Show();
 		}
 
 		public void EmailNotes()
 		{
-			throw new NotImplementedException("ROUND2B");
+			EmailSelectedNote(BaseController.GetMainWindow());
 		}
 
 		/// <summary>
@@ -318,7 +507,10 @@ namespace Evernote.UI.UIControllers
 		/// </summary>
 		public void EmailObtainPassword()
 		{
-			throw new NotImplementedException("ROUND2B");
+			bool result = ObtainPasswordOnUIThread(ApplicationController.Instance.CurrentContext, ObtainPasswordType.Email);
+			Action<bool> handler = ResultEmailObtainPassword;
+			if (handler != null)
+				handler(result);
 		}
 
 		/// <summary>
@@ -326,54 +518,181 @@ namespace Evernote.UI.UIControllers
 		/// </summary>
 		public void AttachFiles()
 		{
-			throw new NotImplementedException("ROUND2B");
+			try
+			{
+				ChromeController chromeController = GetEditableChromeController();
+				if (chromeController == null)
+					return;
+				Note note = NoteViewController.GetFocusedNoteController().CurrentNote;
+				var dialog = new Microsoft.Win32.OpenFileDialog { Multiselect = true };
+				if (dialog.ShowDialog(chromeController.GetParentWindow()) != true)
+					return;
+
+				Facade facade = ApplicationController.Instance.Facade;
+				// As for files dropped on the program, a type the account may not store stops them all.
+				if (!facade.AccountDetailsManager.AllowStoreResources(dialog.FileNames))
+				{
+					TaskProcessorController.Instance.PushTask(new NotifyWrongAttachmentsTask { IsAsync = true, Owner = GetFocusedWindow(), NoteId = note.Uid });
+					return;
+				}
+
+				// The files are added to a copy of the note, so that a file that fails leaves the shown
+				// note's resources as they were.
+				var copy = new Note(note.Uid);
+				Note.Copy(note, copy, true, false);
+				var html = new StringBuilder();
+				Transaction tran = facade.TransactionManager.CreateTransaction();
+				try
+				{
+					foreach (string file in dialog.FileNames)
+					{
+						if (!NoteDragDropController.PopulateNoteResourceFromUrl(facade, tran, copy, file, html, false))
+						{
+							tran.Cancel();
+							return;
+						}
+					}
+					tran.Commit();
+				}
+				finally
+				{
+					tran.Dispose();
+				}
+				note.Resources.AddRange(copy.Resources.Except(note.Resources).ToList());
+				chromeController.ExecuteCommand(EditorCommands.InsertHTML, html.ToString());
+				chromeController.HasChanges = true;
+			}
+			catch (Exception ex)
+			{
+				Logger.Instance.Error(ex);
+			}
 		}
 
 		public void SaveAttachments()
 		{
-			throw new NotImplementedException("ROUND2B");
+			try
+			{
+				NoteViewController noteViewController = NoteViewController.GetFocusedOrIntegratedController;
+				Note note = noteViewController != null ? noteViewController.CurrentNote : null;
+				if (note == null || !note.CanSaveAttachments())
+					return;
+				using (var dialog = new System.Windows.Forms.FolderBrowserDialog())
+				{
+					if (dialog.ShowDialog(BaseController.GetIWin32Window(GetFocusedWindow())) != System.Windows.Forms.DialogResult.OK)
+						return;
+					Facade facade = ApplicationController.Instance.Facade;
+					foreach (Resource resource in note.Resources)
+					{
+						if (resource.IsDeleted)
+							continue;
+						byte[] content = resource.Content ?? facade.ResourceManager.GetResourceData(resource.Uid);
+						if (content == null)
+							continue;
+						// A name already taken in the folder gets a number, so that no file is overwritten.
+						string name = resource.TryGetFileName();
+						string path = Path.Combine(dialog.SelectedPath, name);
+						for (int i = 1; File.Exists(path); i++)
+							path = Path.Combine(dialog.SelectedPath, string.Format("{0} ({1}){2}", Path.GetFileNameWithoutExtension(name), i, Path.GetExtension(name)));
+						File.WriteAllBytes(path, content);
+					}
+				}
+			}
+			catch (Exception ex)
+			{
+				Logger.Instance.Error(ex);
+			}
 		}
 
+		/// <summary>
+		/// The note's head and every tag; what is left of the HTML without them is its text.
+		/// </summary>
+		private static readonly Regex HtmlHeadOrTag = new Regex(@"<head[^>]*>.*?</head>|<[^>]*>", RegexOptions.IgnoreCase | RegexOptions.Singleline | RegexOptions.Compiled);
+
+		/// <summary>
+		/// True when the shown note is a text note with some text in it, not only pictures,
+		/// attachments or empty lines.
+		/// </summary>
 		public bool NoteContainsText()
 		{
-			throw new NotImplementedException("ROUND2B");
+			NoteViewController noteViewController = NoteViewController.GetFocusedOrIntegratedController;
+			if (noteViewController == null || noteViewController.CurrentNote == null || noteViewController.CurrentNote.IsInk)
+				return false;
+			ChromeWrapper wrapper = noteViewController.ChromeController.ChromeWrapper;
+			string html = wrapper != null ? wrapper.GetHtml() : noteViewController.CurrentNote.HtmlContent;
+			return !string.IsNullOrEmpty(html) && WebUtility.HtmlDecode(HtmlHeadOrTag.Replace(html, " ")).Trim().Length > 0;
 		}
 		#endregion
 
 		#region Search and find
 		public void ResetSearch()
 		{
-			throw new NotImplementedException("ROUND2B");
+			QueryDefinitionController.Instance.Reset();
 		}
 
 		public void SelectSearchBox()
 		{
-			throw new NotImplementedException("ROUND2B");
+			SearchPanelController searchPanelController = ExistingControllers.Instance.GetController<SearchPanelController>();
+			if (searchPanelController != null)
+			{
+				searchPanelController.Control.txtSearchQuery.Focus();
+				searchPanelController.Control.txtSearchQuery.SelectAll();
+			}
 		}
 
 		public void FindWithinNote()
 		{
-			throw new NotImplementedException("ROUND2B");
+			NoteViewController noteViewController = NoteViewController.GetFocusedNoteController();
+			if (noteViewController != null && noteViewController.CurrentNote != null && !noteViewController.CurrentNote.IsInk)
+				noteViewController.FindWithinNote();
+		}
+
+		/// <summary>
+		/// With the find-within-note box open, the next or previous hit of its words in the note;
+		/// otherwise the next or previous hit of the search box's words (the search panel focuses its
+		/// box when that is empty).
+		/// </summary>
+		private static void FindBySearch(bool forward)
+		{
+			NoteViewController noteViewController = NoteViewController.GetFocusedNoteController();
+			if (noteViewController != null && noteViewController.showFindWithinNote && noteViewController.CurrentNote != null)
+			{
+				// The box is read with the search grammar, as the note view reads it while it is typed in.
+				string text = noteViewController.GetFindWithinNotesText();
+				string[] terms = string.IsNullOrEmpty(text) ? null : QueryStringParser.GetNormalizedTokensStrings(QueryStringParser.ParseQuery(text));
+				noteViewController.CurrentNoteEditor.HighlightSearch(terms ?? QueryDefinition.Instance.SearchTermsWithoutNegation, false, forward);
+				return;
+			}
+			SearchPanelController searchPanelController = ExistingControllers.Instance.GetController<SearchPanelController>();
+			if (searchPanelController == null)
+				return;
+			if (forward)
+				searchPanelController.FindNext();
+			else
+				searchPanelController.FindPrevious();
 		}
 
 		public void FindNextBySearch()
 		{
-			throw new NotImplementedException("ROUND2B");
+			FindBySearch(true);
 		}
 
 		public void FindPrevBySearch()
 		{
-			throw new NotImplementedException("ROUND2B");
+			FindBySearch(false);
 		}
 
 		public void FindNextPrev(bool forward)
 		{
-			throw new NotImplementedException("ROUND2B");
+			NoteViewController noteViewController = NoteViewController.GetFocusedOrIntegratedController;
+			if (noteViewController != null && noteViewController.CurrentNote != null)
+				noteViewController.CurrentNoteEditor.HighlightSearch(false, forward);
 		}
 
 		public void JumpToSelection()
 		{
-			throw new NotImplementedException("ROUND2B");
+			ChromeController chromeController = GetChromeController();
+			if (chromeController != null && chromeController.ChromeWrapper != null)
+				chromeController.ExecuteCommand(EditorCommands.RevealSelection, null);
 		}
 
 		/// <summary>
@@ -381,295 +700,585 @@ namespace Evernote.UI.UIControllers
 		/// </summary>
 		public string SetFindWithinText()
 		{
-			throw new NotImplementedException("ROUND2B");
+			// The box keeps its words; an empty one starts with the search's words.
+			NoteViewController noteViewController = NoteViewController.GetFocusedNoteController();
+			string text = noteViewController != null ? noteViewController.GetFindWithinNotesText() : null;
+			return !string.IsNullOrEmpty(text) ? text : string.Join(" ", QueryDefinition.Instance.SearchTermsWithoutNegation);
 		}
 		#endregion
 
 		#region Editor commands
+		/// <summary>
+		/// The focused note view's text editor when it shows a text note that can be edited; else null.
+		/// </summary>
+		private ChromeController GetEditableChromeController()
+		{
+			NoteViewController noteViewController = NoteViewController.GetFocusedNoteController();
+			if (noteViewController == null || noteViewController.CurrentNote == null || noteViewController.CurrentNote.IsInk)
+				return null;
+			ChromeController chromeController = noteViewController.ChromeController;
+			return chromeController.IsContentEditable ? chromeController : null;
+		}
+
+		/// <summary>
+		/// Runs the command in the focused note view's text editor, when its note can be edited.
+		/// </summary>
+		private void ExecuteEditorCommand(EditorCommands command, string value)
+		{
+			ChromeController chromeController = GetEditableChromeController();
+			if (chromeController != null)
+				chromeController.ExecuteCommand(command, value);
+		}
+
 		public void MakeBold()
 		{
-			throw new NotImplementedException("ROUND2B");
+			ExecuteEditorCommand(EditorCommands.Bold, null);
 		}
 
 		public void MakeItalic()
 		{
-			throw new NotImplementedException("ROUND2B");
+			ExecuteEditorCommand(EditorCommands.Italic, null);
 		}
 
 		public void MakeUnderlined()
 		{
-			throw new NotImplementedException("ROUND2B");
+			ExecuteEditorCommand(EditorCommands.Underline, null);
 		}
 
 		public void MakeStrikeThrough()
 		{
-			throw new NotImplementedException("ROUND2B");
+			ExecuteEditorCommand(EditorCommands.Strikethrough, null);
 		}
 
 		public void AlignLeft()
 		{
-			throw new NotImplementedException("ROUND2B");
+			ExecuteEditorCommand(EditorCommands.JustifyLeft, null);
 		}
 
 		public void AlignRight()
 		{
-			throw new NotImplementedException("ROUND2B");
+			ExecuteEditorCommand(EditorCommands.JustifyRight, null);
 		}
 
 		public void Center()
 		{
-			throw new NotImplementedException("ROUND2B");
+			ExecuteEditorCommand(EditorCommands.JustifyCenter, null);
 		}
 
 		public void Justify()
 		{
-			throw new NotImplementedException("ROUND2B");
+			ExecuteEditorCommand(EditorCommands.JustifyFull, null);
 		}
 
 		public void BulletedList()
 		{
-			throw new NotImplementedException("ROUND2B");
+			ExecuteEditorCommand(EditorCommands.InsertUnorderedList, null);
 		}
 
 		public void OrderedList()
 		{
-			throw new NotImplementedException("ROUND2B");
+			ExecuteEditorCommand(EditorCommands.InsertOrderedList, null);
 		}
 
 		public void IncreaseIndent()
 		{
-			throw new NotImplementedException("ROUND2B");
+			ExecuteEditorCommand(EditorCommands.Indent, null);
 		}
 
 		public void DecreaseIndent()
 		{
-			throw new NotImplementedException("ROUND2B");
+			ExecuteEditorCommand(EditorCommands.Outdent, null);
 		}
 
 		public void IncreaseFontSize()
 		{
-			throw new NotImplementedException("ROUND2B");
+			ChangeFontSizeAction action = EnableChangeFontSize(true);
+			if (action != ChangeFontSizeAction.Disabled)
+				NoteViewController.GetFocusedNoteController().StylableChromeController.IncreaseFontSize(action);
 		}
 
 		public void DecreaseFontSize()
 		{
-			throw new NotImplementedException("ROUND2B");
+			ChangeFontSizeAction action = EnableChangeFontSize(false);
+			if (action != ChangeFontSizeAction.Disabled)
+				NoteViewController.GetFocusedNoteController().StylableChromeController.DecreaseFontSize(action);
 		}
 
+		/// <summary>
+		/// Disabled without an editable text note. When the toolbar's size box shows a size, the
+		/// toolbar steps along its size list (not past either end); when it is empty (the selection
+		/// has several sizes), the editor changes each size itself.
+		/// </summary>
 		public ChangeFontSizeAction EnableChangeFontSize(bool larger)
 		{
-			throw new NotImplementedException("ROUND2B");
+			if (GetEditableChromeController() == null)
+				return ChangeFontSizeAction.Disabled;
+			StylableChromeController stylableChromeController = NoteViewController.GetFocusedNoteController().StylableChromeController;
+			ChromeFontSizeCommandBox sizes = stylableChromeController != null ? stylableChromeController.Control.txtFontSize : null;
+			if (sizes == null || string.IsNullOrEmpty(sizes.Text))
+				return ChangeFontSizeAction.EnabledByEditor;
+			// Entry 0 is the default size's; the sizes follow it, smallest first.
+			int index = sizes.SelectedIndex;
+			if (index > 0 && (larger ? index == sizes.Items.Count - 1 : index == 1))
+				return ChangeFontSizeAction.Disabled;
+			return ChangeFontSizeAction.EnabledByUI;
 		}
 
 		public void SetFontFamily(string fontFamily)
 		{
-			throw new NotImplementedException("ROUND2B");
+			ChromeController chromeController = GetEditableChromeController();
+			if (chromeController == null)
+				return;
+			// The default font's entry is its description; the editor is given its family, as the
+			// toolbar's font box does.
+			DefaultFont defaultFont = ApplicationContext.GetDefaultFontFamily();
+			chromeController.ExecuteCommand(EditorCommands.FontName, defaultFont.IsDefaultFont(fontFamily) ? defaultFont.GetStyle(fontFamily) : fontFamily);
 		}
 
 		public void ShowFontDialog()
 		{
-			throw new NotImplementedException("ROUND2B");
+			ChromeContextMenuController chromeContextMenuController = GetChromeContextMenuController();
+			if (chromeContextMenuController != null && FontDialogEnabled(GetEditableChromeController()))
+				chromeContextMenuController.ShowFontDialog();
 		}
 
 		public bool FontDialogEnabled(ChromeController chromeController)
 		{
-			throw new NotImplementedException("ROUND2B");
+			return chromeController != null && !chromeController.Disposed && chromeController.IsContentLoaded && chromeController.IsContentEditable;
 		}
 
 		public void ResetTextStyle()
 		{
-			throw new NotImplementedException("ROUND2B");
+			ExecuteEditorCommand(EditorCommands.ResetStyle, null);
 		}
 
 		public void InsertHorizontalRule()
 		{
-			throw new NotImplementedException("ROUND2B");
+			ExecuteEditorCommand(EditorCommands.InsertHorizontalRule, null);
 		}
 
 		public void InsertTable()
 		{
-			throw new NotImplementedException("ROUND2B");
+			ChromeController chromeController = GetEditableChromeController();
+			if (chromeController == null)
+				return;
+			var dialog = new InsertTableDialog { Owner = chromeController.GetParentWindow() };
+			if (chromeController.CurrentNote != null)
+				dialog.Controller.NoteId = chromeController.CurrentNote.Uid;
+			if (dialog.ShowCustomDialog() != true)
+				return;
+
+			InsertTableController table = dialog.Controller;
+			var html = new StringBuilder();
+			html.AppendFormat(@"<table border=""1"" cellspacing=""0"" cellpadding=""2"" width=""{0}{1}"">", table.TableWidth, table.IsWidthInPixels ? string.Empty : "%");
+			for (int row = 0; row < table.RowsCount; row++)
+			{
+				html.Append("<tr>");
+				for (int column = 0; column < table.ColumnsCount; column++)
+					html.Append("<td><br/></td>");
+				html.Append("</tr>");
+			}
+			html.Append("</table>");
+			chromeController.ExecuteCommand(EditorCommands.InsertHTML, html.ToString());
 		}
 
 		public void InsertTodo()
 		{
-			throw new NotImplementedException("ROUND2B");
+			ChromeController chromeController = GetEditableChromeController();
+			if (chromeController == null)
+				return;
+			// A new unchecked box takes the number after the highest of the note's boxes.
+			int next = 0;
+			foreach (ChromeImage image in chromeController.ChromeWrapper.GetImageCollection())
+			{
+				int isChecked, index;
+				if (Resource.IsTodoItem(image.Src, out isChecked, out index))
+					next = Math.Max(next, index + 1);
+			}
+			chromeController.ExecuteCommand(EditorCommands.InsertHTML, string.Format(@"<img src=""en-resource://database/check0:{0}""/>", next));
 		}
 
 		public void ShowTodoDialog()
 		{
-			throw new NotImplementedException("ROUND2B");
+			InsertTodo();
 		}
 
 		public void SetToDoCheckState(bool isChecked)
 		{
-			throw new NotImplementedException("ROUND2B");
+			ChromeController chromeController = GetEditableChromeController();
+			ChromeContextMenuController chromeContextMenuController = GetChromeContextMenuController();
+			if (chromeController != null && chromeContextMenuController != null)
+			{
+				chromeContextMenuController.SetToDoCheckState(isChecked);
+				chromeController.HasChanges = true;
+			}
 		}
 
 		public bool HasToDoItems(List<ChromeImage> images)
 		{
-			throw new NotImplementedException("ROUND2B");
+			return images != null && images.Exists(image => Resource.IsTodoItem(image.Src));
 		}
 
 		public void InsertCurrentDateTime()
 		{
-			throw new NotImplementedException("ROUND2B");
+			ExecuteEditorCommand(EditorCommands.InsertText, DateTime.Now.ToString("g"));
 		}
 
+		/// <summary>
+		/// True when the caret is in a list.
+		/// </summary>
+		private static bool IsSelectionInList(ChromeController chromeController)
+		{
+			string tag = chromeController.GetSelectedNodeTag();
+			return tag != null && new[] { "LI", "UL", "OL" }.Contains(tag.ToUpperInvariant());
+		}
+
+		/// <summary>
+		/// Tab indents a list's item and inserts a tab elsewhere.
+		/// </summary>
 		public void InsertTab()
 		{
-			throw new NotImplementedException("ROUND2B");
+			ChromeController chromeController = GetEditableChromeController();
+			if (chromeController != null)
+				chromeController.ExecuteCommand(IsSelectionInList(chromeController) ? EditorCommands.Indent : EditorCommands.InsertTab, null);
 		}
 
+		/// <summary>
+		/// Shift+Tab outdents a list's item, and elsewhere moves the focus back to the note's title.
+		/// </summary>
 		public void RemoveTabIndentOrFocus()
 		{
-			throw new NotImplementedException("ROUND2B");
+			ChromeController chromeController = GetEditableChromeController();
+			if (chromeController != null && IsSelectionInList(chromeController))
+				chromeController.ExecuteCommand(EditorCommands.Outdent, null);
+			else
+				OnFocusNoteTextBox();
 		}
 
 		public void BackwardDelete()
 		{
-			throw new NotImplementedException("ROUND2B");
+			ExecuteEditorCommand(EditorCommands.DeleteBackward, null);
 		}
 
 		public void DeleteWordLeft()
 		{
-			throw new NotImplementedException("ROUND2B");
+			ExecuteEditorCommand(EditorCommands.DeleteWordBackward, null);
 		}
 
 		public void DeleteWordRight()
 		{
-			throw new NotImplementedException("ROUND2B");
+			ExecuteEditorCommand(EditorCommands.DeleteWordForward, null);
 		}
 
 		public void DeleteSelectedText()
 		{
-			throw new NotImplementedException("ROUND2B");
+			ExecuteEditCommand(InkCommands.Delete);
 		}
 
 		public void ShowEditHyperlinkDialog()
 		{
-			throw new NotImplementedException("ROUND2B");
+			ChromeController chromeController = GetEditableChromeController();
+			ChromeContextMenuController chromeContextMenuController = GetChromeContextMenuController();
+			if (chromeController == null || chromeContextMenuController == null)
+				return;
+			// As in the menus: selected text gets a new link, else the link at the caret is edited.
+			HtmlLinkHelper? linkHelper = HtmlActionHelper.GetHtmlLinkHelper(chromeController.ChromeWrapper);
+			if (linkHelper != null && (linkHelper.Value.CanAdd || linkHelper.Value.CanEdit))
+				chromeContextMenuController.ShowInsertHyperlinkDialog(linkHelper.Value.CanAdd, linkHelper.Value.Href);
 		}
 
 		public void RemoveHyperlink()
 		{
-			throw new NotImplementedException("ROUND2B");
+			ExecuteEditorCommand(EditorCommands.Unlink, null);
 		}
 
+		/// <summary>
+		/// The address of an encrypted block's picture in the editor's HTML.
+		/// </summary>
+		private static readonly Regex EncryptedBlockSrc = new Regex(@"en-resource://database/pprotect(:\d+)?", RegexOptions.Compiled);
+
+		/// <summary>
+		/// Ctrl+Enter: opens the link at the caret, or shows the encrypted block that is selected.
+		/// </summary>
 		public void OpenLinkOrEncryption()
 		{
-			throw new NotImplementedException("ROUND2B");
+			ChromeController chromeController = GetChromeController();
+			if (chromeController == null || chromeController.ChromeWrapper == null)
+				return;
+			string href = chromeController.GetLinkContent();
+			Uri uri;
+			if (!string.IsNullOrEmpty(href))
+			{
+				if (Uri.TryCreate(href, UriKind.Absolute, out uri) && HtmlUtils.SupportSheme(uri.Scheme))
+					Process.Start(uri.AbsoluteUri);
+				return;
+			}
+			Match block = EncryptedBlockSrc.Match(chromeController.ChromeWrapper.GetSelectedHTML() ?? string.Empty);
+			if (block.Success && chromeController.CurrentNote != null)
+			{
+				chromeController.ChromeEncryptionController.SetCurrentEncryptionSrc(chromeController.CurrentNote, block.Value);
+				chromeController.ChromeEncryptionController.Decrypt(false);
+			}
 		}
 
 		public void EncryptSelection()
 		{
-			throw new NotImplementedException("ROUND2B");
+			if (EncryptionEnabled())
+				GetChromeController().ChromeEncryptionController.Encrypt();
 		}
 
 		public bool EncryptionEnabled()
 		{
-			throw new NotImplementedException("ROUND2B");
+			NoteViewController noteViewController = NoteViewController.GetFocusedNoteController();
+			return noteViewController != null && EncryptionChromeContextMenuEnabled(noteViewController.ChromeController, noteViewController.CurrentNote);
 		}
 
+		/// <summary>
+		/// True when the editor's text note can be edited and some of it, not yet encrypted, is selected.
+		/// </summary>
 		public bool EncryptionChromeContextMenuEnabled(ChromeController chromeController, Note note)
 		{
-			throw new NotImplementedException("ROUND2B");
+			return chromeController != null && note != null && !note.IsDeletedNote && !note.IsInk && chromeController.IsContentEditable
+				&& !string.IsNullOrEmpty(chromeController.ChromeWrapper.GetSelectedHTML()) && !chromeController.ChromeWrapper.IsSelectedTextAlreadyEncrypted();
 		}
 
 		public bool ListEnabled()
 		{
-			throw new NotImplementedException("ROUND2B");
+			ChromeController chromeController = GetEditableChromeController();
+			return chromeController != null && !chromeController.ChromeWrapper.SelectionInsideTable();
+		}
+
+		/// <summary>
+		/// Runs an edit command in the focused note view's editor, text or ink: both editors know these
+		/// commands (Undo, Redo, Cut, Copy, Paste, Delete, SelectAll) by the same names.
+		/// </summary>
+		private static void ExecuteEditCommand(InkCommands command)
+		{
+			NoteViewController noteViewController = NoteViewController.GetFocusedNoteController();
+			if (noteViewController != null && noteViewController.CurrentNote != null)
+				noteViewController.CurrentNoteEditor.ExecuteCommand(command.ToString(), null);
 		}
 
 		public void Undo()
 		{
-			throw new NotImplementedException("ROUND2B");
+			ExecuteEditCommand(InkCommands.Undo);
 		}
 
 		public void Redo()
 		{
-			throw new NotImplementedException("ROUND2B");
+			ExecuteEditCommand(InkCommands.Redo);
 		}
 
 		public void Cut()
 		{
-			throw new NotImplementedException("ROUND2B");
+			ExecuteEditCommand(InkCommands.Cut);
 		}
 
 		public void Copy()
 		{
-			throw new NotImplementedException("ROUND2B");
+			ExecuteEditCommand(InkCommands.Copy);
 		}
 
+		/// <summary>
+		/// True when the editor has the keys, or had them before a menu took them.
+		/// </summary>
+		private static bool EditorHasFocus(INoteContentEditor editor)
+		{
+			return editor.IsFocused || editor.IsPreviousFocusedChrome || Keyboard.FocusedElement is ChromiumHwndHost || Keyboard.FocusedElement is InkHwndHost;
+		}
+
+		/// <summary>
+		/// Pastes into a text note whose editor has (or last had) the focus, or into an ink note, as the
+		/// Edit menu allows.
+		/// </summary>
 		public void Paste()
 		{
-			throw new NotImplementedException("ROUND2B");
+			NoteViewController noteViewController = NoteViewController.GetFocusedNoteController();
+			if (noteViewController == null || noteViewController.CurrentNote == null || noteViewController.CurrentNote.IsDeletedNote)
+				return;
+			INoteContentEditor editor = noteViewController.CurrentNoteEditor;
+			bool indentDisabled = editor.IsNoteEditor && ((ChromeController)editor).IndentDisabled();
+			if ((editor.IsInkEditor || EditorHasFocus(editor)) && CanPaste(editor, indentDisabled))
+				editor.ExecuteCommand(InkCommands.Paste.ToString(), null);
 		}
 
 		public void PasteAsPlainText()
 		{
-			throw new NotImplementedException("ROUND2B");
+			ChromeController chromeController = GetEditableChromeController();
+			if (chromeController == null || !Clipboard.ContainsText())
+				return;
+			// The text goes in as HTML that keeps its line breaks and runs of spaces.
+			string html = HtmlPackageData.NormalizeSimpleText(Clipboard.GetText());
+			if (html != null)
+				chromeController.ExecuteCommand(EditorCommands.InsertHTML, html);
 		}
 
+		/// <summary>
+		/// True when the editor takes what the clipboard holds; where nothing can be indented, no
+		/// attachments or to-dos go in (the editor's menu hides them there), so only text is pasted.
+		/// </summary>
 		public bool CanPaste(INoteContentEditor editor, bool indentDisabled)
 		{
-			throw new NotImplementedException("ROUND2B");
+			IDataObject dataObject = Clipboard.GetDataObject();
+			if (editor == null || !editor.SupportPaste(dataObject))
+				return false;
+			return !indentDisabled || NoteDragDropController.SupportPasteDrop(dataObject, NoteDragDropController.DataFormatType.KeyAllTextDataFormats);
 		}
 
 		public bool CanPasteAsPlainText()
 		{
-			throw new NotImplementedException("ROUND2B");
+			return Clipboard.ContainsText();
 		}
 
+		/// <summary>
+		/// Selects the note's content when its editor has (or last had) the focus, else all the notes
+		/// of the main window's note list.
+		/// </summary>
 		public void SelectAll()
 		{
-			throw new NotImplementedException("ROUND2B");
+			NoteViewController noteViewController = NoteViewController.GetFocusedNoteController();
+			if (noteViewController != null && noteViewController.CurrentNote != null && EditorHasFocus(noteViewController.CurrentNoteEditor))
+			{
+				ExecuteEditCommand(InkCommands.SelectAll);
+			}
+			else if (noteViewController == null || noteViewController.IntegratedEditor)
+			{
+				NoteContainerController noteContainerController = ExistingControllers.Instance.GetController<NoteContainerController>();
+				if (noteContainerController != null)
+					noteContainerController.SelectAll();
+			}
 		}
 
 		public bool CanSelectAll(bool mainFormMenu, NoteViewController noteViewController)
 		{
-			throw new NotImplementedException("ROUND2B");
+			INoteContentEditor editor = noteViewController.CurrentNoteEditor;
+			if (editor != null && EditorHasFocus(editor))
+				return editor.IsInkEditor || ((ChromeController)editor).ChromeWrapper.CanSelectAll();
+			return mainFormMenu && NoteController.Instance.CurrentNoteSource.Count > 0;
 		}
 
 		public void StartSpellCheck()
 		{
-			throw new NotImplementedException("ROUND2B");
+			NoteViewController noteViewController = NoteViewController.GetFocusedNoteController();
+			if (noteViewController == null || noteViewController.CurrentNote == null || noteViewController.CurrentNote.IsDeletedNote
+				|| noteViewController.CurrentNote.IsInk || !NoteContainsText())
+				return;
+			// The dialog shows itself at the first misspelled word, or the check reports that there is none.
+			CheckSpellingDialogController.CreateDialog(noteViewController.GetParentWindow()).StartSpellCheckTask();
 		}
 
 		/// <summary>
-		/// Checks the note's spelling from the caret on and returns what the spelling dialog is to show.
+		/// A word as the spelling check reads it, with its inner apostrophes ("don't").
+		/// </summary>
+		private static readonly Regex SpellingWord = new Regex(@"[\p{L}\p{Nd}]+('[\p{L}\p{Nd}]+)*", RegexOptions.Compiled);
+
+		/// <summary>
+		/// Checks the note's spelling from the caret on: 1 when it stopped at a misspelled word, which
+		/// the spelling dialog then shows, 0 when none is left.
 		/// </summary>
 		public int CheckDocumentSpelling(NoteViewController noteViewController)
 		{
-			throw new NotImplementedException("ROUND2B");
+			ChromeController chromeController = noteViewController.ChromeController;
+			CheckSpellingDialogController dialog = CheckSpellingDialogController.CurrentController;
+			if (chromeController.ChromeWrapper == null || dialog == null)
+				return 0;
+			// The editor hands the text after the caret to the check piece by piece; the first word that
+			// is neither correct nor ignored in this check stops it there, and the editor selects it.
+			string misspelled = null;
+			SpellCheckDelegate check = delegate(string text, ref int position, ref int length, bool manualExecution, ref bool stopExecution)
+			{
+				if (!manualExecution || misspelled != null)
+					return;
+				position = -1;
+				length = 0;
+				stopExecution = false;
+				foreach (Match word in SpellingWord.Matches(text ?? string.Empty))
+				{
+					if (!dialog.IgnoreList.Contains(word.Value) && !SpellCheckController.Instance.CrossLanguageSpellCheck(word.Value))
+					{
+						position = word.Index;
+						length = word.Length;
+						stopExecution = true;
+						misspelled = word.Value;
+						return;
+					}
+				}
+			};
+			chromeController.ChromeWrapper.SpellCheck += check;
+			try
+			{
+				chromeController.ExecuteCommand(EditorCommands.CustomCommandSpellCheck, null);
+			}
+			finally
+			{
+				chromeController.ChromeWrapper.SpellCheck -= check;
+			}
+			if (misspelled == null)
+				return 0;
+			dialog.SetMisspelledWord(misspelled);
+			return 1;
 		}
 
 		/// <summary>
-		/// The spelling options changed: the editors check again.
+		/// Checking as you type was turned off: the open text editors drop their misspelling marks.
 		/// </summary>
 		public void ResetSpelling()
 		{
-			throw new NotImplementedException("ROUND2B");
+			List<ChromeController> editors = ExistingControllers.Instance.GetControllers<ChromeController>();
+			if (editors == null)
+				return;
+			foreach (ChromeController editor in editors)
+			{
+				if (editor.ChromeWrapper != null && !editor.ChromeWrapper.Disposed)
+					editor.ExecuteCommand(EditorCommands.ResetSpelling, null);
+			}
 		}
 		#endregion
 
 		#region Focus, editors and windows
 		/// <summary>
-		/// Gives the focus back to where it was before a menu or dialog took it.
+		/// Takes the keyboard focus from the editor and the window before a dialog opens, so that
+		/// the dialog gets the keys.
 		/// </summary>
 		public void ResetFocus()
 		{
-			throw new NotImplementedException("ROUND2B");
+			// The editor's window holds the system's focus apart from the program's: both are taken back.
+			ChromeController chromeController = GetChromeController();
+			if (chromeController != null && chromeController.IsFocused)
+				chromeController.ChromeWrapper.SetFocus(false);
+			Keyboard.ClearFocus();
 		}
 
+		/// <summary>
+		/// Esc in the editor: the focus goes to the main window's note list, or in a note window to the
+		/// note view, as Esc in the note view's fields does.
+		/// </summary>
 		public void ResetEditorFocus()
 		{
-			throw new NotImplementedException("ROUND2B");
+			NoteViewController noteViewController = NoteViewController.GetFocusedNoteController();
+			if (noteViewController == null)
+				return;
+			if (noteViewController.GetParentWindow() is MainForm)
+			{
+				NoteContainerController containerController = ExistingControllers.Instance.GetController<NoteContainerController>();
+				if (containerController != null && containerController.Control.Visibility == Visibility.Visible)
+				{
+					containerController.Control.Focus();
+					return;
+				}
+			}
+			noteViewController.Control.Focusable = true;
+			noteViewController.Control.Focus();
 		}
 
+		/// <summary>
+		/// Moves the focus to the shown note's title.
+		/// </summary>
 		public void OnFocusNoteTextBox()
 		{
-			throw new NotImplementedException("ROUND2B");
+			NoteViewController noteViewController = NoteViewController.GetFocusedNoteController();
+			if (noteViewController != null && noteViewController.CurrentNote != null)
+				noteViewController.SetTitleFocus();
 		}
 
 		/// <summary>
@@ -677,12 +1286,20 @@ namespace Evernote.UI.UIControllers
 		/// </summary>
 		public ChromeController GetChromeController()
 		{
-			throw new NotImplementedException("ROUND2B");
+			NoteViewController noteViewController = NoteViewController.GetFocusedNoteController();
+			return noteViewController != null ? noteViewController.ChromeController : null;
 		}
 
+		/// <summary>
+		/// The context menu controller of the focused note view's text editor.
+		/// </summary>
 		public ChromeContextMenuController GetChromeContextMenuController()
 		{
-			throw new NotImplementedException("ROUND2B");
+			ChromeController chromeController = GetChromeController();
+			List<ChromeContextMenuController> menus = ExistingControllers.Instance.GetControllers<ChromeContextMenuController>();
+			if (chromeController == null || menus == null)
+				return null;
+			return menus.Find(menu => menu.Control == chromeController.Control);
 		}
 
 		/// <summary>
@@ -690,12 +1307,21 @@ namespace Evernote.UI.UIControllers
 		/// </summary>
 		public bool IntegratedControllerInUse()
 		{
-			throw new NotImplementedException("ROUND2B");
+			NoteViewController noteViewController = NoteViewController.GetFocusedNoteController();
+			return noteViewController == null || noteViewController.IntegratedEditor;
 		}
 
+		/// <summary>
+		/// The window of the focused note view, else the active one of the main window and its dialogs.
+		/// </summary>
 		public Window GetFocusedWindow()
 		{
-			throw new NotImplementedException("ROUND2B");
+			NoteViewController noteViewController = NoteViewController.GetFocusedNoteController();
+			Window window = noteViewController != null ? noteViewController.GetParentWindow() : null;
+			if (window != null)
+				return window;
+			Window mainWindow = BaseController.GetMainWindow();
+			return mainWindow != null ? BaseController.GetTopWindow(mainWindow) : null;
 		}
 
 		/// <summary>
@@ -703,12 +1329,18 @@ namespace Evernote.UI.UIControllers
 		/// </summary>
 		public double GetTextWidth(string text, FrameworkElement element)
 		{
-			throw new NotImplementedException("ROUND2B");
+			var typeface = new System.Windows.Media.Typeface(TextElement.GetFontFamily(element), TextElement.GetFontStyle(element), TextElement.GetFontWeight(element), TextElement.GetFontStretch(element));
+			return TextUtils.GetTextWidth(text, element.FlowDirection, typeface, TextElement.GetFontSize(element));
 		}
 
+		/// <summary>
+		/// The width a label needs for the text: the text's width with the label's margin and padding.
+		/// </summary>
 		public double GetLabelWidth(string text, FrameworkElement label)
 		{
-			throw new NotImplementedException("ROUND2B");
+			Thickness padding = label is System.Windows.Controls.Control ? ((System.Windows.Controls.Control)label).Padding
+				: label is System.Windows.Controls.TextBlock ? ((System.Windows.Controls.TextBlock)label).Padding : new Thickness();
+			return GetTextWidth(text, label) + label.Margin.Left + label.Margin.Right + padding.Left + padding.Right;
 		}
 		#endregion
 

@@ -1258,7 +1258,7 @@ namespace Evernote.UI.UIControllers
 			}
 		}
 
-		private void SetToDoCheckState(bool state)
+		internal void SetToDoCheckState(bool state)
 		{
 			var imgs = _control.Controller.ChromeWrapper.GetImageCollection();
 

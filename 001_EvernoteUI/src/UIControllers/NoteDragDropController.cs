@@ -1173,7 +1173,7 @@ namespace Evernote.UI.UIControllers
         /// <param name="builder"></param>
         /// <param name="isNewNote">Parameter to show the correct NoteSizeExceed Dialog view. </param>
         /// <returns></returns>
-        private static bool PopulateNoteResourceFromUrl(Facade facade, Transaction tran, Note note, string url, StringBuilder builder, bool isNewNote)
+        internal static bool PopulateNoteResourceFromUrl(Facade facade, Transaction tran, Note note, string url, StringBuilder builder, bool isNewNote)
         {
             // File paths from FileDrop can carry trailing NUL characters.
             url = url.TrimEnd('\0');
