@@ -1,7 +1,11 @@
 using System;
+using System.Threading;
 using System.Windows;
+using Evernote.Common.Logging;
 using Evernote.UI.Dialogs;
+using Evernote.UI.Properties;
 using Evernote.UI.UIControllers;
+using Evernote.UI.UpdaterBlock;
 
 namespace Evernote.UI.Controllers
 {
@@ -20,7 +24,30 @@ namespace Evernote.UI.Controllers
 		/// </summary>
 		private void control_Loaded(object sender, RoutedEventArgs e)
 		{
-			throw new NotImplementedException("ROUND2B");
+			_control.Title = Resources.ReleaseNotes_Title;
+			// The updater reads its manifest and the notes from the web, so not on this thread.
+			ThreadPool.QueueUserWorkItem(LoadReleaseNotes);
+		}
+
+		private void LoadReleaseNotes(object state)
+		{
+			try
+			{
+				string releaseNotes = ApplicationUpdater.Instance.GetUpdateDescription();
+				BeginInvoke(new Action<string>(ShowReleaseNotes), releaseNotes);
+			}
+			catch (Exception exc)
+			{
+				Logger.Instance.Error(exc);
+			}
+		}
+
+		private void ShowReleaseNotes(string releaseNotes)
+		{
+			if (!Disposed && _control != null)
+			{
+				_control.wbReleaseNotes.DocumentText = releaseNotes;
+			}
 		}
 
 		/// <summary>

@@ -1,11 +1,16 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
 using System.Windows;
+using System.Windows.Input;
 using Evernote.Common.Logging;
 using Evernote.Common.Utils;
 using Evernote.Core.Entities;
 using Evernote.UI.Controllers;
 using Evernote.UI.Controls;
 using Evernote.UI.Entities;
+using IComDataObject = System.Runtime.InteropServices.ComTypes.IDataObject;
 
 namespace Evernote.UI.UIControllers
 {
@@ -171,7 +176,7 @@ namespace Evernote.UI.UIControllers
 
         public bool ShowEncryptionText
         {
-            get { throw new NotImplementedException("ROUND2B"); }
+            get { return CurrentNote != null && CurrentNote.DecryptedRegion != null && CurrentNote.DecryptedRegion.ShowEncryptedText; }
         }
 
         public double EditorWidth
@@ -220,17 +225,426 @@ namespace Evernote.UI.UIControllers
         /// </summary>
         private void _chromiumHwndHost_HandleCreated()
         {
-            throw new NotImplementedException("ROUND2B");
+            try
+            {
+                ChromeWrapper wrapper = ChromeWrapper;
+                wrapper.HtmlLoaded += ChromeWrapper_HtmlLoaded;
+                wrapper.OnFocus += ChromeWrapper_OnFocus;
+                wrapper.OnNavigation += ChromeWrapper_OnNavigation;
+                wrapper.NewWindowOpen += ChromeWrapper_NewWindowOpen;
+                if (IsNoteEditorType)
+                {
+                    wrapper.ContentChanged += ChromeWrapper_ContentChanged;
+                    wrapper.GetNewFontSize += ChromeWrapper_GetNewFontSize;
+                    wrapper.SpellCheck += ChromeWrapper_SpellCheck;
+                    wrapper.CorrectWord += ChromeWrapper_CorrectWord;
+                    wrapper.Paste += ChromeWrapper_Paste;
+                    wrapper.DragEnterOrOver += ChromeWrapper_DragEnterOrOver;
+                    wrapper.DragLeave += ChromeWrapper_DragLeave;
+                    wrapper.Drop += ChromeWrapper_Drop;
+                    wrapper.DragItemContents += ChromeWrapper_DragItemContents;
+
+                    // The context menu subscribes to the wrapper itself; its encryption commands
+                    // go to this editor's encryption controller.
+                    _contextMenuController = new ChromeContextMenuController(_control, this);
+                    _contextMenuController.Encrypt += ChromeEncryptionController.Encrypt;
+                    _contextMenuController.Decrypt += ChromeEncryptionController.Decrypt;
+                    _contextMenuController.EncryptionHrefChanged += ChromeEncryptionController.SetCurrentEncryptionSrc;
+                }
+
+                // The window may be built while the control is still being loaded, before the
+                // toolbar and the browser dialogs have subscribed in their own Loaded handlers, so
+                // the events are raised once the dispatcher is done with that.
+                BeginInvoke(new Action(OnChromeWrapperCreated));
+            }
+            catch (Exception exc)
+            {
+                Logger.Instance.Error(exc);
+            }
+        }
+
+        private ChromeContextMenuController _contextMenuController;
+        private bool _loadInitialized;
+        private string _pendingUrl;
+
+        /// <summary>
+        /// The integrated editor and the note dialogs' editors; not the printer, the thumbnailer
+        /// or a web page's browser.
+        /// </summary>
+        private bool IsNoteEditorType
+        {
+            get { return _editorType == NoteContentEditorType.IntegratedEditor || _editorType == NoteContentEditorType.EditorDialog; }
+        }
+
+        private void OnChromeWrapperCreated()
+        {
+            try
+            {
+                if (Disposed || ChromeWrapper == null)
+                {
+                    return;
+                }
+
+                if (ChromeWrapperCreated != null)
+                {
+                    ChromeWrapperCreated(this, ChromeWrapper);
+                }
+
+                if (ChromeControlLoaded != null)
+                {
+                    ChromeControlLoaded();
+                }
+
+                // An address or a note given before the window existed is loaded now.
+                if (_pendingUrl != null)
+                {
+                    string url = _pendingUrl;
+                    _pendingUrl = null;
+                    ChromeWrapper.LoadURL(url);
+                }
+                else if (!_loadInitialized && IsNoteEditorType)
+                {
+                    SetContent(CurrentNote);
+                }
+            }
+            catch (Exception exc)
+            {
+                Logger.Instance.Error(exc);
+            }
+        }
+
+        private void ChromeWrapper_HtmlLoaded()
+        {
+            IsContentLoaded = true;
+            if (IsNoteEditorType)
+            {
+                HighlightSearch(true, true);
+            }
+        }
+
+        private void ChromeWrapper_ContentChanged()
+        {
+            HasChanges = true;
+
+            NoteViewController noteView = GetNoteViewController();
+            if (noteView != null)
+            {
+                noteView.SetUndoRedoButtons(false);
+            }
+        }
+
+        /// <summary>
+        /// The note view whose text editor this is; null for the other editors.
+        /// </summary>
+        private NoteViewController GetNoteViewController()
+        {
+            List<NoteViewController> views = ExistingControllers.Instance.GetControllers<NoteViewController>();
+            return views == null ? null : views.FirstOrDefault(v => v.Control != null && v.ChromeController == this);
+        }
+
+        /// <summary>
+        /// The browser window got the focus: the keyboard focus follows it, so the program's keys
+        /// reach the editor, and the editor counts as the last focused. Losing it raises
+        /// ChromeFocusLost, on which the note view saves.
+        /// </summary>
+        private void ChromeWrapper_OnFocus(bool focused)
+        {
+            if (focused)
+            {
+                IsPreviousFocusedChrome = true;
+                if (!_chromiumHwndHost.IsKeyboardFocused)
+                {
+                    Keyboard.Focus(_chromiumHwndHost);
+                }
+            }
+            else if (ChromeFocusLost != null)
+            {
+                ChromeFocusLost();
+            }
+        }
+
+        /// <summary>
+        /// Addresses of the program's own scheme (native:...) go to CustomUriReceived.
+        /// </summary>
+        private void ChromeWrapper_OnNavigation(string nodeName, ref string url, int clickCount, int x, int y,
+            int elementWidth, int elementHeight, IntPtr element)
+        {
+            if (url != null && url.StartsWith("native:", StringComparison.OrdinalIgnoreCase) && CustomUriReceived != null)
+            {
+                CustomUriReceived(url);
+            }
+        }
+
+        private bool ChromeWrapper_NewWindowOpen(string url, string cookie)
+        {
+            Func<string, string, bool> handlers = NewWindowOpen;
+            return handlers != null && handlers(url, cookie);
+        }
+
+        /// <summary>
+        /// Larger (dir 0) or smaller font: the next of the program's font sizes above or below the
+        /// current one, e.g. "14pt" gives "18pt" and "13pt" gives "12pt"; the size stays at the
+        /// ends of the list and when it cannot be read.
+        /// </summary>
+        private void ChromeWrapper_GetNewFontSize(string oldValue, out string newValue, int dir)
+        {
+            newValue = oldValue;
+            if (string.IsNullOrEmpty(oldValue))
+            {
+                return;
+            }
+
+            FontSizes fontSizes = AppCommands.Instance.FontSizes;
+            FontSize current = fontSizes.GetFontSize(oldValue, FontSizes.RetValue.Exact);
+            if (current == null)
+            {
+                return;
+            }
+
+            FontSize next = dir == 0
+                ? fontSizes.FirstOrDefault(size => size.Pt > current.Pt)
+                : fontSizes.LastOrDefault(size => size.Pt < current.Pt);
+            if (next != null)
+            {
+                newValue = fontSizes.GetChromeFontSize(next);
+            }
+        }
+
+        /// <summary>
+        /// Set by a manual check that stopped on a misspelled word (see ExecuteCommand).
+        /// </summary>
+        private bool _misspellingFound;
+
+        /// <summary>
+        /// Marks the word when no active dictionary knows it: while typing only when checking as
+        /// you type is on; in a manual check (the spelling dialog open) the word goes to the dialog
+        /// with its suggestions and the check stops there, unless the dialog ignores it.
+        /// </summary>
+        private void ChromeWrapper_SpellCheck(string word, ref int misspellPos, ref int misspellLength, bool manualExecution,
+            ref bool stopExecution)
+        {
+            if (string.IsNullOrEmpty(word) || (!manualExecution && !SpellCheckController.EnableCheckSpellingAsYouType))
+            {
+                return;
+            }
+
+            string core = word.Trim();
+            CheckSpellingDialogController dialog = manualExecution ? CheckSpellingDialogController.CurrentController : null;
+            if (core.Length == 0 || (dialog != null && dialog.IgnoreList.Contains(core))
+                || SpellCheckController.Instance.CrossLanguageSpellCheck(core))
+            {
+                return;
+            }
+
+            misspellPos = word.IndexOf(core, StringComparison.Ordinal);
+            misspellLength = core.Length;
+            if (dialog != null)
+            {
+                _misspellingFound = true;
+                stopExecution = true;
+                dialog.SetMisspelledWord(core);
+            }
+        }
+
+        /// <summary>
+        /// The word the spelling dialog chose to put in place of the misspelled one.
+        /// </summary>
+        private bool ChromeWrapper_CorrectWord(string misspelledWord, out string correctWord, ref bool stopExecution)
+        {
+            correctWord = null;
+            CheckSpellingDialogController dialog = CheckSpellingDialogController.CurrentController;
+            if (dialog == null || dialog.DialogResult != CheckSpellingDialogResult.Replace
+                || misspelledWord == null || dialog.CurrentMisspelledWord != misspelledWord.Trim() || string.IsNullOrEmpty(dialog.WordToReplace))
+            {
+                return false;
+            }
+
+            correctWord = dialog.WordToReplace;
+            return true;
+        }
+
+        /// <summary>
+        /// Files, Outlook attachments, pictures without text and the program's own clipboard
+        /// package are pasted through NoteDragDropController, as resources and encrypted parts of
+        /// the note; the browser pastes the rest itself.
+        /// </summary>
+        private void ChromeWrapper_Paste(string[] files, ref bool stopExecution)
+        {
+            IDataObject dataObject = files != null && files.Length > 0
+                ? new DataObject(DataFormats.FileDrop, files)
+                : Clipboard.GetDataObject();
+            if (dataObject != null && (IsNoteDragDropData(dataObject) || dataObject.GetDataPresent(HtmlPackageData.CF_FORMAT))
+                && InsertData(dataObject))
+            {
+                stopExecution = true;
+            }
+        }
+
+        private static bool IsNoteDragDropData(IDataObject dataObject)
+        {
+            return dataObject.GetDataPresent(DataFormats.FileDrop) || OLDataObject.SupportsDropPaste(dataObject)
+                || (NoteDragDropController.SupportPasteDrop(dataObject, NoteDragDropController.DataFormatType.KeyImageDataFormats)
+                    && !NoteDragDropController.SupportPasteDrop(dataObject, NoteDragDropController.DataFormatType.KeyAllTextDataFormats));
+        }
+
+        /// <summary>
+        /// Puts the data at the caret as NoteDragDropController makes it into a note: files and
+        /// pictures become resources of the note, text and HTML its content. False when nothing
+        /// came of it.
+        /// </summary>
+        public bool InsertData(IDataObject dataObject)
+        {
+            string html = PrepareHtmlToInsert(dataObject, false);
+            if (string.IsNullOrEmpty(html))
+            {
+                return false;
+            }
+
+            // Run after the browser's own callback (such as the paste) has returned.
+            BeginInvoke(new Func<EditorCommands, string, object>(ExecuteCommand), EditorCommands.InsertHTML, html);
+            return true;
+        }
+
+        /// <summary>
+        /// Builds the HTML of the data in a note of the same id, so that the resources it creates
+        /// are stored with the shown note in one transaction, then adds those resources and any
+        /// encrypted parts to the shown note. Null when there is no note or nothing came of it.
+        /// </summary>
+        private string PrepareHtmlToInsert(IDataObject dataObject, bool isDragDrop)
+        {
+            Note note = CurrentNote;
+            if (note == null || dataObject == null || note.IsDeletedNote)
+            {
+                return null;
+            }
+
+            var part = new Note(note.Uid) { NotebookID = note.NotebookID };
+            // The note's own encrypted parts keep their numbers taken.
+            part.CryptedContents.AddRange(note.CryptedContents);
+            Transaction tran = Facade.TransactionManager.CreateTransaction();
+            try
+            {
+                if (!NoteDragDropController.PrepareNoteFromDataObject(ref part, ref tran, dataObject, isDragDrop)
+                    || part == null || string.IsNullOrEmpty(part.HtmlContent))
+                {
+                    tran.Cancel();
+                    return null;
+                }
+                tran.Commit();
+            }
+            finally
+            {
+                if (tran != null)
+                {
+                    tran.Dispose();
+                }
+            }
+
+            note.Resources.AddRange(part.Resources);
+            foreach (CryptedContent content in part.CryptedContents.Where(c => note.FindCryptedContent(c.Id) == null).ToList())
+            {
+                note.CryptedContents.Add(content);
+                note.NoteChanges |= NoteChanges.CryptedContentsChange;
+            }
+            return HtmlPackageData.GetBodyContents(part.HtmlContent);
+        }
+
+        private void ChromeWrapper_DragEnterOrOver(IComDataObject dataObject, int cursorPositionX, int cursorPositionY)
+        {
+            NoteViewController noteView = GetNoteViewController();
+            if (noteView != null)
+            {
+                noteView.OnDragOver(new DataObject(dataObject), cursorPositionX, cursorPositionY);
+            }
+        }
+
+        private void ChromeWrapper_DragLeave(IComDataObject dataObject)
+        {
+            NoteViewController noteView = GetNoteViewController();
+            if (noteView != null)
+            {
+                noteView.OnDragLeave(new DataObject(dataObject));
+            }
+        }
+
+        /// <summary>
+        /// The note view takes dropped tags; files, Outlook attachments and pictures without text
+        /// become resources of the note (NoteDragDropController) and their HTML is inserted; the
+        /// browser inserts anything else itself.
+        /// </summary>
+        private void ChromeWrapper_Drop(WebDropDataAdapter ptr, IComDataObject comDataObject, out string html)
+        {
+            html = null;
+            var dataObject = new DataObject(comDataObject);
+            NoteViewController noteView = GetNoteViewController();
+            if (noteView != null)
+            {
+                noteView.OnDrop(dataObject);
+            }
+
+            if (IsNoteDragDropData(dataObject))
+            {
+                html = PrepareHtmlToInsert(dataObject, true);
+            }
+        }
+
+        /// <summary>
+        /// Something is dragged out of the editor: an image gets its file contents, and the drag
+        /// is recorded as AppCommands.DragObject (the selection, with the note's encrypted parts)
+        /// under the id the browser puts in the drag data, by which a drop on the note list knows
+        /// it (NoteDragDropController).
+        /// </summary>
+        private void ChromeWrapper_DragItemContents(ref string url, out byte[] contents, out byte[] guid, int dragType)
+        {
+            Guid id = Guid.NewGuid();
+            guid = id.ToByteArray();
+            contents = (string.IsNullOrEmpty(url) ? null : GetResourceContents(url)) ?? new byte[0];
+
+            string html = ChromeWrapper.GetSelectedHTML() ?? string.Empty;
+            var data = new HtmlPackageData(HtmlPackageData.StartFragmentTag + html + HtmlPackageData.EndFragmentTag);
+            if (CurrentNote != null)
+            {
+                data.CryptedContents.AddRange(CurrentNote.CryptedContents);
+            }
+            AppCommands.Instance.DragObject = new DragObject(id.ToString(), data, html, CurrentNote, (DragObject.DragTypes)dragType);
         }
 
         public void SetContent(Note note)
         {
-            throw new NotImplementedException("ROUND2B");
+            if (Disposed)
+            {
+                return;
+            }
+
+            // A note editor loads content set before the window existed in OnChromeWrapperCreated.
+            _loadInitialized = ChromeWrapper != null;
+            CurrentNote = note;
+            IsContentLoaded = false;
+            if (!_loadInitialized)
+            {
+                return;
+            }
+
+            _chromiumHwndHost.LoadNote(note);
+
+            if (IsNoteEditorType)
+            {
+                if (note != null)
+                {
+                    IsContentEditable = !note.IsDeletedNote;
+                }
+                HighlightSearch(true, null);
+            }
         }
 
         public void LoadUrl(string url)
         {
-            throw new NotImplementedException("ROUND2B");
+            if (ChromeWrapper == null)
+            {
+                _pendingUrl = url;
+                return;
+            }
+            ChromeWrapper.LoadURL(url);
         }
 
         /// <summary>
@@ -241,9 +655,13 @@ namespace Evernote.UI.UIControllers
             ChromeWrapper.LoadHTML(string.Empty);
         }
 
+        /// <summary>
+        /// The page's HTML as the browser holds it; ChromeEncryptionController.GetContent gives it
+        /// with a shown encrypted part encrypted again.
+        /// </summary>
         public string GetContent()
         {
-            throw new NotImplementedException("ROUND2B");
+            return ChromeWrapper.GetHtml();
         }
 
         public void SetLockObject(object sync)
@@ -251,19 +669,52 @@ namespace Evernote.UI.UIControllers
             _commitLock = sync;
         }
 
+        /// <summary>
+        /// Writes the editor's content into the shown note, a shown encrypted part encrypted again.
+        /// </summary>
         public void SaveNote()
         {
-            throw new NotImplementedException("ROUND2B");
+            try
+            {
+                if (CurrentNote == null || ChromeWrapper == null || ChromeWrapper.Disposed || !IsContentLoaded)
+                {
+                    return;
+                }
+                CurrentNote.HtmlContent = ChromeEncryptionController.GetContent(this, CurrentNote);
+            }
+            catch (Exception exc)
+            {
+                Logger.Instance.Error(exc);
+            }
         }
 
+        /// <summary>
+        /// Makes the browser load the note's images again.
+        /// </summary>
         public void RefreshNoteImages()
         {
-            throw new NotImplementedException("ROUND2B");
+            if (ChromeWrapper == null || ChromeWrapper.Disposed)
+            {
+                return;
+            }
+            foreach (ChromeImage image in ChromeWrapper.GetImageCollection())
+            {
+                image.RefreshImage();
+            }
         }
 
+        /// <summary>
+        /// The stored bytes of the resource the address names, or else the image as the browser
+        /// holds it.
+        /// </summary>
         public byte[] GetResourceContents(string url)
         {
-            throw new NotImplementedException("ROUND2B");
+            int resourceId = Resource.GetResourceIdFromUrl(url);
+            if (resourceId > 0)
+            {
+                return Facade.ResourceManager.GetResourceData(resourceId);
+            }
+            return ChromeWrapper == null ? null : ChromeWrapper.SafelyGetImageContents(url);
         }
 
         /// <summary>
@@ -272,8 +723,37 @@ namespace Evernote.UI.UIControllers
         /// </summary>
         public static string ProcessEncryptedData(HtmlPackageData data, string html, Note note)
         {
-            throw new NotImplementedException("ROUND2B");
+            if (string.IsNullOrEmpty(html) || data == null || data.CryptedContents == null || data.CryptedContents.Count == 0)
+            {
+                return html;
+            }
+
+            // Each block of the package is added to the note under the note's next free number,
+            // and its images are pointed at that number.
+            var numbers = new Dictionary<int, int>();
+            return CryptSrcRegex.Replace(html, match =>
+            {
+                int index = int.Parse(match.Groups["index"].Value);
+                int number;
+                if (!numbers.TryGetValue(index, out number))
+                {
+                    CryptedContent content = data.CryptedContents.Find(c => c.Id == index);
+                    if (content == null)
+                    {
+                        return match.Value;
+                    }
+                    number = note.GetCryptedContentsFreeIndex();
+                    note.CryptedContents.Add(new CryptedContent(number, content.Crypted, content.Cipher, content.Length, content.Hint));
+                    note.NoteChanges |= NoteChanges.CryptedContentsChange;
+                    numbers.Add(index, number);
+                }
+                return CryptSrcPrefix + number;
+            });
         }
+
+        private const string CryptSrcPrefix = "en-resource://database/pprotect:";
+
+        private static readonly Regex CryptSrcRegex = new Regex(Regex.Escape(CryptSrcPrefix) + @"(?<index>\d+)", RegexOptions.IgnoreCase);
 
         #endregion
 
@@ -285,19 +765,58 @@ namespace Evernote.UI.UIControllers
             return ExecuteCommand((EditorCommands)Enum.Parse(typeof(EditorCommands), command), value);
         }
 
+        /// <summary>
+        /// Runs the command in the browser (the browser knows the program's own commands, such as
+        /// ChangeFontSize, by the same names) and gives whether it ran; a manual spell check
+        /// (CustomCommandSpellCheck) gives 1 when it stopped on a misspelled word, else 0.
+        /// </summary>
         public object ExecuteCommand(EditorCommands command, string value)
         {
-            throw new NotImplementedException("ROUND2B");
+            if (ChromeWrapper == null || ChromeWrapper.Disposed)
+            {
+                return null;
+            }
+
+            if (command == EditorCommands.CustomCommandSpellCheck)
+            {
+                _misspellingFound = false;
+                ChromeWrapper.ExecuteCoreCommand(command.ToString(), value);
+                return _misspellingFound ? 1 : 0;
+            }
+
+            return ChromeWrapper.ExecuteCoreCommand(command.ToString(), value);
         }
 
         public bool HighlightSearch(bool clearPrevious, bool? forward)
         {
-            throw new NotImplementedException("ROUND2B");
+            return HighlightSearch(QueryDefinition.Instance.SearchTermsWithoutNegation, clearPrevious, forward);
         }
 
+        /// <summary>
+        /// Highlights the terms' words in the note, as "a;b" for the browser; without words the
+        /// highlighting is cleared. True when there is no browser yet, as in the ink editor.
+        /// </summary>
         public bool HighlightSearch(string[] terms, bool clearPrevious, bool? forward)
         {
-            throw new NotImplementedException("ROUND2B");
+            if (ChromeWrapper == null || ChromeWrapper.Disposed)
+            {
+                return true;
+            }
+
+            if (clearPrevious)
+            {
+                ChromeWrapper.ClearSearch();
+            }
+
+            string[] words = (terms ?? new string[0]).Where(term => !string.IsNullOrEmpty(term))
+                .SelectMany(term => term.Split(' ')).Where(word => word.Length > 0).ToArray();
+            if (words.Length == 0)
+            {
+                ChromeWrapper.ClearSearch();
+                return false;
+            }
+
+            return ChromeWrapper.Find(string.Join(";", words));
         }
 
         public bool CanUndo()
@@ -310,19 +829,25 @@ namespace Evernote.UI.UIControllers
             return ChromeWrapper.CanRedo();
         }
 
+        /// <summary>
+        /// Text, HTML, RTF, pictures, files and Outlook attachments (NoteDragDropController).
+        /// </summary>
         public bool SupportPaste(IDataObject dataObject)
         {
-            throw new NotImplementedException("ROUND2B");
+            return NoteDragDropController.SupportPasteDrop(dataObject);
         }
 
+        /// <summary>
+        /// A selection inside a table can't be indented.
+        /// </summary>
         public bool IndentDisabled()
         {
-            throw new NotImplementedException("ROUND2B");
+            return ChromeWrapper != null && !ChromeWrapper.Disposed && ChromeWrapper.SelectionInsideTable();
         }
 
         public bool LinkEnabled(HtmlLinkHelper? linkHelper)
         {
-            throw new NotImplementedException("ROUND2B");
+            return linkHelper.HasValue && linkHelper.Value.CanDoLinkOperation && IsContentEditable;
         }
 
         public SelectionStyle? GetCurrentSelectionStyle()
@@ -364,21 +889,40 @@ namespace Evernote.UI.UIControllers
 
         public void HidePdfToolTip()
         {
-            throw new NotImplementedException("ROUND2B");
+            if (ChromeWrapper != null && !ChromeWrapper.Disposed && ChromeWrapper.HasPopupOpened())
+            {
+                ChromeWrapper.ClosePopup();
+            }
         }
 
         #endregion
 
         #region Focus and view
 
+        /// <summary>
+        /// Callers on other threads (the spell check task) wait for the dispatcher.
+        /// </summary>
         public void Focus()
         {
-            throw new NotImplementedException("ROUND2B");
+            Invoke(new Action(FocusInternal));
+        }
+
+        private void FocusInternal()
+        {
+            if (_chromiumHwndHost == null || ChromeWrapper == null || ChromeWrapper.Disposed)
+            {
+                return;
+            }
+            Keyboard.Focus(_chromiumHwndHost);
+            ChromeWrapper.SetFocus(true);
         }
 
         public void ActivatePreviouslyFocusedChrome()
         {
-            throw new NotImplementedException("ROUND2B");
+            if (IsPreviousFocusedChrome)
+            {
+                Focus();
+            }
         }
 
         public void SetVisibility(bool isVisible)
@@ -445,6 +989,31 @@ namespace Evernote.UI.UIControllers
 
         public override void Dispose()
         {
+            ChromeWrapper wrapper = ChromeWrapper;
+            if (wrapper != null)
+            {
+                wrapper.HtmlLoaded -= ChromeWrapper_HtmlLoaded;
+                wrapper.OnFocus -= ChromeWrapper_OnFocus;
+                wrapper.OnNavigation -= ChromeWrapper_OnNavigation;
+                wrapper.NewWindowOpen -= ChromeWrapper_NewWindowOpen;
+                wrapper.ContentChanged -= ChromeWrapper_ContentChanged;
+                wrapper.GetNewFontSize -= ChromeWrapper_GetNewFontSize;
+                wrapper.SpellCheck -= ChromeWrapper_SpellCheck;
+                wrapper.CorrectWord -= ChromeWrapper_CorrectWord;
+                wrapper.Paste -= ChromeWrapper_Paste;
+                wrapper.DragEnterOrOver -= ChromeWrapper_DragEnterOrOver;
+                wrapper.DragLeave -= ChromeWrapper_DragLeave;
+                wrapper.Drop -= ChromeWrapper_Drop;
+                wrapper.DragItemContents -= ChromeWrapper_DragItemContents;
+            }
+            if (_contextMenuController != null)
+            {
+                _contextMenuController.Encrypt -= ChromeEncryptionController.Encrypt;
+                _contextMenuController.Decrypt -= ChromeEncryptionController.Decrypt;
+                _contextMenuController.EncryptionHrefChanged -= ChromeEncryptionController.SetCurrentEncryptionSrc;
+                _contextMenuController.Dispose();
+            }
+            ChromeEncryptionController.Dispose();
             if (_chromiumHwndHost != null)
             {
                 _chromiumHwndHost.Dispose();
