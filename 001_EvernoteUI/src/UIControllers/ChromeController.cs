@@ -577,12 +577,11 @@ namespace Evernote.UI.UIControllers
             html = null;
             var dataObject = new DataObject(comDataObject);
             NoteViewController noteView = GetNoteViewController();
-            if (noteView != null)
+            if (noteView != null && dataObject.GetDataPresent(DragObjectType.TagList.ToString()))
             {
                 noteView.OnDrop(dataObject);
             }
-
-            if (IsNoteDragDropData(dataObject))
+            else if (IsNoteDragDropData(dataObject))
             {
                 html = PrepareHtmlToInsert(dataObject, true);
             }
