@@ -1168,55 +1168,14 @@ namespace Evernote.UI.UIControllers
 		}
 
 		/// <summary>
-		/// A word as the spelling check reads it, with its inner apostrophes ("don't").
-		/// </summary>
-		private static readonly Regex SpellingWord = new Regex(@"[\p{L}\p{Nd}]+('[\p{L}\p{Nd}]+)*", RegexOptions.Compiled);
-
-		/// <summary>
 		/// Checks the note's spelling from the caret on: 1 when it stopped at a misspelled word, which
 		/// the spelling dialog then shows, 0 when none is left.
 		/// </summary>
 		public int CheckDocumentSpelling(NoteViewController noteViewController)
 		{
-			ChromeController chromeController = noteViewController.ChromeController;
-			CheckSpellingDialogController dialog = CheckSpellingDialogController.CurrentController;
-			if (chromeController.ChromeWrapper == null || dialog == null)
-				return 0;
-			// The editor hands the text after the caret to the check piece by piece; the first word that
-			// is neither correct nor ignored in this check stops it there, and the editor selects it.
-			string misspelled = null;
-			SpellCheckDelegate check = delegate(string text, ref int position, ref int length, bool manualExecution, ref bool stopExecution)
-			{
-				if (!manualExecution || misspelled != null)
-					return;
-				position = -1;
-				length = 0;
-				stopExecution = false;
-				foreach (Match word in SpellingWord.Matches(text ?? string.Empty))
-				{
-					if (!dialog.IgnoreList.Contains(word.Value) && !SpellCheckController.Instance.CrossLanguageSpellCheck(word.Value))
-					{
-						position = word.Index;
-						length = word.Length;
-						stopExecution = true;
-						misspelled = word.Value;
-						return;
-					}
-				}
-			};
-			chromeController.ChromeWrapper.SpellCheck += check;
-			try
-			{
-				chromeController.ExecuteCommand(EditorCommands.CustomCommandSpellCheck, null);
-			}
-			finally
-			{
-				chromeController.ChromeWrapper.SpellCheck -= check;
-			}
-			if (misspelled == null)
-				return 0;
-			dialog.SetMisspelledWord(misspelled);
-			return 1;
+			// The editor's spell-check handler shows the first word that is neither correct nor ignored.
+			object found = noteViewController.ChromeController.ExecuteCommand(EditorCommands.CustomCommandSpellCheck, null);
+			return found is int ? (int)found : 0;
 		}
 
 		/// <summary>
