@@ -1,5 +1,10 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using Evernote.Common.Logging;
+using Evernote.Core.Entities;
 using Evernote.UI.Entities;
+using Evernote.UI.UIControllers;
 
 namespace Evernote.UI.Controllers
 {
@@ -31,8 +36,75 @@ namespace Evernote.UI.Controllers
 			}
 		}
 
+		/// <summary>
+		/// The side panel's tag and notebook selections narrow the query; their controllers come
+		/// with the main window, after this one.
+		/// </summary>
 		private QueryDefinitionController()
 		{
+			ExistingControllers.Instance.ControllerCreated += ExistingControllers_ControllerCreated;
+		}
+
+		private void ExistingControllers_ControllerCreated(Type type, object controller)
+		{
+			TaglistController tagList = controller as TaglistController;
+			if (tagList != null)
+			{
+				tagList.SelectedItemsChanged += () => TagsSelected(tagList);
+			}
+			if (controller is NotebookListController)
+			{
+				NotebookController.Instance.SelectedNotebookChanged -= NotebookSelected;
+				NotebookController.Instance.SelectedNotebookChanged += NotebookSelected;
+			}
+		}
+
+		/// <summary>
+		/// The selected tags (not the root or the empty item) become the query's tags; a selection
+		/// the query already has, as when the tree follows the query, changes nothing.
+		/// </summary>
+		private void TagsSelected(TaglistController tagList)
+		{
+			try
+			{
+				List<Tag> tags = tagList.Control.lstTags.SelectedItems.OfType<Tag>().Where(t => t.Uid > 0).ToList();
+				if (new HashSet<string>(tags.Select(t => t.Name)).SetEquals(QueryDefinition.Instance.IncludedTags))
+				{
+					return;
+				}
+				QueryDefinition.Instance.SetTags(tags);
+				QueryDefinition.Instance.SavedSearchName = string.Empty;
+				QueryDefinition.Instance.FireQueryDefinitionChangedEvent(QueryDefinition.ReasonOfChange.IncludedTags, ReloadNotesPolicy.Reload);
+			}
+			catch (Exception ex)
+			{
+				Logger.Instance.Error(ex);
+			}
+		}
+
+		/// <summary>
+		/// A notebook picked in the side panel starts a new query in it ("All notebooks", uid 0, in
+		/// none); the trash (none, or uid -1) is applied by SetTrashSelected, and a notebook the
+		/// query already names changes nothing.
+		/// </summary>
+		private void NotebookSelected(Notebook notebook)
+		{
+			try
+			{
+				if (notebook == null || notebook.Uid == -1)
+				{
+					return;
+				}
+				string name = notebook.Uid == 0 ? string.Empty : notebook.Name;
+				if (QueryDefinition.Instance.NotebookName != name || QueryDefinition.Instance.TrashSelected)
+				{
+					ResetAndSetNotebookName(name, ReloadNotesPolicy.Reload);
+				}
+			}
+			catch (Exception ex)
+			{
+				Logger.Instance.Error(ex);
+			}
 		}
 
 		/// <summary>
@@ -41,7 +113,18 @@ namespace Evernote.UI.Controllers
 		/// </summary>
 		public void AddTermsFromSearchFiled(string text, bool forward)
 		{
-			throw new NotImplementedException("ROUND2B");
+			// The words the search box put in before are replaced by its new text; notebook, tag and
+			// other operator tokens stay.
+			QueryDefinition query = QueryDefinition.Instance;
+			QueryTokens searchTokens = QueryStringParser.ParseQuery(text);
+			QueryStringParser.GetNormalizedTokensStrings(searchTokens);
+			QueryTokens tokens = new QueryTokens();
+			foreach (QueryToken token in query.GetTokensSnapshot().Where(t => t.hasOperator() && !t.FromSearchField).Concat(searchTokens.Tokens))
+			{
+				tokens.Add(token);
+			}
+			query.QueryTokens = tokens;
+			query.FireQueryDefinitionChangedEvent(forward ? QueryDefinition.ReasonOfChange.SearchNext : QueryDefinition.ReasonOfChange.SearchPrev, ReloadNotesPolicy.Reload);
 		}
 
 		/// <summary>
@@ -49,37 +132,57 @@ namespace Evernote.UI.Controllers
 		/// </summary>
 		public void AssignFromQueryString(string query, string description)
 		{
-			throw new NotImplementedException("ROUND2B");
+			// Everything follows a saved search: the notebook, the tags, the search words.
+			QueryDefinition definition = QueryDefinition.Instance;
+			definition.QueryTokens = QueryStringParser.ParseQuery(query);
+			definition.SavedSearchName = description;
+			definition.FireQueryDefinitionChangedEvent(QueryDefinition.ReasonOfChange.All | QueryDefinition.ReasonOfChange.SavedSearch, ReloadNotesPolicy.Reload);
 		}
 
 		public void RemoveToken(QueryToken token)
 		{
-			throw new NotImplementedException("ROUND2B");
+			// The change is told as the kind of token removed, so the panel that shows it follows.
+			QueryDefinition.ReasonOfChange reason = token.hasNotebookOperator ? QueryDefinition.ReasonOfChange.Notebook
+				: token.hasTagOperator ? QueryDefinition.ReasonOfChange.IncludedTags
+				: token.hasAnyOperator ? QueryDefinition.ReasonOfChange.AnyExpression
+				: QueryDefinition.Instance.IncludedAttributes.Contains(token) ? QueryDefinition.ReasonOfChange.IncludedAttributes
+				: QueryDefinition.ReasonOfChange.SearchNext;
+			QueryDefinition.Instance.RemoveToken(token);
+			QueryDefinition.Instance.FireQueryDefinitionChangedEvent(reason, ReloadNotesPolicy.Reload);
 		}
 
 		public void Reset()
 		{
-			throw new NotImplementedException("ROUND2B");
+			QueryDefinition.Instance.Reset();
+			QueryDefinition.Instance.FireQueryDefinitionChangedEvent(QueryDefinition.ReasonOfChange.All, ReloadNotesPolicy.Reload);
 		}
 
 		public void ResetAndSetNotebookName(string notebookName, ReloadNotesPolicy reloadNotes)
 		{
-			throw new NotImplementedException("ROUND2B");
+			QueryDefinition.Instance.Reset();
+			QueryDefinition.Instance.SetNotebookName(notebookName);
+			QueryDefinition.Instance.FireQueryDefinitionChangedEvent(QueryDefinition.ReasonOfChange.All, reloadNotes);
 		}
 
 		public void SetNotebookName(string notebookName)
 		{
-			throw new NotImplementedException("ROUND2B");
+			QueryDefinition.Instance.SetNotebookName(notebookName);
+			QueryDefinition.Instance.FireQueryDefinitionChangedEvent(QueryDefinition.ReasonOfChange.Notebook, ReloadNotesPolicy.Reload);
 		}
 
 		public void SetAny(bool any)
 		{
-			throw new NotImplementedException("ROUND2B");
+			QueryDefinition.Instance.Any = any;
+			QueryDefinition.Instance.FireQueryDefinitionChangedEvent(QueryDefinition.ReasonOfChange.AnyExpression, ReloadNotesPolicy.Reload);
 		}
 
 		public void SetTrashSelected()
 		{
-			throw new NotImplementedException("ROUND2B");
+			// No notebook stays selected, so the notes are looked for in the trash (uid -1); the
+			// trash panel loads them when it hears of the change.
+			QueryDefinition.Instance.TrashSelected = true;
+			NotebookController.Instance.SelectedNotebook = null;
+			QueryDefinition.Instance.FireQueryDefinitionChangedEvent(QueryDefinition.ReasonOfChange.Trash | QueryDefinition.ReasonOfChange.Notebook, ReloadNotesPolicy.NotReload);
 		}
 	}
 }

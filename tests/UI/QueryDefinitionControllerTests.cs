@@ -1,0 +1,78 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Evernote.UI.Controllers;
+using Evernote.UI.Entities;
+using Xunit;
+using Reason = Evernote.UI.Entities.QueryDefinition.ReasonOfChange;
+
+namespace Tests.UI
+{
+    /// <summary>
+    /// The query the search box, the search explanation and saved searches build, through the
+    /// shared QueryDefinition (no note list listens here, so nothing is loaded).
+    /// </summary>
+    public class QueryDefinitionControllerTests
+    {
+        private static Reason[] Changes(Action change)
+        {
+            var reasons = new List<Reason>();
+            Action<Reason> record = reasons.Add;
+            QueryDefinition.Instance.QueryDefinitionChanged += record;
+            try
+            {
+                change();
+            }
+            finally
+            {
+                QueryDefinition.Instance.QueryDefinitionChanged -= record;
+            }
+            return reasons.ToArray();
+        }
+
+        [Fact]
+        public void SearchBoxReplacesItsOwnTermsAndKeepsTheNotebook()
+        {
+            QueryDefinitionController.Instance.ResetAndSetNotebookName("Work", ReloadNotesPolicy.NotReload);
+
+            var reasons = Changes(() =>
+            {
+                QueryDefinitionController.Instance.AddTermsFromSearchFiled("apple tag:fruit", true);
+                QueryDefinitionController.Instance.AddTermsFromSearchFiled("pear", false);
+            });
+
+            Assert.Equal("notebook:Work pear ", QueryDefinition.Instance.GenerateQuery());
+            Assert.Equal(new[] { Reason.SearchNext, Reason.SearchPrev }, reasons);
+        }
+
+        [Fact]
+        public void SavedSearchReplacesTheWholeQuery()
+        {
+            QueryDefinitionController.Instance.AssignFromQueryString("notebook:Home tag:x", "first");
+
+            var reasons = Changes(() => QueryDefinitionController.Instance.AssignFromQueryString("apple", "second"));
+
+            Assert.Equal("apple ", QueryDefinition.Instance.GenerateQuery());
+            Assert.Equal(string.Empty, QueryDefinition.Instance.NotebookName);
+            Assert.Equal("second", QueryDefinition.Instance.SavedSearchName);
+            Assert.Equal(new[] { Reason.All | Reason.SavedSearch }, reasons);
+        }
+
+        [Theory]
+        [InlineData("notebook:Work", Reason.Notebook)]
+        [InlineData("tag:x", Reason.IncludedTags)]
+        [InlineData("any:", Reason.AnyExpression)]
+        [InlineData("created:day-1", Reason.IncludedAttributes)]
+        [InlineData("apple", Reason.SearchNext)]
+        public void RemovedTokenIsToldAsItsKind(string removed, Reason expected)
+        {
+            QueryDefinitionController.Instance.AssignFromQueryString("notebook:Work tag:x any: created:day-1 apple", "s");
+            QueryToken token = QueryDefinition.Instance.GetTokensSnapshot().Single(t => t.tokenString == removed);
+
+            var reasons = Changes(() => QueryDefinitionController.Instance.RemoveToken(token));
+
+            Assert.Equal(new[] { expected }, reasons);
+            Assert.DoesNotContain(token, QueryDefinition.Instance.GetTokensSnapshot());
+        }
+    }
+}
