@@ -89,6 +89,7 @@ namespace Evernote.UI
         System.Windows.Forms.Application.EnableVisualStyles();
         InitializeComponent();
         MainFormController control = new MainFormController(this);
+        new NoteDragDropController(container.Controller, tagList, notebookList, trashPanel, noteView, pnlNotes);
         // Setting NotifyWindow opacity to 0 closes that window. OverrideMetadata may be called
         // only once per type, so this constructor can run once per process.
         System.Windows.UIElement.OpacityProperty.OverrideMetadata(typeof(NotifyWindow),

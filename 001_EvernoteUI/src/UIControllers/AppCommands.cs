@@ -8,6 +8,15 @@ using Evernote.UI.Entities;
 
 namespace Evernote.UI.UIControllers
 {
+	using System.Diagnostics;
+	using System.Linq;
+	using Evernote.Common.Constants;
+	using Evernote.Core.Helpers;
+	using Evernote.Core.Managers;
+	using Evernote.Core.NativeObjects;
+	using Evernote.UI.Dialogs;
+	using Evernote.UI.Properties;
+
 	/// <summary>
 	/// The commands of the main menu, the shortcuts, the toolbar, the context menus and the tray:
 	/// each hands on to the controller that does its work (the note list's, the note view's and
@@ -63,6 +72,18 @@ namespace Evernote.UI.UIControllers
 		public event Action<ButtonsTypeEnum> ChangedToolsStyle;
 
 		/// <summary>
+		/// Gives the toolbar (which keeps it) and the window's menu the new button style.
+		/// </summary>
+		public void ChangeToolsStyle(ButtonsTypeEnum style)
+		{
+			Action<ButtonsTypeEnum> changed = ChangedToolsStyle;
+			if (changed != null)
+			{
+				changed(style);
+			}
+		}
+
+		/// <summary>
 		/// Raised with whether the user gave the password the mail service asked for.
 		/// </summary>
 		public event Action<bool> ResultEmailObtainPassword;
@@ -77,7 +98,16 @@ namespace Evernote.UI.UIControllers
 		/// </summary>
 		public bool SetNoteListVisibility
 		{
-			set { throw new NotImplementedException("ROUND2B"); }
+			set
+			{
+				// With no note selected an empty panel stands in the note view's place.
+				MainFormController main = ExistingControllers.Instance.GetController<MainFormController>();
+				if (main != null)
+				{
+					main.Control.noteView.Visibility = value ? Visibility.Visible : Visibility.Collapsed;
+					main.Control.emptyStack.Visibility = value ? Visibility.Collapsed : Visibility.Visible;
+				}
+			}
 		}
 
 		/// <summary>
@@ -85,7 +115,8 @@ namespace Evernote.UI.UIControllers
 		/// </summary>
 		public FontSizes FontSizes
 		{
-			get { throw new NotImplementedException("ROUND2B"); }
+			// The table App built at start from the baseline font.
+			get { return ApplicationController.Instance.Facade.NoteManager.FontSizes; }
 		}
 
 		/// <summary>
@@ -93,7 +124,7 @@ namespace Evernote.UI.UIControllers
 		/// </summary>
 		public static bool IsWebCamEnabled
 		{
-			get { throw new NotImplementedException("ROUND2B"); }
+			get { return WebCamViewWrapper.IsWebCamPresent; }
 		}
 
 		/// <summary>
@@ -102,7 +133,9 @@ namespace Evernote.UI.UIControllers
 		/// </summary>
 		public static bool ObtainPasswordOnUIThread(ApplicationContext context, ObtainPasswordType type)
 		{
-			throw new NotImplementedException("ROUND2B");
+			// The password dialog checks the password with the service and keeps it in the context.
+			Func<bool> ask = () => PasswordDialogController.CreateDialog(BaseController.GetTopWindow(BaseController.GetMainWindow())).ShowDialog() == true;
+			return true.Equals(SafelyInvoker.Invoke(Application.Current.Dispatcher, ask)) && !string.IsNullOrEmpty(context.Password);
 		}
 
 		#endregion
@@ -113,12 +146,12 @@ namespace Evernote.UI.UIControllers
 		/// </summary>
 		public void CreateNewNote()
 		{
-			throw new NotImplementedException("ROUND2B");
+			NoteController.Instance.CreateNoteAsync(NotebookController.Instance.SelectedNotebook, null);
 		}
 
 		public void CreateNewInkNote()
 		{
-			throw new NotImplementedException("ROUND2B");
+			NoteController.Instance.CreateInkNoteAsync(null);
 		}
 
 		/// <summary>
@@ -134,7 +167,9 @@ namespace Evernote.UI.UIControllers
 		/// </summary>
 		public void PasteClipboardAsNote()
 		{
-			throw new NotImplementedException("ROUND2B");
+			// The clipboard goes into the clip queue (MainFormController.StartClipperPump), which
+			// makes the note.
+			ApplicationController.Instance.Facade.ClipboardCaptureManager.PasteClipboard();
 		}
 
 		/// <summary>
@@ -142,7 +177,26 @@ namespace Evernote.UI.UIControllers
 		/// </summary>
 		public void OpenNote(Note note)
 		{
-			throw new NotImplementedException("ROUND2B");
+			OpenNote(note, WindowState.Normal);
+		}
+
+		private static void OpenNote(Note note, WindowState state)
+		{
+			// A note in the trash opens read-only; a note already open is only brought forward.
+			new NoteViewDialog { WindowState = state }.Controller.ShowNote(note, !note.IsDeletedNote);
+		}
+
+		private static void OpenSelectedNotes(WindowState state)
+		{
+			NoteContainerController list = ExistingControllers.Instance.GetController<NoteContainerController>();
+			List<Note> notes = list == null ? null : list.GetSelectedNotes();
+			if (notes != null)
+			{
+				foreach (Note note in notes)
+				{
+					OpenNote(note, state);
+				}
+			}
 		}
 
 		/// <summary>
@@ -150,12 +204,12 @@ namespace Evernote.UI.UIControllers
 		/// </summary>
 		public void OpenNotes()
 		{
-			throw new NotImplementedException("ROUND2B");
+			OpenSelectedNotes(WindowState.Normal);
 		}
 
 		public void OpenNotesMaximized()
 		{
-			throw new NotImplementedException("ROUND2B");
+			OpenSelectedNotes(WindowState.Maximized);
 		}
 
 		/// <summary>
@@ -163,12 +217,22 @@ namespace Evernote.UI.UIControllers
 		/// </summary>
 		public void DeleteNotes()
 		{
-			throw new NotImplementedException("ROUND2B");
+			ExistingControllers.Instance.GetController<NoteContainerController>().SafeDeleteSelectedNotes();
 		}
 
 		public void DeleteCurrentNote()
 		{
-			throw new NotImplementedException("ROUND2B");
+			// A note window's menu deletes its own note, the main window's the selected notes.
+			NoteViewController view = NoteViewController.GetFocusedNoteController();
+			NoteContainerController list = ExistingControllers.Instance.GetController<NoteContainerController>();
+			if (view != null && !view.IntegratedEditor && view.CurrentNote != null)
+			{
+				list.DeleteNote(view.CurrentNote);
+			}
+			else
+			{
+				list.DeleteSelectedNotes();
+			}
 		}
 
 		/// <summary>
@@ -176,7 +240,21 @@ namespace Evernote.UI.UIControllers
 		/// </summary>
 		public void RestoreNotes(bool fromTrashPanel)
 		{
-			throw new NotImplementedException("ROUND2B");
+			// The trash panel's menu restores the whole trash: the listed notes when the trash is
+			// shown, else every deleted note, and the notebook shown is loaded again.
+			NoteContainerController list = ExistingControllers.Instance.GetController<NoteContainerController>();
+			if (fromTrashPanel && !QueryDefinition.Instance.TrashSelected)
+			{
+				int[] deleted = ApplicationController.Instance.Facade.NoteManager.GetDeletedNotes() ?? new int[0];
+				NoteController.Instance.RestoreNotes(deleted.Select(uid => new Note(uid)).ToList());
+				QueryDefinition.Instance.ReloadNotes();
+				return;
+			}
+			if (fromTrashPanel)
+			{
+				list.SelectAll();
+			}
+			list.RestoreTrashSelectedNotes();
 		}
 
 		/// <summary>
@@ -184,17 +262,37 @@ namespace Evernote.UI.UIControllers
 		/// </summary>
 		public void MergeNotes()
 		{
-			throw new NotImplementedException("ROUND2B");
+			// The first selected note takes in the others, which go to the trash.
+			List<Note> notes = ExistingControllers.Instance.GetController<NoteContainerController>().GetSelectedNotes();
+			if (notes == null || notes.Count < 2)
+			{
+				return;
+			}
+			if (notes.Any(note => note.IsInk))
+			{
+				MessageBoxController.CreateOkMessageBox(GetFocusedWindow(), Resources.MessageBox_InkNotesCantBeMerged).ShowDialog();
+				return;
+			}
+			Facade facade = ApplicationController.Instance.Facade;
+			using (Transaction transaction = facade.TransactionManager.CreateTransaction())
+			{
+				facade.MergeNotesManager.MergeNotes(transaction, notes.Select(note => note.Uid).ToArray(), true);
+				transaction.Commit();
+			}
+			QueryDefinition.Instance.ReloadNotes();
 		}
 
 		public bool MergeNotesMenuEnabled()
 		{
-			throw new NotImplementedException("ROUND2B");
+			List<Note> notes = ExistingControllers.Instance.GetController<NoteContainerController>().GetSelectedNotes();
+			return notes != null && notes.Count > 1 && !notes.Any(note => note.IsDeletedNote);
 		}
 
 		public void GotoSelectedNote()
 		{
-			throw new NotImplementedException("ROUND2B");
+			NoteContainer list = ExistingControllers.Instance.GetController<NoteContainerController>().Control;
+			list.ScrollToSelectedNote();
+			list.SetSelectedItem(list.SelectedItem, true);
 		}
 
 		/// <summary>
@@ -202,12 +300,20 @@ namespace Evernote.UI.UIControllers
 		/// </summary>
 		public void EditNoteTitle()
 		{
-			throw new NotImplementedException("ROUND2B");
+			NoteViewController view = NoteViewController.GetFocusedOrIntegratedController;
+			if (view != null)
+			{
+				view.SetTitleFocus();
+			}
 		}
 
 		public void SaveNote()
 		{
-			throw new NotImplementedException("ROUND2B");
+			NoteViewController view = NoteViewController.GetFocusedNoteController();
+			if (view != null)
+			{
+				view.CommitChanges(true);
+			}
 		}
 
 		/// <summary>
@@ -215,7 +321,14 @@ namespace Evernote.UI.UIControllers
 		/// </summary>
 		public void AssignTags()
 		{
-			throw new NotImplementedException("ROUND2B");
+			Window owner = GetFocusedWindow();
+			List<Note> notes = NoteController.Instance.SelectedNotes;
+			if (notes == null || notes.Count == 0)
+			{
+				MessageBoxController.CreateNoSelectedNotesMessageBox(owner).ShowDialog();
+				return;
+			}
+			new AssignTagsDialog { Owner = owner }.ShowCustomDialog();
 		}
 
 		/// <summary>
@@ -223,12 +336,18 @@ namespace Evernote.UI.UIControllers
 		/// </summary>
 		public void AddNewTag()
 		{
-			throw new NotImplementedException("ROUND2B");
+			NoteViewController view = NoteViewController.GetFocusedOrIntegratedController;
+			if (view != null)
+			{
+				view.Control.noteTagsView.Controller.AddNewTagBox();
+			}
 		}
 
 		public void CreateNewTag()
 		{
-			throw new NotImplementedException("ROUND2B");
+			// The new tag goes on the selected notes.
+			List<Note> notes = NoteController.Instance.SelectedNotes;
+			CreateNewTag(notes == null || notes.Count == 0 ? null : notes.Select(note => note.Uid).ToList());
 		}
 
 		/// <summary>
@@ -236,12 +355,16 @@ namespace Evernote.UI.UIControllers
 		/// </summary>
 		public void CreateNewTag(IList<int> notes)
 		{
-			throw new NotImplementedException("ROUND2B");
+			TaglistController tags = ExistingControllers.Instance.GetController<TaglistController>();
+			if (tags != null)
+			{
+				tags.CreateTag(null, notes != null, notes, GetFocusedWindow());
+			}
 		}
 
 		public void CreateNewEmptyTag()
 		{
-			throw new NotImplementedException("ROUND2B");
+			CreateNewTag(null);
 		}
 
 		/// <summary>
@@ -249,7 +372,16 @@ namespace Evernote.UI.UIControllers
 		/// </summary>
 		public void RefreshTagsView()
 		{
-			throw new NotImplementedException("ROUND2B");
+			// The tags of the selected notes and the selected tags stay shown when unused tags are
+			// hidden; the tag view is refreshed on the UI thread.
+			Action refresh = () =>
+			{
+				List<Note> notes = NoteController.Instance.SelectedNotes;
+				TaglistController tags = ExistingControllers.Instance.GetController<TaglistController>();
+				TagController.Instance.RefreshTagsView(notes == null ? null : notes.Select(note => note.Uid).ToArray(),
+					tags == null ? null : new HashSet<int>(tags.Control.lstTags.SelectedItems.OfType<Tag>().Select(tag => tag.Uid)));
+			};
+			SafelyInvoker.BeginInvoke(Application.Current.Dispatcher, refresh);
 		}
 
 		public void CreateNewNotebook()
@@ -259,12 +391,17 @@ namespace Evernote.UI.UIControllers
 
 		public void SelectAllNotebooks()
 		{
-			throw new NotImplementedException("ROUND2B");
+			// The notebook list follows the query to "All notebooks".
+			QueryDefinitionController.Instance.ResetAndSetNotebookName(string.Empty, ReloadNotesPolicy.Reload);
 		}
 
 		public void CreateSavedSearch()
 		{
-			throw new NotImplementedException("ROUND2B");
+			SavedSearchListController savedSearches = ExistingControllers.Instance.GetController<SavedSearchListController>();
+			if (savedSearches != null)
+			{
+				savedSearches.CreateSavedSearch();
+			}
 		}
 
 		/// <summary>
@@ -715,44 +852,100 @@ namespace Evernote.UI.UIControllers
 		#region View
 		public void ToggleSidePanel()
 		{
-			throw new NotImplementedException("ROUND2B");
+			MainFormController main = ExistingControllers.Instance.GetController<MainFormController>();
+			bool show = main.ItemListIsCollapsed();
+			if (!show)
+			{
+				ApplicationContext.PanelSidePanelWidth = main.Control.pnlSidePanelWidth.ActualWidth;
+			}
+			ApplicationContext.ShowLeftPanel = show;
+			main.ArrangePanels();
 		}
 
 		public void ToggleNoteList()
 		{
-			throw new NotImplementedException("ROUND2B");
+			MainFormController main = ExistingControllers.Instance.GetController<MainFormController>();
+			ApplicationContext.ShowMiddlePanel = main.NoteListIsCollapsed();
+			main.ArrangePanels();
 		}
 
 		public void ToggleNoteView()
 		{
-			throw new NotImplementedException("ROUND2B");
+			MainFormController main = ExistingControllers.Instance.GetController<MainFormController>();
+			ApplicationContext.ShowNotePanel = main.NoteViewIsCollapsed();
+			main.ArrangePanels();
 		}
 
 		public void ToggleNoteHeaders()
 		{
-			throw new NotImplementedException("ROUND2B");
+			// The expander keeps ApplicationContext.ShowNoteInfo itself.
+			NoteViewController view = NoteViewController.GetFocusedOrIntegratedController;
+			if (view != null)
+			{
+				view.ShowNoteInfoPanel = !view.ShowNoteInfoPanel;
+			}
 		}
 
 		public void ToggleQueryDefinition()
 		{
-			throw new NotImplementedException("ROUND2B");
+			MainFormController main = ExistingControllers.Instance.GetController<MainFormController>();
+			ApplicationContext.ShowQuery = !main.QueryDefinitionVisible;
+			main.ArrangePanels();
 		}
 
 		public void ToggleEditingToolbar()
 		{
-			throw new NotImplementedException("ROUND2B");
+			// The main window's note view and the note windows keep separate settings.
+			NoteViewController view = NoteViewController.GetFocusedNoteController();
+			if (view == null)
+			{
+				return;
+			}
+			bool show;
+			if (IntegratedControllerInUse())
+			{
+				show = ApplicationContext.ShowMainEditingToolbar = !ApplicationContext.ShowMainEditingToolbar;
+			}
+			else
+			{
+				show = ApplicationContext.ShowSeparateEditingToolbar = !ApplicationContext.ShowSeparateEditingToolbar;
+			}
+			view.Control.htmlNoteViewer.pnlFont.Visibility = view.Control.inkNoteViewer.pnlInkTools.Visibility =
+				show && view.IsContentEditable ? Visibility.Visible : Visibility.Collapsed;
 		}
 
 		public void ShowTrunkWindow()
 		{
-			throw new NotImplementedException("ROUND2B");
+			ChromeBrowserController trunk = ChromeBrowserController.FindFirstVisibleBrowser(ChromeBrowserType.Trunk);
+			if (trunk != null)
+			{
+				trunk.ShowWindowAndActivate();
+				return;
+			}
+			trunk = ChromeBrowserController.Create(BaseController.GetMainWindow(), ChromeBrowserType.Trunk);
+			if (trunk != null)
+			{
+				trunk.Show();
+			}
 		}
 		#endregion
 
 		#region Application
 		public void Sync()
 		{
-			throw new NotImplementedException("ROUND2B");
+			// One sync at a time; with neither a kept password nor a token the user is asked first.
+			SyncController sync = SyncController.Instance;
+			ApplicationContext context = ApplicationController.Instance.CurrentContext;
+			if (!ApplicationController.Instance.Facade.Connected || sync.IsProcessing)
+			{
+				return;
+			}
+			if (string.IsNullOrEmpty(context.Password) && string.IsNullOrEmpty(sync.GetAuthToken()) &&
+				!ObtainPasswordOnUIThread(context, ObtainPasswordType.Sync))
+			{
+				return;
+			}
+			sync.StartSync(context.UserName, context.Password);
 		}
 
 		public void SignIn()
@@ -762,12 +955,22 @@ namespace Evernote.UI.UIControllers
 
 		public void SignIn(bool firstSignIn)
 		{
-			throw new NotImplementedException("ROUND2B");
+			SignInWithVideoDialogController signIn = ExistingControllers.Instance.GetController<SignInWithVideoDialogController>();
+			if (signIn != null)
+			{
+				signIn.ShowAndActivate();
+				return;
+			}
+			signIn = SignInWithVideoDialogController.CreateDialog(null);
+			signIn.FirstSignIn = firstSignIn;
+			signIn.Show();
 		}
 
 		public void SignOut()
 		{
-			throw new NotImplementedException("ROUND2B");
+			// A running sync is waited for before the database closes.
+			ApplicationController.Instance.Facade.CloseDatabase(CloseDatabaseArguments.Default);
+			SignIn(false);
 		}
 
 		/// <summary>
@@ -775,12 +978,35 @@ namespace Evernote.UI.UIControllers
 		/// </summary>
 		public void Exit()
 		{
-			throw new NotImplementedException("ROUND2B");
+			// A running sync is left only when the user agrees, unless the options turned the
+			// question off.
+			if (SyncController.Instance.IsProcessing && ApplicationContext.ShowWarnMeIfIQuitSyncing && ApplicationContext.ShowConfirmMessageBox)
+			{
+				ApplicationController.Instance.IsExitMessageActive = true;
+				if (ConfirmMessageBoxController.CreateMessageBox(BaseController.GetMainWindow()).ShowDialog() != MessageBoxResult.OK)
+				{
+					return;
+				}
+			}
+			MainFormController main = ExistingControllers.Instance.GetController<MainFormController>();
+			if (main != null)
+			{
+				main.ReallyClose();
+			}
+			else
+			{
+				Application.Current.Shutdown();
+			}
 		}
 
 		public void ToTray()
 		{
-			throw new NotImplementedException("ROUND2B");
+			// The tray icon's Open brings it back.
+			Window main = BaseController.GetMainWindow();
+			if (main != null)
+			{
+				main.Hide();
+			}
 		}
 
 		/// <summary>
@@ -788,17 +1014,21 @@ namespace Evernote.UI.UIControllers
 		/// </summary>
 		public void ActivateExitMessage()
 		{
-			throw new NotImplementedException("ROUND2B");
+			ConfirmMessageBoxController confirm = ExistingControllers.Instance.GetController<ConfirmMessageBoxController>();
+			if (confirm != null)
+			{
+				confirm.Activate();
+			}
 		}
 
 		public void Help()
 		{
-			throw new NotImplementedException("ROUND2B");
+			Process.Start(ApplicationConstants.GetEvernoteLink(ApplicationConstants.EvernoteLink.Support));
 		}
 
 		public void UpgradeAccount()
 		{
-			throw new NotImplementedException("ROUND2B");
+			AccountDetailsManager.ProcessUpgradeAccount(SyncController.Instance.GetAuthToken());
 		}
 
 		public void ShowAboutDialog()

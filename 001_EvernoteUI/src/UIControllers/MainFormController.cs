@@ -1,8 +1,22 @@
 using System;
+using System.ComponentModel;
+using System.Threading;
 using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Interop;
+using System.Windows.Threading;
+using Evernote.Common.Constants;
 using Evernote.Common.Logging;
+using Evernote.Common.Utils;
 using Evernote.Core.Entities;
+using Evernote.Core.Managers;
+using Evernote.Core.TaskProcessorCore;
 using Evernote.UI.Controllers;
+using Evernote.UI.Controls;
+using Evernote.UI.Entities;
+using Evernote.UI.Properties;
+using Evernote.UI.Tasks;
 
 namespace Evernote.UI.UIControllers
 {
@@ -17,7 +31,7 @@ namespace Evernote.UI.UIControllers
 		/// <summary>
 		/// The program's part of the window title, after the note and the user.
 		/// </summary>
-		public static string SpecificTitle { get; set; }
+		public static string SpecificTitle { get; set; } = Resources.Application_Title;
 
 		/// <summary>
 		/// Set from the command line (/minimized): the window starts in the tray.
@@ -29,7 +43,56 @@ namespace Evernote.UI.UIControllers
 		/// </summary>
 		public static void StartClipperPump()
 		{
-			throw new NotImplementedException("ROUND2B");
+			// Screen and selection clips and the pasted clipboard join the browser clips in the
+			// queue; the queue is emptied on the UI thread, and again once a database is open.
+			Facade facade = ApplicationController.Instance.Facade;
+			facade.ScreenCaptureManager.ScreenCaptured += (image, title) => ClipQueue.Instance.Enqueue(new ScreenClipItem(image, title));
+			facade.ClipboardCaptureManager.CaptureClipboardNow += () => ClipQueue.Instance.Enqueue(new ClipboardClipItem());
+			Action pump = PumpClips;
+			ClipQueue.Instance.NewClip += clip => Application.Current.Dispatcher.BeginInvoke(pump);
+			facade.OnAfterDatabaseOpen += () => Application.Current.Dispatcher.BeginInvoke(pump);
+
+			// The hidden window the browser clipper talks to has a thread and message loop of its
+			// own.
+			Thread clipperThread = new Thread(RunClipperWindow) { IsBackground = true };
+			clipperThread.SetApartmentState(ApartmentState.STA);
+			clipperThread.Start();
+		}
+
+		/// <summary>
+		/// Clips wait in the queue while no database is open, then become notes in the order they
+		/// came, in the clipping notebook the preferences name or else the selected one.
+		/// </summary>
+		private static void PumpClips()
+		{
+			try
+			{
+				Facade facade = ApplicationController.Instance.Facade;
+				ClipItem clip;
+				while (facade.Connected && (clip = ClipQueue.Instance.Dequeue()) != null)
+				{
+					NoteController.Instance.CreateNoteAsync(facade.AppSettingsManager.DefaultClippingNotebook ?? NotebookController.Instance.SelectedNotebook, clip);
+				}
+			}
+			catch (Exception ex)
+			{
+				Logger.Instance.Error(ex);
+			}
+		}
+
+		private static void RunClipperWindow()
+		{
+			try
+			{
+				ClipperController clipper = ClipperController.CreateWindow();
+				clipper.Control.Closed += (sender, e) => Dispatcher.CurrentDispatcher.BeginInvokeShutdown(DispatcherPriority.Normal);
+				clipper.Show();
+				Dispatcher.Run();
+			}
+			catch (Exception ex)
+			{
+				Logger.Instance.Error(ex);
+			}
 		}
 
 		#endregion
@@ -44,6 +107,141 @@ namespace Evernote.UI.UIControllers
 			AddClickHandler(control.miIconAndText, miToolsStyle_Click);
 			AddClickHandler(control.miIconOnly, miToolsStyle_Click);
 			AddClickHandler(control.miTextOnly, miToolsStyle_Click);
+
+			control.container.Controller.ShouldChangeViewType += container_ShouldChangeViewType;
+			control.Closing += control_Closing;
+			AddLoadedHandler(control, control_Loaded);
+			ApplicationController.Instance.ActivateForm += Instance_ActivateForm;
+			Facade.OnAfterDatabaseOpen += Facade_OnAfterDatabaseOpen;
+			control.Title = GetApplicationTitle(null);
+			ArrangePanels();
+		}
+
+		/// <summary>
+		/// Once the window has its handle: the shortcuts of the main window and the global hot keys
+		/// are set up, the user's database is opened (or the sign-in dialog shown), and /minimized
+		/// puts the window in the tray.
+		/// </summary>
+		private void control_Loaded(object sender, RoutedEventArgs e)
+		{
+			try
+			{
+				ShortcutController.Instance.InitMainFormInputBindings();
+				RegisterHotKeys();
+				UpdateTrayMenuShortcuts();
+				if (!Facade.Connected)
+				{
+					ApplicationController.Instance.LogUserIn(true);
+				}
+				if (StartupMinimized)
+				{
+					_control.Hide();
+				}
+			}
+			catch (Exception ex)
+			{
+				Logger.Instance.Error(ex);
+			}
+		}
+
+		private void RegisterHotKeys()
+		{
+			IntPtr handle = new WindowInteropHelper(_control).Handle;
+			HwndSource.FromHwnd(handle).AddHook(WndProc);
+			Facade.HotKeysManager.MainWndHandle = handle;
+			foreach (HotkeyActions action in Enum.GetValues(typeof(HotkeyActions)))
+			{
+				KeyMapInfo key = ApplicationContext.GetHotkeyInfo(action);
+				if (IsHotKeyEnabled(action) && key != null && key.Key != Key.None)
+				{
+					Facade.HotKeysManager.RegisterKey(key.Key, key.Modifiers);
+				}
+			}
+		}
+
+		/// <summary>
+		/// The screen clipping key is always on, the others as the options say.
+		/// </summary>
+		private static bool IsHotKeyEnabled(HotkeyActions action)
+		{
+			switch (action)
+			{
+				case HotkeyActions.CopySelection:
+					return ApplicationContext.EnableGlobalCopySelectionHotKey;
+				case HotkeyActions.NewNote:
+					return ApplicationContext.EnableGlobalNewNoteHotKey;
+				case HotkeyActions.PasteClipboard:
+					return ApplicationContext.EnableGlobalPasteClipboardHotKey;
+				case HotkeyActions.FindInEvernote:
+					return ApplicationContext.EnableGlobalFindInEvernoteKey;
+			}
+			return true;
+		}
+
+		/// <summary>
+		/// A global hot key pressed in any program runs its action on the task processor.
+		/// </summary>
+		private IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
+		{
+			if (msg == (int)WinAPI.WM.HOTKEY)
+			{
+				HotKeyInfo info = Facade.HotKeysManager.GetHotKeyInfo(wParam.ToInt32());
+				if (info != null)
+				{
+					TaskProcessorController.Instance.PushTask(new KeyboardHookTask(info.Key, info.Modifiers));
+					handled = true;
+				}
+			}
+			return IntPtr.Zero;
+		}
+
+		/// <summary>
+		/// Closing the window only hides it in the tray; the program ends through ReallyClose.
+		/// </summary>
+		private void control_Closing(object sender, CancelEventArgs e)
+		{
+			if (!ReallyCloseWindow)
+			{
+				e.Cancel = true;
+				AppCommands.Instance.ToTray();
+			}
+		}
+
+		/// <summary>
+		/// The tray's Open, a second start of the program and the clipper bring the window (or the
+		/// sign-in dialog standing in for it) to the front.
+		/// </summary>
+		private void Instance_ActivateForm()
+		{
+			Invoke(new Action(ShowWindow));
+		}
+
+		private void ShowWindow()
+		{
+			try
+			{
+				SignInWithVideoDialogController signIn = ExistingControllers.Instance.GetController<SignInWithVideoDialogController>();
+				if (signIn != null)
+				{
+					signIn.ShowAndActivate();
+					return;
+				}
+				_control.Show();
+				BringParentWindowToTop();
+				_control.Activate();
+			}
+			catch (Exception ex)
+			{
+				Logger.Instance.Error(ex);
+			}
+		}
+
+		/// <summary>
+		/// The user's name in the title follows the database opened.
+		/// </summary>
+		private void Facade_OnAfterDatabaseOpen()
+		{
+			BeginInvoke(new Action(() => _control.Title = GetApplicationTitle(null)));
 		}
 
 		#region Events and properties
@@ -74,17 +272,65 @@ namespace Evernote.UI.UIControllers
 
 		public bool ItemListIsCollapsed()
 		{
-			throw new NotImplementedException("ROUND2B");
+			return _control.pnlSidePanelWidth.Width.Value == 0;
 		}
 
 		public bool NoteListIsCollapsed()
 		{
-			throw new NotImplementedException("ROUND2B");
+			return _control.container.Visibility != Visibility.Visible;
 		}
 
 		public bool NoteViewIsCollapsed()
 		{
-			throw new NotImplementedException("ROUND2B");
+			return (IsGridLayout ? _control.pnlNotesViewHeight.Height : _control.pnlNotesViewWidth.Width).Value == 0;
+		}
+
+		/// <summary>
+		/// The grid view puts the note under the list (row 1), the other views beside it.
+		/// </summary>
+		private bool IsGridLayout
+		{
+			get { return Grid.GetRow(_control.noteView) == 1; }
+		}
+
+		private void container_ShouldChangeViewType(bool grid)
+		{
+			try
+			{
+				foreach (UIElement note in new UIElement[] { _control.noteView, _control.emptyStack })
+				{
+					Grid.SetRow(note, grid ? 1 : 0);
+					Grid.SetColumn(note, grid ? 0 : 2);
+					Grid.SetColumnSpan(note, grid ? 3 : 1);
+				}
+				Grid.SetColumnSpan(_control.container, grid ? 3 : 1);
+				ArrangePanels();
+			}
+			catch (Exception ex)
+			{
+				Logger.Instance.Error(ex);
+			}
+		}
+
+		/// <summary>
+		/// Shows or collapses the search explanation, the side panel, the note list and the note
+		/// as ApplicationContext keeps them, in the current layout, at their saved sizes.
+		/// </summary>
+		public void ArrangePanels()
+		{
+			bool grid = IsGridLayout;
+			bool side = ApplicationContext.ShowLeftPanel;
+			bool list = ApplicationContext.ShowMiddlePanel;
+			bool note = ApplicationContext.ShowNotePanel;
+			_control.pnlQueryDef.Visibility = ApplicationContext.ShowQuery ? Visibility.Visible : Visibility.Collapsed;
+			_control.leftPanel.Visibility = _control.itemListSplitter.Visibility = side ? Visibility.Visible : Visibility.Collapsed;
+			_control.pnlSidePanelWidth.Width = new GridLength(side ? ApplicationContext.PanelSidePanelWidth : 0);
+			_control.container.Visibility = list ? Visibility.Visible : Visibility.Collapsed;
+			_control.noteContainerSplitter.Visibility = !grid && list && note ? Visibility.Visible : Visibility.Collapsed;
+			_control.pnlNotesContainerWidth.Width = new GridLength(grid || list ? ApplicationContext.PanelNotesContainerWidth : 0, GridUnitType.Star);
+			_control.pnlNotesViewWidth.Width = new GridLength(grid || note ? ApplicationContext.PanelNotesViewWidth : 0, GridUnitType.Star);
+			_control.pnlNotesContainerHeight.Height = new GridLength(!grid ? 1 : list ? ApplicationContext.PanelNotesContainerHeight : 0, GridUnitType.Star);
+			_control.pnlNotesViewHeight.Height = new GridLength(grid && note ? ApplicationContext.PanelNotesViewHeight : 0, GridUnitType.Star);
 		}
 
 		#endregion
@@ -93,7 +339,11 @@ namespace Evernote.UI.UIControllers
 
 		public string GetApplicationTitle(string noteTitle)
 		{
-			throw new NotImplementedException("ROUND2B");
+			// As ApplicationTitleConverter orders it: the note, the user, the program.
+			string userName = ApplicationController.Instance.CurrentContext.UserName;
+			return ((string.IsNullOrEmpty(noteTitle) ? string.Empty : noteTitle + " - ") +
+				(string.IsNullOrEmpty(userName) ? string.Empty : userName + " - ") +
+				SpecificTitle + " " + ApplicationConstants.Instance.AppStatus).Trim();
 		}
 
 		/// <summary>
@@ -101,7 +351,7 @@ namespace Evernote.UI.UIControllers
 		/// </summary>
 		public void CreateNoteCompleted(Note note)
 		{
-			throw new NotImplementedException("ROUND2B");
+			Invoke(new Action<Note>(AppCommands.Instance.OpenNote), note);
 		}
 
 		/// <summary>
@@ -109,7 +359,15 @@ namespace Evernote.UI.UIControllers
 		/// </summary>
 		public void UpdateTrayMenuShortcuts()
 		{
-			throw new NotImplementedException("ROUND2B");
+			_control.miNewNote.InputGestureText = GetHotKeyText(HotkeyActions.NewNote);
+			_control.miScreenClipping.InputGestureText = GetHotKeyText(HotkeyActions.CaptureScreen);
+			_control.miSelectionClipping.InputGestureText = GetHotKeyText(HotkeyActions.CopySelection);
+		}
+
+		private static string GetHotKeyText(HotkeyActions action)
+		{
+			KeyMapInfo key = ApplicationContext.GetHotkeyInfo(action);
+			return IsHotKeyEnabled(action) && key != null ? key.GetInputGestureText() : string.Empty;
 		}
 
 		#endregion
@@ -118,12 +376,35 @@ namespace Evernote.UI.UIControllers
 
 		public void Exit()
 		{
-			throw new NotImplementedException("ROUND2B");
+			ReallyClose();
 		}
 
+		/// <summary>
+		/// Tells the program it is closing (editors save, the sync stops) unless that was done, then
+		/// closes the window for good; App.form_Closed saves the session.
+		/// </summary>
 		public void ReallyClose()
 		{
-			throw new NotImplementedException("ROUND2B");
+			if (!ApplicationController.Instance.IsShuttingDown)
+			{
+				CancelEventArgs closing = new CancelEventArgs();
+				ApplicationController.Instance.FireApplicationClosing(closing);
+				if (closing.Cancel)
+				{
+					return;
+				}
+			}
+			if (!ItemListIsCollapsed())
+			{
+				ApplicationContext.PanelSidePanelWidth = _control.pnlSidePanelWidth.ActualWidth;
+			}
+			ReallyCloseWindow = true;
+			Action beforeReallyClose = BeforeReallyClose;
+			if (beforeReallyClose != null)
+			{
+				beforeReallyClose();
+			}
+			_control.Close();
 		}
 
 		#endregion
@@ -195,7 +476,16 @@ namespace Evernote.UI.UIControllers
 		/// </summary>
 		private void miToolsStyle_Click(object sender, RoutedEventArgs e)
 		{
-			throw new NotImplementedException("ROUND2B");
+			try
+			{
+				// The toolbar's controller keeps the style; the window checks the menu item.
+				AppCommands.Instance.ChangeToolsStyle(sender == _control.miIconOnly ? ButtonsTypeEnum.IconOnly
+					: sender == _control.miTextOnly ? ButtonsTypeEnum.TextOnly : ButtonsTypeEnum.IconAndText);
+			}
+			catch (Exception ex)
+			{
+				Logger.Instance.Error(ex);
+			}
 		}
 
 		#endregion

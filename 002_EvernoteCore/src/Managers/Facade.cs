@@ -27,6 +27,7 @@ namespace Evernote.Core.Managers
         private FolderImportManager _folderImportManager;
         private GlobalCallbackManager _globalCallbackManager;
         private HotKeysManager _hotKeysManager;
+        private MergeNotesManager _mergeNotesManager;
         private NoteManager _noteManager;
         private NoteSummaryManager _noteSummaryManager;
         private NotebookManager _notebookManager;
@@ -84,6 +85,7 @@ namespace Evernote.Core.Managers
         public FolderImportManager FolderImportManager { get { return Get(ref _folderImportManager, f => new FolderImportManager(f)); } }
         public GlobalCallbackManager GlobalCallbackManager { get { return Get(ref _globalCallbackManager, f => new GlobalCallbackManager(f)); } }
         public HotKeysManager HotKeysManager { get { return Get(ref _hotKeysManager, f => new HotKeysManager(f)); } }
+        public MergeNotesManager MergeNotesManager { get { return Get(ref _mergeNotesManager, f => new MergeNotesManager(f)); } }
         public NoteManager NoteManager { get { return Get(ref _noteManager, f => new NoteManager(f)); } }
         public NoteSummaryManager NoteSummaryManager { get { return Get(ref _noteSummaryManager, f => new NoteSummaryManager(f)); } }
         public NotebookManager NotebookManager { get { return Get(ref _notebookManager, f => new NotebookManager(f)); } }
