@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Evernote.Common.Logging;
 using Evernote.Core.Entities;
+using Evernote.Core.Managers;
 using Evernote.UI.Entities;
 using Evernote.UI.UIControllers;
 
@@ -56,6 +57,34 @@ namespace Evernote.UI.Controllers
 			{
 				NotebookController.Instance.SelectedNotebookChanged -= NotebookSelected;
 				NotebookController.Instance.SelectedNotebookChanged += NotebookSelected;
+				ApplicationController.Instance.Facade.OnAfterDatabaseOpen -= Facade_OnAfterDatabaseOpen;
+				ApplicationController.Instance.Facade.OnAfterDatabaseOpen += Facade_OnAfterDatabaseOpen;
+			}
+		}
+
+		/// <summary>
+		/// An opened database takes up the query, the trash selection and the note of its last
+		/// session (ApplicationController.SaveOnExit keeps them), which loads its notes; the side
+		/// panel's lists select what the query names once they are loaded.
+		/// </summary>
+		private void Facade_OnAfterDatabaseOpen()
+		{
+			try
+			{
+				AppSettingsManager settings = ApplicationController.Instance.Facade.AppSettingsManager;
+				NoteController.Instance.SelectedNote = settings.LastNote;
+				if (settings.WasTrashSelected)
+				{
+					SetTrashSelected();
+				}
+				else
+				{
+					AssignFromQueryString(settings.LastQuery, settings.LastSavedSearchName);
+				}
+			}
+			catch (Exception ex)
+			{
+				Logger.Instance.Error(ex);
 			}
 		}
 

@@ -439,6 +439,8 @@ namespace Evernote.UI.UIControllers
 		{
 			try
 			{
+				// As the global hot key does, the window comes out of the tray to show the note.
+				ApplicationController.Instance.ShowForm();
 				AppCommands.Instance.CreateNewNote();
 			}
 			catch (Exception ex)
