@@ -895,23 +895,14 @@ namespace Evernote.UI.UIControllers
 
 		public void ToggleEditingToolbar()
 		{
-			// The main window's note view and the note windows keep separate settings.
+			// The menu keeps the setting (ShowMainEditingToolbar, ShowSeparateEditingToolbar) from
+			// its check mark.
 			NoteViewController view = NoteViewController.GetFocusedNoteController();
-			if (view == null)
+			if (view != null)
 			{
-				return;
+				view.Control.htmlNoteViewer.pnlFont.Visibility = view.Control.inkNoteViewer.pnlInkTools.Visibility =
+					view.Control.htmlNoteViewer.pnlFont.Visibility == Visibility.Visible ? Visibility.Collapsed : Visibility.Visible;
 			}
-			bool show;
-			if (IntegratedControllerInUse())
-			{
-				show = ApplicationContext.ShowMainEditingToolbar = !ApplicationContext.ShowMainEditingToolbar;
-			}
-			else
-			{
-				show = ApplicationContext.ShowSeparateEditingToolbar = !ApplicationContext.ShowSeparateEditingToolbar;
-			}
-			view.Control.htmlNoteViewer.pnlFont.Visibility = view.Control.inkNoteViewer.pnlInkTools.Visibility =
-				show && view.IsContentEditable ? Visibility.Visible : Visibility.Collapsed;
 		}
 
 		public void ShowTrunkWindow()
