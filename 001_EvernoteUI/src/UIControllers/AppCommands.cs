@@ -262,7 +262,7 @@ namespace Evernote.UI.UIControllers
 		/// </summary>
 		public void MergeNotes()
 		{
-			// The first selected note takes in the others, which go to the trash.
+			// The selected notes become one note; the merged notes go to the trash.
 			List<Note> notes = ExistingControllers.Instance.GetController<NoteContainerController>().GetSelectedNotes();
 			if (notes == null || notes.Count < 2)
 			{
