@@ -1,22 +1,21 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
 using System.Windows;
+using Evernote.Common.Constants;
 using Evernote.Core.Entities;
+using Evernote.Core.Helpers;
+using Evernote.Core.Managers;
+using Evernote.Core.NativeObjects;
 using Evernote.UI.Controllers;
 using Evernote.UI.Controls;
+using Evernote.UI.Dialogs;
 using Evernote.UI.Entities;
+using Evernote.UI.Properties;
 
 namespace Evernote.UI.UIControllers
 {
-	using System.Diagnostics;
-	using System.Linq;
-	using Evernote.Common.Constants;
-	using Evernote.Core.Helpers;
-	using Evernote.Core.Managers;
-	using Evernote.Core.NativeObjects;
-	using Evernote.UI.Dialogs;
-	using Evernote.UI.Properties;
-
 	/// <summary>
 	/// The commands of the main menu, the shortcuts, the toolbar, the context menus and the tray:
 	/// each hands on to the controller that does its work (the note list's, the note view's and
