@@ -61,7 +61,8 @@ namespace Evernote.UI.UIControllers
 
 		/// <summary>
 		/// Clips wait in the queue while no database is open, then become notes in the order they
-		/// came, in the clipping notebook the preferences name or else the selected one.
+		/// came (NoteController puts them in the clipping notebook the preferences name, or else
+		/// the selected one).
 		/// </summary>
 		private static void PumpClips()
 		{
@@ -71,7 +72,7 @@ namespace Evernote.UI.UIControllers
 				ClipItem clip;
 				while (facade.Connected && (clip = ClipQueue.Instance.Dequeue()) != null)
 				{
-					NoteController.Instance.CreateNoteAsync(facade.AppSettingsManager.DefaultClippingNotebook ?? NotebookController.Instance.SelectedNotebook, clip);
+					NoteController.Instance.CreateNoteAsync(null, clip);
 				}
 			}
 			catch (Exception ex)
