@@ -1065,7 +1065,10 @@ namespace Evernote.UI.Controllers
                     }
                     else if (_options.Value.EnScriptQuery != null)
                     {
-                        NoteController.Instance.ProcessEnScriptQuery(_options.Value.EnScriptQuery);
+                        // A link handed on by a later launch comes on the IPC thread; the search
+                        // is set on the UI thread.
+                        Action<Uri> query = NoteController.Instance.ProcessEnScriptQuery;
+                        SafelyInvoker.Invoke(GetMainWindow().Dispatcher, query, _options.Value.EnScriptQuery);
                     }
 
                     // Cleared only on success; after an exception the options stay pending until
