@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Text;
 using System.Threading;
 using Evernote.Core.IPC;
 using Evernote.UI.Controllers;
@@ -51,6 +52,33 @@ namespace Tests.UI
             Assert.True(first);
             Assert.False(second);
             Assert.Equal(new[] { "show", "/newnote|a b.txt in /home/u" }, calls);
+        }
+
+        // The clipper window, the screen capture and the clipboard fill ClipQueue; the pump
+        // (MainFormController.StartClipperPump) takes the clips out in the order they came.
+        [Fact]
+        public void ClipsLeaveTheQueueInTheOrderTheyCame()
+        {
+            var screen = new ScreenClipItem(new byte[] { 1, 2 }, "Screen");
+            var web = new BrowserClipItem(Encoding.UTF8.GetBytes("Version:1.0\r\nSourceURL:http://example.com/\r\n<HTML><HEAD><TITLE>Page</TITLE></HEAD><BODY>x</BODY></HTML>"));
+            var told = new List<ClipItem>();
+            Action<ClipItem> newClip = told.Add;
+            ClipQueue.Instance.NewClip += newClip;
+            try
+            {
+                ClipQueue.Instance.Enqueue(screen);
+                ClipQueue.Instance.Enqueue(web);
+
+                Assert.Equal(new ClipItem[] { screen, web }, told);
+                Assert.Same(screen, ClipQueue.Instance.Dequeue());
+                Assert.Same(web, ClipQueue.Instance.Dequeue());
+                Assert.Null(ClipQueue.Instance.Dequeue());
+                Assert.Equal("Page", web.Title);
+            }
+            finally
+            {
+                ClipQueue.Instance.NewClip -= newClip;
+            }
         }
     }
 }

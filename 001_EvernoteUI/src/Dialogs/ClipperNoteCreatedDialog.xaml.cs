@@ -6,6 +6,7 @@ using System.Windows.Media.Animation;
 using Evernote.Common.Logging;
 using Evernote.Core.Entities;
 using Evernote.UI.Controllers;
+using Evernote.UI.Controls;
 
 #endregion
 
@@ -18,6 +19,8 @@ namespace Evernote.UI.Dialogs
 		public ClipperNoteCreatedDialog( Note note )
 		{
 			InitializeComponent();
+			// The clip toolbar acts on the note (ClipperDialogController).
+			Content = new ClipperNote( note );
 		}
 		
 		#endregion

@@ -14,9 +14,11 @@ using Evernote.Core.Managers;
 using Evernote.Core.TaskProcessorCore;
 using Evernote.UI.Controllers;
 using Evernote.UI.Controls;
+using Evernote.UI.Dialogs;
 using Evernote.UI.Entities;
 using Evernote.UI.Properties;
 using Evernote.UI.Tasks;
+using Evernote.UI.Tasks.UI;
 
 namespace Evernote.UI.UIControllers
 {
@@ -48,6 +50,10 @@ namespace Evernote.UI.UIControllers
 			Facade facade = ApplicationController.Instance.Facade;
 			facade.ScreenCaptureManager.ScreenCaptured += (image, title) => ClipQueue.Instance.Enqueue(new ScreenClipItem(image, title));
 			facade.ClipboardCaptureManager.CaptureClipboardNow += () => ClipQueue.Instance.Enqueue(new ClipboardClipItem());
+			facade.ClipboardCaptureManager.CaptureClipboardFailed += () => TaskProcessorController.Instance.PushTask(
+				new ShowMessageBox { Text = Resources.Clipper_NoSelection, Button = MessageBoxButton.OK });
+			// A web clip arriving while the exit question is open brings that question forward.
+			ClipperController.ActivateErrorMessage += () => Application.Current.Dispatcher.BeginInvoke(new Action(AppCommands.Instance.ActivateExitMessage));
 			Action pump = PumpClips;
 			ClipQueue.Instance.NewClip += clip => Application.Current.Dispatcher.BeginInvoke(pump);
 			facade.OnAfterDatabaseOpen += () => Application.Current.Dispatcher.BeginInvoke(pump);
@@ -72,13 +78,23 @@ namespace Evernote.UI.UIControllers
 				ClipItem clip;
 				while (facade.Connected && (clip = ClipQueue.Instance.Dequeue()) != null)
 				{
-					NoteController.Instance.CreateNoteAsync(null, clip);
+					NoteController.Instance.CreateNoteAsync(null, clip, NoteController.NoteCreatedAction.Regular, clip.IsBrowserItem ? ShowClipToolbar : (Action<Note>)null);
 				}
 			}
 			catch (Exception ex)
 			{
 				Logger.Instance.Error(ex);
 			}
+		}
+
+		/// <summary>
+		/// A web clip's note gets the clip toolbar (tags, trash) in a window of its own, which
+		/// closes with the main window.
+		/// </summary>
+		private static void ShowClipToolbar(Note note)
+		{
+			Action show = () => new ClipperNoteCreatedDialog(note) { Owner = BaseController.GetMainWindow() }.Show();
+			Application.Current.Dispatcher.BeginInvoke(show);
 		}
 
 		private static void RunClipperWindow()
@@ -180,7 +196,8 @@ namespace Evernote.UI.UIControllers
 		}
 
 		/// <summary>
-		/// A global hot key pressed in any program runs its action on the task processor.
+		/// A global hot key pressed in any program runs its action on the window's thread, as the
+		/// actions show the window and reset and focus the search box.
 		/// </summary>
 		private IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
 		{
@@ -189,7 +206,14 @@ namespace Evernote.UI.UIControllers
 				HotKeyInfo info = Facade.HotKeysManager.GetHotKeyInfo(wParam.ToInt32());
 				if (info != null)
 				{
-					TaskProcessorController.Instance.PushTask(new KeyboardHookTask(info.Key, info.Modifiers));
+					try
+					{
+						new KeyboardHookTask(info.Key, info.Modifiers).Execute();
+					}
+					catch (Exception ex)
+					{
+						Logger.Instance.Error(ex);
+					}
 					handled = true;
 				}
 			}
