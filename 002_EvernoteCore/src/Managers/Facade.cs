@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Globalization;
 using Evernote.Common.Logging;
 using Evernote.Core.NativeObjects;
+using Evernote.Core.TaskProcessorCore;
+using Evernote.Core.TaskProcessorCore.Database;
 
 namespace Evernote.Core.Managers
 {
@@ -122,11 +124,26 @@ namespace Evernote.Core.Managers
         public void Dispose()
         {
             IsDisposing = true;
+            // Work already queued for the database (the session that is saved at exit) runs first.
+            if (Connected && TaskProcessorController.Instance.GetProcessors(DatabaseTaskProcessor.Category) != null)
+            {
+                var flush = new FlushTask { Priority = TaskPrioirty.Idle };
+                TaskProcessorController.Instance.PushTask(flush);
+                flush.WaitOne(TimeSpan.FromSeconds(10));
+            }
             DisposeManagers();
             var enBase = _enBase;
             _enBase = null;
             if (enBase != null)
                 enBase.Dispose();
+        }
+
+        private class FlushTask : DatabaseTask
+        {
+            protected override object ExecuteInternal()
+            {
+                return null;
+            }
         }
 
         private T Get<T>(ref T field, Func<Facade, T> create) where T : BaseManager
