@@ -12,6 +12,7 @@ namespace Tests.UI
     /// The query the search box, the search explanation and saved searches build, through the
     /// shared QueryDefinition (no note list listens here, so nothing is loaded).
     /// </summary>
+    [Collection("QueryDefinition")]
     public class QueryDefinitionControllerTests
     {
         private static Reason[] Changes(Action change)
@@ -56,6 +57,31 @@ namespace Tests.UI
             Assert.Equal(string.Empty, QueryDefinition.Instance.NotebookName);
             Assert.Equal("second", QueryDefinition.Instance.SavedSearchName);
             Assert.Equal(new[] { Reason.All | Reason.SavedSearch }, reasons);
+        }
+
+        [Fact]
+        public void ResetClearsTheTermsAndTheSavedSearch()
+        {
+            QueryDefinitionController.Instance.AssignFromQueryString("notebook:Work apple", "s");
+
+            var reasons = Changes(() => QueryDefinitionController.Instance.Reset());
+
+            Assert.Equal(string.Empty, QueryDefinition.Instance.GenerateQuery());
+            Assert.Equal(string.Empty, QueryDefinition.Instance.SavedSearchName);
+            Assert.Equal(new[] { Reason.All }, reasons);
+        }
+
+        [Theory]
+        [InlineData("tag:x notebook:Work apple", "notebook:Work any: tag:x apple ")]
+        [InlineData("notebook:Work", "notebook:Work ")] // "any:" is written only beside other terms
+        public void AnyOfTheTermsFollowsTheNotebook(string query, string expected)
+        {
+            QueryDefinitionController.Instance.AssignFromQueryString(query, "s");
+
+            var reasons = Changes(() => QueryDefinitionController.Instance.SetAny(true));
+
+            Assert.Equal(expected, QueryDefinition.Instance.GenerateQuery());
+            Assert.Equal(new[] { Reason.AnyExpression }, reasons);
         }
 
         [Theory]
