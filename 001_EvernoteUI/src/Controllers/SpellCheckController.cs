@@ -207,9 +207,10 @@ namespace Evernote.UI.Controllers
                     };
 
                     if ((predefsExist && activeDics.Contains(lang))
-                        || (!predefsExist && lang == ApplicationContext.CurrentLanguage))
+                        || (!predefsExist && string.Equals(lang, ApplicationContext.CurrentLanguage, StringComparison.OrdinalIgnoreCase)))
                     {
                         // if predefined dictionaries are set, select only those as active, otherwise preselect the current client language
+                        // (its code may be written in lower case, as the built-in "en-us" is)
                         dic.IsActive = true;
                     }
 
