@@ -7,6 +7,7 @@ using System.Windows.Input;
 using Evernote.Common.Logging;
 using Evernote.Common.Utils;
 using Evernote.Core.Entities;
+using Evernote.Core.NativeObjects.PDFView;
 using Evernote.UI.Controllers;
 using Evernote.UI.Controls;
 using Evernote.UI.Entities;
@@ -232,6 +233,7 @@ namespace Evernote.UI.UIControllers
                 wrapper.OnFocus += ChromeWrapper_OnFocus;
                 wrapper.OnNavigation += ChromeWrapper_OnNavigation;
                 wrapper.NewWindowOpen += ChromeWrapper_NewWindowOpen;
+                wrapper.RenewCacheRequested += ChromeWrapper_RenewCacheRequested;
                 if (IsNoteEditorType)
                 {
                     wrapper.ContentChanged += ChromeWrapper_ContentChanged;
@@ -379,6 +381,26 @@ namespace Evernote.UI.UIControllers
         {
             Func<string, string, bool> handlers = NewWindowOpen;
             return handlers != null && handlers(url, cookie);
+        }
+
+        /// <summary>
+        /// A page of a PDF in the note (en-resource://database/12:0.page2.pdf) is drawn by
+        /// PDFPreviewRenderer at the editor's width, from the document opened once from the
+        /// resource's data; other resources are left to the browser.
+        /// </summary>
+        private bool ChromeWrapper_RenewCacheRequested(string resourceUrl, RenewCacheReason reason, int chromeWidth, int chromeHeight,
+            ref bool isAsync, ref byte[] contents)
+        {
+            int index, page;
+            int uid = Resource.GetResourceIdFromUrl(resourceUrl, out index, out page);
+            if (uid <= 0 || !Resource.IsPdf(resourceUrl))
+            {
+                return false;
+            }
+
+            PDFDocument document = Facade.PDFDocumentManager.Get(uid) ?? Facade.PDFDocumentManager.Open(uid, Facade.ResourceManager.GetResourceData(uid));
+            new PDFPreviewRenderer(document).RenderPreviewImage(Math.Max(page, 0), document.PageCount, _chromiumHwndHost, 0, 0, 0, 0, out contents);
+            return true;
         }
 
         /// <summary>
@@ -995,6 +1017,7 @@ namespace Evernote.UI.UIControllers
                 wrapper.OnFocus -= ChromeWrapper_OnFocus;
                 wrapper.OnNavigation -= ChromeWrapper_OnNavigation;
                 wrapper.NewWindowOpen -= ChromeWrapper_NewWindowOpen;
+                wrapper.RenewCacheRequested -= ChromeWrapper_RenewCacheRequested;
                 wrapper.ContentChanged -= ChromeWrapper_ContentChanged;
                 wrapper.GetNewFontSize -= ChromeWrapper_GetNewFontSize;
                 wrapper.SpellCheck -= ChromeWrapper_SpellCheck;

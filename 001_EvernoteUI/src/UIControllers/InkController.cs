@@ -9,10 +9,13 @@ using System.Windows.Input;
 using Evernote.Common;
 using Evernote.Common.Utils;
 using Evernote.Core.Entities;
+using Evernote.Core.Managers;
+using Evernote.Core.TaskProcessorCore;
 using Evernote.UI.Controls;
 using Evernote.UI.Controllers;
 using Evernote.UI.Properties;
 using Evernote.UI.Entities;
+using Evernote.UI.Tasks.Database;
 using Evernote.Common.Logging;
 
 namespace Evernote.UI.UIControllers
@@ -418,7 +421,53 @@ namespace Evernote.UI.UIControllers
 
         public static void EditResource(int resourceId, int index, string openWithFormat)
         {
-            ApplicationController.Instance.Facade.ExternalEditorManager.OpenResource(resourceId, index, openWithFormat);
+            // What becomes of the changes made in the attachment's program comes back through these.
+            ExternalEditorManager manager = ApplicationController.Instance.Facade.ExternalEditorManager;
+            manager.ResourceUpdated -= ExternalEditorManager_ResourceUpdated;
+            manager.ResourceUpdated += ExternalEditorManager_ResourceUpdated;
+            manager.ResourceEditFailed -= ExternalEditorManager_ResourceEditFailed;
+            manager.ResourceEditFailed += ExternalEditorManager_ResourceEditFailed;
+            manager.OpenResource(resourceId, index, openWithFormat);
+        }
+
+        /// <summary>
+        /// An attachment changed in its program was stored anew: the note views showing its note
+        /// load the note again, so that their next save keeps the change.
+        /// </summary>
+        private static void ExternalEditorManager_ResourceUpdated(int uid, int index, int uidNew, int indexNew)
+        {
+            List<NoteViewController> views = ExistingControllers.Instance.GetControllers<NoteViewController>();
+            if (views == null)
+            {
+                return;
+            }
+
+            foreach (NoteViewController view in views)
+            {
+                Note note = view.CurrentNote;
+                if (note != null && note.Resources.Any(resource => resource.Uid == uid))
+                {
+                    view.ReloadNoteAfterSync();
+                }
+            }
+        }
+
+        /// <summary>
+        /// A changed attachment was not stored: the user is told when it would make its note larger
+        /// than the account allows.
+        /// </summary>
+        private static void ExternalEditorManager_ResourceEditFailed(int uid, int index, string fileName, int size)
+        {
+            var task = new CheckResourceEditExceedsLimitTask(uid, index, fileName, size);
+            task.ExecuteCompleted += (t, e) =>
+            {
+                if (e.Result is bool && (bool)e.Result)
+                {
+                    NoteController.Instance.FireNoteLimitError(Resources.NoteLimit_FreeUserModifyAttachmentMessage,
+                        Resources.NoteLimit_AnyUserModifyAttachmentFormat(fileName));
+                }
+            };
+            TaskProcessorController.Instance.PushTask(task);
         }
 
         #endregion
