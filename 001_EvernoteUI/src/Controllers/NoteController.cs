@@ -187,6 +187,8 @@ namespace Evernote.UI.Controllers
 				uids = noteManager.SearchNotes(uids, query);
 			}
 			uids = uids ?? new int[0];
+			// The search explanation tells how many notes match.
+			QueryDefinition.Instance.NotesCount = uids.Length;
 
 			int[] notInSource, inSource;
 			CurrentNoteSource.GetDifference(uids, out notInSource, out inSource);
