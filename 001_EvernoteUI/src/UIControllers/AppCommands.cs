@@ -403,7 +403,12 @@ namespace Evernote.UI.UIControllers
 
 		public void CreateNewNotebook()
 		{
-			InsertNotebookDialogController.CreateInsertDialog(BaseController.GetMainWindow()).ShowDialog();
+			// The notebook list shows the dialog and adds the notebook, which saves it.
+			NotebookListController notebooks = ExistingControllers.Instance.GetController<NotebookListController>();
+			if (notebooks != null)
+			{
+				notebooks.CreateNotebook();
+			}
 		}
 
 		public void SelectAllNotebooks()

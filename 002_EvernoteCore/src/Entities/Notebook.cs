@@ -164,7 +164,9 @@ namespace Evernote.Core.Entities
                 if (_isDefaultNotebook != value)
                 {
                     _isDefaultNotebook = value;
-                    Changed(NotebookChanges.IsDefault, "IsDefaultNotebook");
+                    // The store takes the default mark with the type (NotebookManager.UpdateNotebook).
+                    _notebookFlags = value ? _notebookFlags | NotebookFlags.DefaultNotebook : _notebookFlags & ~NotebookFlags.DefaultNotebook;
+                    Changed(NotebookChanges.IsDefault | NotebookChanges.Type, "IsDefaultNotebook");
                 }
             }
         }
