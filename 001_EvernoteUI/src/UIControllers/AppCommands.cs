@@ -1659,7 +1659,12 @@ namespace Evernote.UI.UIControllers
 
 		public void ShowImportOneNote()
 		{
-			ImportOneNoteDialogController.CreateDialog(BaseController.GetMainWindow()).ShowDialog();
+			// No dialog when OneNote is missing (the dialog factory said so).
+			ImportOneNoteDialogController dialog = ImportOneNoteDialogController.CreateDialog(BaseController.GetMainWindow());
+			if (dialog != null)
+			{
+				dialog.ShowDialog();
+			}
 		}
 
 		public void ShowSyncLog()

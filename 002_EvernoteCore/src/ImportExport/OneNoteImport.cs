@@ -401,7 +401,9 @@ namespace Evernote.Core.ImportExport
 		{
 			if (_oneNoteApplication != null)
 			{
-				Marshal.ReleaseComObject(_oneNoteApplication);
+				// The stand-in for OneNote (stubs/OneNote) is a managed object, not a COM one.
+				if (Marshal.IsComObject(_oneNoteApplication))
+					Marshal.ReleaseComObject(_oneNoteApplication);
 				_oneNoteApplication = null;
 			}
 		}
