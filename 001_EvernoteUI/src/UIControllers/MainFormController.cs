@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Linq;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
@@ -17,6 +18,7 @@ using Evernote.UI.Controls;
 using Evernote.UI.Entities;
 using Evernote.UI.Properties;
 using Evernote.UI.Tasks;
+using Evernote.UI.UpdaterBlock;
 
 namespace Evernote.UI.UIControllers
 {
@@ -114,8 +116,92 @@ namespace Evernote.UI.UIControllers
 			AddLoadedHandler(control, control_Loaded);
 			ApplicationController.Instance.ActivateForm += Instance_ActivateForm;
 			Facade.OnAfterDatabaseOpen += Facade_OnAfterDatabaseOpen;
+			ApplicationContext.DefaultNoteFontChanged += ApplicationContext_DefaultNoteFontChanged;
+			ApplicationUpdater.Instance.UpdatesFound += Updater_UpdatesFound;
+			ApplicationUpdater.Instance.UpdatesNotFound += Updater_UpdatesNotFound;
+			ApplicationUpdater.Instance.StartCheckUpdatesTimer();
 			control.Title = GetApplicationTitle(null);
+			ApplyListFonts();
 			ArrangePanels();
+		}
+
+		/// <summary>
+		/// The side panel and the note list start in the fonts the options stored.
+		/// </summary>
+		private void ApplyListFonts()
+		{
+			string family;
+			int size;
+			ApplicationContext.GetDefaultFont(ApplicationContext.KeyDefaultSourceListFont, out family, out size);
+			_control.SourceListFont = new System.Windows.Media.FontFamily(family);
+			_control.SourceListFontSize = new FontSizes().Find(s => s.Pt == size) ?? _control.SourceListFontSize;
+			ApplicationContext.GetDefaultFont(ApplicationContext.KeyDefaultNoteListFont, out family, out size);
+			_control.NoteListFont = new System.Windows.Media.FontFamily(family);
+			_control.NoteListFontSize = new FontSizes().Find(s => s.Pt == size) ?? _control.NoteListFontSize;
+		}
+
+		/// <summary>
+		/// A new default note font (Options, Display) renames the default entry of the font menus,
+		/// the editors' toolbars and the font dialogs, and the editors take it up.
+		/// </summary>
+		private static void ApplicationContext_DefaultNoteFontChanged(string fontFamily, int fontSize)
+		{
+			try
+			{
+				foreach (MainMenuController menu in ExistingControllers.Instance.GetControllers<MainMenuController>() ?? Enumerable.Empty<MainMenuController>())
+				{
+					menu.UpdateDefaultFont();
+				}
+				foreach (StylableChromeController editor in ExistingControllers.Instance.GetControllers<StylableChromeController>() ?? Enumerable.Empty<StylableChromeController>())
+				{
+					editor.UpdateDefaultFont();
+				}
+				foreach (ChromeContextMenuController menu in ExistingControllers.Instance.GetControllers<ChromeContextMenuController>() ?? Enumerable.Empty<ChromeContextMenuController>())
+				{
+					menu.UpdateDefaultFont();
+				}
+			}
+			catch (Exception ex)
+			{
+				Logger.Instance.Error(ex);
+			}
+		}
+
+		/// <summary>
+		/// An update found by the Help menu's check or the timer is offered in the update dialog,
+		/// with its release notes; a check the user started that finds none says so.
+		/// </summary>
+		private void Updater_UpdatesFound()
+		{
+			BeginInvoke(new Action<string>(ShowSoftwareUpdate), ApplicationUpdater.Instance.GetUpdateDescription());
+		}
+
+		private void ShowSoftwareUpdate(string description)
+		{
+			try
+			{
+				SoftwareUpdateController update = ExistingControllers.Instance.GetController<SoftwareUpdateController>();
+				if (update != null)
+				{
+					update.ActivateNormalStateInternal();
+					return;
+				}
+				update = SoftwareUpdateController.CreateForm(description);
+				update.SetOwner(_control);
+				if (_control.WindowState != WindowState.Minimized)
+				{
+					update.Control.Show();
+				}
+			}
+			catch (Exception ex)
+			{
+				Logger.Instance.Error(ex);
+			}
+		}
+
+		private void Updater_UpdatesNotFound()
+		{
+			BeginInvoke(new Action(() => MessageBoxController.CreateOkMessageBox(_control, Resources.Updater_UpdatesAreNotFound).ShowDialog()));
 		}
 
 		/// <summary>
