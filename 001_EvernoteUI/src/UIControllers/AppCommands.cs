@@ -403,7 +403,12 @@ namespace Evernote.UI.UIControllers
 
 		public void CreateNewNotebook()
 		{
-			InsertNotebookDialogController.CreateInsertDialog(BaseController.GetMainWindow()).ShowDialog();
+			// The notebook list shows the dialog and adds the notebook, which saves it.
+			NotebookListController notebooks = ExistingControllers.Instance.GetController<NotebookListController>();
+			if (notebooks != null)
+			{
+				notebooks.CreateNotebook();
+			}
 		}
 
 		public void SelectAllNotebooks()
@@ -1654,7 +1659,12 @@ namespace Evernote.UI.UIControllers
 
 		public void ShowImportOneNote()
 		{
-			ImportOneNoteDialogController.CreateDialog(BaseController.GetMainWindow()).ShowDialog();
+			// No dialog when OneNote is missing (the dialog factory said so).
+			ImportOneNoteDialogController dialog = ImportOneNoteDialogController.CreateDialog(BaseController.GetMainWindow());
+			if (dialog != null)
+			{
+				dialog.ShowDialog();
+			}
 		}
 
 		public void ShowSyncLog()
