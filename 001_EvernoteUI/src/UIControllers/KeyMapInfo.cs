@@ -20,13 +20,13 @@ namespace Evernote.UI.UIControllers
 			HotkeyModifiers modifiers = HotkeyModifiers.None;
 			
 			if ( (keys & ModifierKeys.Alt) == ModifierKeys.Alt )
-				modifiers |= HotkeyModifiers.MOD_ALT;
+				modifiers |= HotkeyModifiers.Alt;
 			if ( (keys & ModifierKeys.Control) == ModifierKeys.Control )
-				modifiers |= HotkeyModifiers.MOD_CONTROL;
+				modifiers |= HotkeyModifiers.Ctrl;
 			if ( (keys & ModifierKeys.Shift) == ModifierKeys.Shift )
-				modifiers |= HotkeyModifiers.MOD_SHIFT;
+				modifiers |= HotkeyModifiers.Shift;
 			if ( (keys & ModifierKeys.Windows) == ModifierKeys.Windows )
-				modifiers |= HotkeyModifiers.MOD_WIN;
+				modifiers |= HotkeyModifiers.Win;
 
 			return modifiers;
 		}
@@ -63,13 +63,13 @@ namespace Evernote.UI.UIControllers
 			get
 			{
 				int count = 0;
-				if ( ( _modifiers & HotkeyModifiers.MOD_CONTROL ) == HotkeyModifiers.MOD_CONTROL )
+				if ( ( _modifiers & HotkeyModifiers.Ctrl ) == HotkeyModifiers.Ctrl )
 					++count;
-				if ( ( _modifiers & HotkeyModifiers.MOD_SHIFT ) == HotkeyModifiers.MOD_SHIFT )
+				if ( ( _modifiers & HotkeyModifiers.Shift ) == HotkeyModifiers.Shift )
 					++count;
-				if ( ( _modifiers & HotkeyModifiers.MOD_ALT ) == HotkeyModifiers.MOD_ALT )
+				if ( ( _modifiers & HotkeyModifiers.Alt ) == HotkeyModifiers.Alt )
 					++count;
-				if ( ( _modifiers & HotkeyModifiers.MOD_WIN ) == HotkeyModifiers.MOD_WIN )
+				if ( ( _modifiers & HotkeyModifiers.Win ) == HotkeyModifiers.Win )
 					++count;
 
 				return count;
@@ -82,10 +82,10 @@ namespace Evernote.UI.UIControllers
 
 			if ( Modifiers != HotkeyModifiers.None )
 			{
-				AppendModifier( text, HotkeyModifiers.MOD_CONTROL );
-				AppendModifier( text, HotkeyModifiers.MOD_ALT );
-				AppendModifier( text, HotkeyModifiers.MOD_SHIFT );
-				AppendModifier( text, HotkeyModifiers.MOD_WIN );
+				AppendModifier( text, HotkeyModifiers.Ctrl );
+				AppendModifier( text, HotkeyModifiers.Alt );
+				AppendModifier( text, HotkeyModifiers.Shift );
+				AppendModifier( text, HotkeyModifiers.Win );
 			}
 				
 			// This separator comes before the key even when no key is set yet, so a modifier-only

@@ -29,12 +29,7 @@ namespace Evernote.Core.Managers
         Alt = 1,
         Ctrl = 2,
         Shift = 4,
-        Win = 8,
-        // The Win32 names of the same flags.
-        MOD_ALT = Alt,
-        MOD_CONTROL = Ctrl,
-        MOD_SHIFT = Shift,
-        MOD_WIN = Win
+        Win = 8
     }
 
     public enum MailError
