@@ -1500,7 +1500,7 @@ namespace Evernote.UI.Entities
 		{
 			get
 			{
-				int type = (int)GetEvernoteKeyValue(KeyViewType, (int)NotesViewType.Summary);
+				int type = (int)GetEvernoteKeyValue(KeyViewType, (int)NotesViewType.List);
 				return (NotesViewType)type;
 			}
             set

@@ -11,7 +11,6 @@ namespace Evernote.UI.UIControllers
         /// <summary>
         /// Default is an alias that shares its value with List.
         /// </summary>
-        Default = List,
-        Summary = List
+        Default = List
     }
 }
