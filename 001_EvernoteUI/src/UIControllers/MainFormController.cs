@@ -138,6 +138,34 @@ namespace Evernote.UI.UIControllers
 				{
 					_control.Hide();
 				}
+				SubscribeGestures();
+			}
+			catch (Exception ex)
+			{
+				Logger.Instance.Error(ex);
+			}
+		}
+
+		/// <summary>
+		/// Touch gestures, which the native helper reports from its own thread: a pinch zooms the
+		/// note list's thumbnails, a pan scrolls the note shown.
+		/// </summary>
+		private void SubscribeGestures()
+		{
+			Facade.GestureManager.ZoomGesture += (x, y, zoomFactor) => BeginInvoke(new Action<double>(_control.container.Controller.ZoomByGesture), zoomFactor);
+			Facade.GestureManager.PanGesture += (x, y, dx, dy) => BeginInvoke(new Action<int, int>(ScrollNote), dx, dy);
+			Facade.GestureManager.Initialize();
+		}
+
+		private static void ScrollNote(int dx, int dy)
+		{
+			try
+			{
+				NoteViewController view = NoteViewController.GetFocusedOrIntegratedController;
+				if (view != null && view.CurrentNoteEditor != null)
+				{
+					view.CurrentNoteEditor.ScrollContents(dx, dy);
+				}
 			}
 			catch (Exception ex)
 			{

@@ -65,6 +65,7 @@ namespace Evernote.UI.UIControllers
 
         internal void SubscribeControl(Control control)
         {
+            control.ContextMenu = _menu;
             AddHandler(control, FrameworkElement.ContextMenuOpeningEvent, new ContextMenuEventHandler(ContextMenu_Openning));
         }
 

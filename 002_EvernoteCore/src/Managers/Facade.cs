@@ -26,6 +26,7 @@ namespace Evernote.Core.Managers
         private ExternalEditorManager _externalEditorManager;
         private FolderImportManager _folderImportManager;
         private GlobalCallbackManager _globalCallbackManager;
+        private GestureManager _gestureManager;
         private HotKeysManager _hotKeysManager;
         private MergeNotesManager _mergeNotesManager;
         private NoteManager _noteManager;
@@ -84,6 +85,7 @@ namespace Evernote.Core.Managers
         public ExternalEditorManager ExternalEditorManager { get { return Get(ref _externalEditorManager, f => new ExternalEditorManager(f)); } }
         public FolderImportManager FolderImportManager { get { return Get(ref _folderImportManager, f => new FolderImportManager(f)); } }
         public GlobalCallbackManager GlobalCallbackManager { get { return Get(ref _globalCallbackManager, f => new GlobalCallbackManager(f)); } }
+        public GestureManager GestureManager { get { return Get(ref _gestureManager, f => new GestureManager(f)); } }
         public HotKeysManager HotKeysManager { get { return Get(ref _hotKeysManager, f => new HotKeysManager(f)); } }
         public MergeNotesManager MergeNotesManager { get { return Get(ref _mergeNotesManager, f => new MergeNotesManager(f)); } }
         public NoteManager NoteManager { get { return Get(ref _noteManager, f => new NoteManager(f)); } }
