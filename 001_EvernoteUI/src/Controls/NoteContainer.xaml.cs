@@ -1142,15 +1142,18 @@ namespace Evernote.UI.Controls
                 // Grid view is never grouped; a null view type is grouped like the non-grid views.
                 if (Controller.SelectedViewType != NotesViewType.Grid || !Controller.SelectedViewType.HasValue)
                 {
+                    // The note's property of the field is the field's first name: the later names
+                    // (NOTE_TITLE, ...) are aliases, and ToString may give any of them.
+                    string groupProperty = typeof(NoteSortField).GetFields(BindingFlags.Public | BindingFlags.Static).First(f => groupField.Equals(f.GetValue(null))).Name;
                     if (groupField == NoteSortField.NOTE_UPDATED)
                     {
                         // Grouping by update date keeps the creation date as a fallback for notes
                         // that have no update date.
-                        groupProps = new GroupProperties(groupField.ToString(), NoteSortField.NOTE_CREATED.ToString(), new GroupConverter());
+                        groupProps = new GroupProperties(groupProperty, "DateCreated", new GroupConverter());
                     }
                     else
                     {
-                        groupProps = new GroupProperties(groupField.ToString(), null, new GroupConverter());
+                        groupProps = new GroupProperties(groupProperty, null, new GroupConverter());
                         
                     }                    
 
