@@ -76,5 +76,15 @@ namespace Tests.Core
             Assert.DoesNotContain("<html", data.Html, StringComparison.OrdinalIgnoreCase);
             Assert.Empty(data.Resources);
         }
+
+        // Paste as plain text: the clipboard text goes in as HTML that keeps its markup characters,
+        // runs of spaces, tabs and line breaks.
+        [Fact]
+        public void PlainTextPaste_KeepsSpacesTabsAndBreaks()
+        {
+            Assert.Equal("a &nbsp;&lt;b&gt;&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;&amp;<br/>&#233;",
+                HtmlPackageData.NormalizeSimpleText("a  <b>\t&\n\u00e9"));
+            Assert.Null(HtmlPackageData.NormalizeSimpleText(""));
+        }
     }
 }

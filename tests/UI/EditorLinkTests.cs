@@ -1,4 +1,5 @@
 using Evernote.UI.UIControllers;
+using Evernote.UI.Utils;
 using Xunit;
 
 namespace Tests.UI
@@ -19,6 +20,16 @@ namespace Tests.UI
             Assert.Equal(inLink, link.CanRemove);
             Assert.Equal(canAdd || inLink, link.CanDoLinkOperation);
             Assert.Equal(inLink ? href : null, link.Href);
+        }
+
+        // Ctrl+Enter opens, and the link dialog accepts, only addresses of the schemes the editor
+        // supports, whatever their case.
+        [Theory]
+        [InlineData("HTTPS", true)]
+        [InlineData("javascript", false)]
+        public void LinksOpenOnlyForSupportedSchemes(string scheme, bool supported)
+        {
+            Assert.Equal(supported, HtmlUtils.SupportSheme(scheme));
         }
     }
 }
