@@ -173,8 +173,11 @@ namespace Evernote.UI.UIControllers
             try
             {
                 // OriginalSource is the item actually clicked, so a notebook entry in the submenu
-                // arrives here with its own Uid and falls through to the final branch.
+                // arrives here with its own Uid and falls through to the final branch. The click is
+                // handled here, so it doesn't bubble on to the submenu's item and move the notes
+                // a second time.
                 var selectedMenuItem = (MenuItem) e.OriginalSource;
+                e.Handled = true;
                 if (selectedMenuItem.Uid == "cmiCreateNote")
                 {
                     Logger.Instance.Info(string.Format("CREATE NOTE: Creator - NoteContainerContextMenu;"));
