@@ -251,6 +251,8 @@ namespace Evernote.UI
 
         // Reading Instance forces the singleton to be created here, during startup.
         var dummy = QueryDefinitionController.Instance;
+        // The proxy and server credentials the web requests ask for come from the user.
+        CustomWebClient.OnProxyCredentialsRequested += ProvideProxyCredentialsController.RequestCredentials;
 
         // Resources and the facade follow the saved language, while the thread UI culture is fixed
         // to en-US.

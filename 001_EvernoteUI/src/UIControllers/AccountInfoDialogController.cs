@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
+using Evernote.Common.Constants;
 using Evernote.Common.Logging;
 using Evernote.Core;
 using Evernote.Core.Managers;
@@ -296,7 +297,8 @@ namespace Evernote.UI.UIControllers
         {
             try
             {
-                Process.Start("https://account.example/ForgotPassword.action");
+                // On the note service's site, as the other account links.
+                Process.Start("https://" + ApplicationConstants.Instance.EvernoteWebServer + "/ForgotPassword.action");
             }
             catch (Exception ex)
             {

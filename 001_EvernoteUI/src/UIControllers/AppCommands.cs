@@ -77,6 +77,9 @@ namespace Evernote.UI.UIControllers
 
 		private AppCommands()
 		{
+			// A password the service refused is dropped (and no longer kept when the sync ends), so
+			// the next sync asks for it again.
+			SyncController.Instance.InvalidAuth += () => ApplicationController.Instance.CurrentContext.Password = null;
 		}
 
 		#endregion
@@ -150,8 +153,15 @@ namespace Evernote.UI.UIControllers
 		/// </summary>
 		public static bool ObtainPasswordOnUIThread(ApplicationContext context, ObtainPasswordType type)
 		{
-			// The password dialog checks the password with the service and keeps it in the context.
-			Func<bool> ask = () => PasswordDialogController.CreateDialog(BaseController.GetTopWindow(BaseController.GetMainWindow())).ShowDialog() == true;
+			// The password dialog says what the password is for, checks it with the service and
+			// keeps it in the context.
+			Func<bool> ask = () =>
+			{
+				PasswordDialogController dialog = PasswordDialogController.CreateDialog(BaseController.GetTopWindow(BaseController.GetMainWindow()));
+				dialog.Control.tbInfo.Text = type == ObtainPasswordType.Email ? Resources.EmailProvidePassword_Text
+					: type == ObtainPasswordType.NoteHistory ? Resources.NoteHistoryProvidePassword_Text : Resources.ProvidePassword_Text;
+				return dialog.ShowDialog() == true;
+			};
 			return true.Equals(SafelyInvoker.Invoke(Application.Current.Dispatcher, ask)) && !string.IsNullOrEmpty(context.Password);
 		}
 
@@ -1549,9 +1559,36 @@ namespace Evernote.UI.UIControllers
 
 		public void SignOut()
 		{
-			// A running sync is waited for before the database closes.
+			// While a sync runs the user chooses to wait for it (left) or cancel it (center); the
+			// database closes once the sync has ended, so the window is not blocked meanwhile.
+			SyncController sync = SyncController.Instance;
+			if (sync.IsProcessing)
+			{
+				MessageBoxResult answer = MessageBoxController.CreateCancelSyncMessageBox(BaseController.GetMainWindow()).ShowDialog();
+				if (answer != MessageBoxResult.Yes && answer != MessageBoxResult.No)
+				{
+					return;
+				}
+				sync.SyncWorkerFinshed += SyncEnded_SignOut;
+				if (answer == MessageBoxResult.No)
+				{
+					sync.CancelSync();
+				}
+				if (sync.IsProcessing)
+				{
+					return;
+				}
+				sync.SyncWorkerFinshed -= SyncEnded_SignOut;
+			}
 			ApplicationController.Instance.Facade.CloseDatabase(CloseDatabaseArguments.Default);
 			SignIn(false);
+		}
+
+		private void SyncEnded_SignOut()
+		{
+			SyncController.Instance.SyncWorkerFinshed -= SyncEnded_SignOut;
+			Action signOut = SignOut;
+			SafelyInvoker.BeginInvoke(Application.Current.Dispatcher, signOut);
 		}
 
 		/// <summary>

@@ -887,6 +887,10 @@ namespace Evernote.UI.UIControllers
 					cmd = ChromeBrowserCallbackCommand.BackroundSync;
 					break;
 
+				case "registrationdone":
+					cmd = ChromeBrowserCallbackCommand.RegistrationDone;
+					break;
+
 				default:
 					return false;
 			}

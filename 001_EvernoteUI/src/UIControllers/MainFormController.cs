@@ -238,6 +238,19 @@ namespace Evernote.UI.UIControllers
 		}
 
 		/// <summary>
+		/// After a sign-in the window comes back from where the sign-in dialog parked it (off
+		/// screen) to the place, size and state ApplicationContext keeps.
+		/// </summary>
+		public void RestorePlacement()
+		{
+			_control.Left = ApplicationContext.LeftWindow;
+			_control.Top = ApplicationContext.TopWindow;
+			_control.Width = ApplicationContext.WidthWindow;
+			_control.Height = ApplicationContext.HeightWindow;
+			_control.WindowState = ApplicationContext.WindowState;
+		}
+
+		/// <summary>
 		/// The user's name in the title follows the database opened.
 		/// </summary>
 		private void Facade_OnAfterDatabaseOpen()

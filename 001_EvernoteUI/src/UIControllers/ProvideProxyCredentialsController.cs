@@ -10,6 +10,8 @@ using Evernote.Core.NativeObjects;
 using Evernote.UI.Controllers;
 using Evernote.Core;
 using Evernote.UI.Properties;
+using Evernote.Core.Helpers;
+using System.Net;
 
 namespace Evernote.UI.UIControllers
 {
@@ -77,7 +79,8 @@ namespace Evernote.UI.UIControllers
                 tbPassword = { Password = password }
             };
 
-            System.Windows.Window owner = ExistingControllers.Instance.GetController<SignInWithVideoDialog>() as System.Windows.Window;
+            SignInWithVideoDialogController signIn = ExistingControllers.Instance.GetController<SignInWithVideoDialogController>();
+            System.Windows.Window owner = signIn == null ? null : signIn.Control;
 			
             if (owner != null)
                 dlg.Owner = owner;
@@ -97,5 +100,31 @@ namespace Evernote.UI.UIControllers
             // Closing without OK or Cancel leaves DialogResult null, and that counts as false.
             return _control.ShowCustomDialog().GetValueOrDefault(false);
         }
+
+		/// <summary>
+		/// Answers CustomWebClient.OnProxyCredentialsRequested (App subscribes it): the dialog, on
+		/// the UI thread, names the proxy or server and its realm and starts with the login given;
+		/// OK hands the entered login and password back for the retry, Cancel gives none.
+		/// </summary>
+		public static bool RequestCredentials(Uri proxy, string message, ref string login, ref string password, WebRequest request, WebResponse response)
+		{
+			string userName = login, userPassword = password;
+			Func<bool> ask = () =>
+			{
+				ProvideProxyCredentialsController dialog = Create(userName, userPassword);
+				dialog.SetProxyAndMessage(proxy, message);
+				bool given = dialog.ShowDialog();
+				userName = dialog.UserName;
+				userPassword = dialog.Password;
+				return given;
+			};
+			if (!true.Equals(SafelyInvoker.Invoke(Application.Current.Dispatcher, ask)))
+			{
+				return false;
+			}
+			login = userName;
+			password = userPassword;
+			return true;
+		}
 	}
 }

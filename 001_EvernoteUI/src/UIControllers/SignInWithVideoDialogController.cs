@@ -1111,7 +1111,10 @@ namespace Evernote.UI.UIControllers
                     if (_isReallyClose)
                         mainForm.ReallyClose();
                     else
+                    {
+                        mainForm.RestorePlacement();
                         mainForm.Control.Visibility = Visibility.Visible;
+                    }
                 }
             }
             catch (Exception error)

@@ -81,7 +81,16 @@ namespace Evernote.UI.Utils
 			T downloadedData = default(T);
 			do
 			{
-				downloadedData = (T)downloadDelegate.DynamicInvoke(parameters);
+				try
+				{
+					downloadedData = (T)downloadDelegate.DynamicInvoke(parameters);
+				}
+				catch (System.Reflection.TargetInvocationException ex)
+				{
+					// The download's own exception (the WebException) reaches the caller, not the
+					// wrapper DynamicInvoke puts around it.
+					System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(ex.InnerException).Throw();
+				}
 			} while (LoopCondition);
 			return downloadedData;
 		}
