@@ -251,7 +251,9 @@ namespace Evernote.UI
 
         // Reading Instance forces the singleton to be created here, during startup.
         var dummy = QueryDefinitionController.Instance;
-        // The proxy and server credentials the web requests ask for come from the user.
+        // The auto-sync worker follows each database open and close from here on; the proxy
+        // and server credentials the web requests ask for come from the user.
+        var syncThread = SyncThread.Instance;
         CustomWebClient.OnProxyCredentialsRequested += ProvideProxyCredentialsController.RequestCredentials;
 
         // Resources and the facade follow the saved language, while the thread UI culture is fixed
