@@ -27,7 +27,6 @@ namespace Evernote.UI.UIControllers
 
         private NoteContentEditorType _editorType;
         private ChromiumHwndHost _chromiumHwndHost;
-        private object _commitLock;
         private bool _hasChanges;
 
         #region Constructors
@@ -184,17 +183,6 @@ namespace Evernote.UI.UIControllers
         {
             get { return _chromiumHwndHost.Width; }
             set { _chromiumHwndHost.Width = value; }
-        }
-
-        protected object CommitLock
-        {
-            get
-            {
-                if (_commitLock == null)
-                    _commitLock = new object();
-
-                return _commitLock;
-            }
         }
 
         #endregion
@@ -687,7 +675,7 @@ namespace Evernote.UI.UIControllers
 
         public void SetLockObject(object sync)
         {
-            _commitLock = sync;
+            // The text editor's content is read from the browser; it takes no commit lock.
         }
 
         /// <summary>
@@ -824,16 +812,14 @@ namespace Evernote.UI.UIControllers
                 return true;
             }
 
-            if (clearPrevious)
+            string[] words = (terms ?? new string[0]).Where(term => !string.IsNullOrEmpty(term))
+                .SelectMany(term => term.Split(' ')).Where(word => word.Length > 0).ToArray();
+            if (clearPrevious || words.Length == 0)
             {
                 ChromeWrapper.ClearSearch();
             }
-
-            string[] words = (terms ?? new string[0]).Where(term => !string.IsNullOrEmpty(term))
-                .SelectMany(term => term.Split(' ')).Where(word => word.Length > 0).ToArray();
             if (words.Length == 0)
             {
-                ChromeWrapper.ClearSearch();
                 return false;
             }
 

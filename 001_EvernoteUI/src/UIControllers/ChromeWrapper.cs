@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
 using System.Globalization;
 using System.Runtime.InteropServices;
@@ -817,11 +816,6 @@ namespace Evernote.UI.UIControllers
             });
         }
 
-        private static string FromBstr(IntPtr bstr)
-        {
-            return bstr == IntPtr.Zero ? null : bstr.ToStringUniFromBstr();
-        }
-
         private static string PtrToString(IntPtr ptr, int length)
         {
             return ptr == IntPtr.Zero ? null : Marshal.PtrToStringUni(ptr, length);
@@ -892,7 +886,7 @@ namespace Evernote.UI.UIControllers
             {
                 IntPtr html;
                 Chrome_GetHtml(this, out html);
-                return FromBstr(html);
+                return html.ToStringUniFromBstr();
             });
         }
 
@@ -931,7 +925,7 @@ namespace Evernote.UI.UIControllers
             {
                 IntPtr html;
                 Chrome_GetSelectedHtml(this, (int) GetSelectedHtmlMode.Default, out html);
-                return FromBstr(html);
+                return html.ToStringUniFromBstr();
             });
         }
 
@@ -941,7 +935,7 @@ namespace Evernote.UI.UIControllers
             {
                 IntPtr text;
                 Chrome_GetSelectedText(this, out text);
-                return FromBstr(text);
+                return text.ToStringUniFromBstr();
             });
         }
 
@@ -954,7 +948,7 @@ namespace Evernote.UI.UIControllers
             {
                 IntPtr tag;
                 Chrome_GetSelectedNodeTag(this, out tag);
-                return FromBstr(tag);
+                return tag.ToStringUniFromBstr();
             });
         }
 
@@ -967,7 +961,7 @@ namespace Evernote.UI.UIControllers
             {
                 IntPtr href;
                 Chrome_GetLinkContent(this, out href);
-                return FromBstr(href);
+                return href.ToStringUniFromBstr();
             });
         }
 
@@ -1107,7 +1101,7 @@ namespace Evernote.UI.UIControllers
             {
                 IntPtr text;
                 Chrome_GetEncryptedText(this, container, out text);
-                return FromBstr(text);
+                return text.ToStringUniFromBstr();
             });
         }
 
@@ -1219,7 +1213,7 @@ namespace Evernote.UI.UIControllers
             {
                 IntPtr value;
                 Chrome_GetElementValueById(this, id, out value);
-                return FromBstr(value);
+                return value.ToStringUniFromBstr();
             });
         }
 
@@ -1232,7 +1226,7 @@ namespace Evernote.UI.UIControllers
         {
             IntPtr value;
             Chrome_GetElementAttribute(this, element, name, out value);
-            return FromBstr(value);
+            return value.ToStringUniFromBstr();
         }
 
         public void SetElementStyleProperty(IntPtr element, string key, string value)
@@ -1298,21 +1292,12 @@ namespace Evernote.UI.UIControllers
         /// </summary>
         public Image GetBitMap(ThumbnailArgs args)
         {
-            Bitmap page = Invoke(() => DrawPage(args.Width, args.Height));
-            if (page == null || (args.ScaledWidth == args.Width && args.ScaledHeight == args.Height))
+            Image page = Invoke(() => DrawPage(args.Width, args.Height));
+            if (page != null && (args.ScaledWidth != args.Width || args.ScaledHeight != args.Height))
             {
-                return page;
+                new ThumbnailBadger().AdjustToSize(ref page, args.ScaledWidth, args.ScaledHeight);
             }
-            using (page)
-            {
-                var scaled = new Bitmap(args.ScaledWidth, args.ScaledHeight);
-                using (Graphics graphics = Graphics.FromImage(scaled))
-                {
-                    graphics.InterpolationMode = InterpolationMode.HighQualityBicubic;
-                    graphics.DrawImage(page, 0, 0, args.ScaledWidth, args.ScaledHeight);
-                }
-                return scaled;
-            }
+            return page;
         }
 
         private Bitmap DrawPage(int width, int height)
@@ -1393,7 +1378,7 @@ namespace Evernote.UI.UIControllers
             {
                 IntPtr cookies;
                 Chrome_GetRequestCookies(this, url, out cookies);
-                return FromBstr(cookies);
+                return cookies.ToStringUniFromBstr();
             });
         }
 

@@ -18,7 +18,6 @@ namespace Evernote.UI.UIControllers
     /// </summary>
     public class OLDataObject
     {
-        private const string FileDescriptorFormat = "FileGroupDescriptorW";
         private const string FileContentsFormat = "FileContents";
 
         /// <summary>
@@ -40,7 +39,7 @@ namespace Evernote.UI.UIControllers
 
         public static bool SupportsDropPaste(string[] formats)
         {
-            return formats != null && formats.Contains(FileDescriptorFormat) && formats.Contains(FileContentsFormat);
+            return formats != null && formats.Contains(NoteDragDropController.OutlookAttachmentDataFormat) && formats.Contains(FileContentsFormat);
         }
 
         public static bool SupportsDropPaste(IDataObject dataObject)
@@ -56,7 +55,7 @@ namespace Evernote.UI.UIControllers
         public object GetData(string format)
         {
             long[] sizes;
-            if (format == FileDescriptorFormat)
+            if (format == NoteDragDropController.OutlookAttachmentDataFormat)
             {
                 return GetFileNames(out sizes);
             }
@@ -73,7 +72,7 @@ namespace Evernote.UI.UIControllers
         /// </summary>
         private string[] GetFileNames(out long[] sizes)
         {
-            var stream = _dataObject.GetData(FileDescriptorFormat) as MemoryStream;
+            var stream = _dataObject.GetData(NoteDragDropController.OutlookAttachmentDataFormat) as MemoryStream;
             if (stream == null)
             {
                 sizes = new long[0];
