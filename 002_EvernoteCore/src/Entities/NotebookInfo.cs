@@ -1,5 +1,4 @@
-using System;
-using System.Runtime.InteropServices;
+using Evernote.Common.Utils;
 
 namespace Evernote.Core.Entities
 {
@@ -16,10 +15,10 @@ namespace Evernote.Core.Entities
             PublishingUrl = info.PublishingUrl;
             Description = info.Description;
             IsDefault = info.IsDefault;
-            Notes = new int[Math.Max(info.NotesCount, 0)];
             // The notes buffer belongs to the native record and is freed with it.
-            if (info.Notes != IntPtr.Zero && info.NotesCount > 0)
-                Marshal.Copy(info.Notes, Notes, 0, info.NotesCount);
+            int[] notes;
+            ArrayUtils.CreateArray(info.Notes, info.NotesCount, out notes, false);
+            Notes = notes;
         }
 
         public int Uid { get; private set; }
