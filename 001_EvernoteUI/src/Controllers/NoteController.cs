@@ -58,11 +58,8 @@ namespace Evernote.UI.Controllers
 		/// </summary>
 		public class LoadNoteTask : DatabaseTask
 		{
-			private readonly NoteController _controller;
-
 			public LoadNoteTask(NoteController controller, LoadNoteArgs args)
 			{
-				_controller = controller;
 				Args = args;
 			}
 

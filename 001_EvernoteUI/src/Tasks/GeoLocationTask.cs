@@ -3,7 +3,6 @@ using System.Configuration;
 using System.Globalization;
 using System.Text;
 using System.Xml.Linq;
-using Evernote.Common.Logging;
 using Evernote.Core.TaskProcessorCore;
 using Evernote.UI.Utils;
 
@@ -44,32 +43,24 @@ namespace Evernote.UI.Tasks
 
         protected override object ExecuteInternal()
         {
-            try
+            string url = string.Format(CultureInfo.InvariantCulture, "{0}/reverse?format=xml&lat={1}&lon={2}",
+                Server, Latitude, Longitude);
+            string answer;
+            using (var client = new CustomWebClient { Encoding = Encoding.UTF8 })
             {
-                string url = string.Format(CultureInfo.InvariantCulture, "{0}/reverse?format=xml&lat={1}&lon={2}",
-                    Server, Latitude, Longitude);
-                string answer;
-                using (var client = new CustomWebClient { Encoding = Encoding.UTF8 })
-                {
-                    answer = client.DownloadString(url);
-                }
+                answer = client.DownloadString(url);
+            }
 
-                XElement parts = XDocument.Parse(answer).Root.Element("addressparts");
-                if (parts != null)
-                {
-                    GeoCountry = Part(parts, "country");
-                    GeoAdminLevel1 = Part(parts, "state");
-                    GeoAdminLevel2 = Part(parts, "county");
-                    // The smallest named place: a city, else a town, else a village.
-                    GeoAdminLevel3 = Part(parts, "city") ?? Part(parts, "town") ?? Part(parts, "village");
-                }
-                return null;
-            }
-            catch (Exception ex)
+            XElement parts = XDocument.Parse(answer).Root.Element("addressparts");
+            if (parts != null)
             {
-                Logger.Instance.Error(ex);
-                throw;
+                GeoCountry = Part(parts, "country");
+                GeoAdminLevel1 = Part(parts, "state");
+                GeoAdminLevel2 = Part(parts, "county");
+                // The smallest named place: a city, else a town, else a village.
+                GeoAdminLevel3 = Part(parts, "city") ?? Part(parts, "town") ?? Part(parts, "village");
             }
+            return null;
         }
 
         private static string Part(XElement parts, string name)
