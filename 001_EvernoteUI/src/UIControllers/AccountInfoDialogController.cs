@@ -298,7 +298,7 @@ namespace Evernote.UI.UIControllers
             try
             {
                 // On the note service's site, as the other account links.
-                Process.Start("https://" + ApplicationConstants.Instance.EvernoteWebServer + "/ForgotPassword.action");
+                Process.Start(ApplicationConstants.ForgotPasswordUri);
             }
             catch (Exception ex)
             {

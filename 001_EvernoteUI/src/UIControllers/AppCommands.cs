@@ -1196,7 +1196,7 @@ namespace Evernote.UI.UIControllers
 		public bool ListEnabled()
 		{
 			ChromeController chromeController = GetEditableChromeController();
-			return chromeController != null && !chromeController.ChromeWrapper.SelectionInsideTable();
+			return chromeController != null && !chromeController.IndentDisabled();
 		}
 
 		/// <summary>
@@ -1406,10 +1406,7 @@ namespace Evernote.UI.UIControllers
 		public ChromeContextMenuController GetChromeContextMenuController()
 		{
 			ChromeController chromeController = GetChromeController();
-			List<ChromeContextMenuController> menus = ExistingControllers.Instance.GetControllers<ChromeContextMenuController>();
-			if (chromeController == null || menus == null)
-				return null;
-			return menus.Find(menu => menu.Control == chromeController.Control);
+			return chromeController == null ? null : chromeController.ContextMenuController;
 		}
 
 		/// <summary>

@@ -34,7 +34,9 @@ namespace Evernote.UI.UIControllers
 			List<Note> notes = NoteController.Instance.SelectedNotes;
 			_notes = new HashSet<int>(notes == null ? Enumerable.Empty<int>() : notes.Select(n => n.Uid));
 			_tags = new List<Tag>();
-			AddTags(TagController.Instance.Tags);
+			// Tags is the tag tree's visible rows, the root first; its open branches' rows follow it,
+			// so the walk starts at the root alone.
+			AddTags(TagController.Instance.Tags.Take(1));
 
 			// The tags chosen are the list's selection, which the right-hand list shows.
 			_control.lstTags.ItemsSource = _tags;

@@ -254,6 +254,14 @@ namespace Evernote.UI.UIControllers
         }
 
         private ChromeContextMenuController _contextMenuController;
+
+        /// <summary>
+        /// The editor's context menu; null for an editor that is no note editor.
+        /// </summary>
+        internal ChromeContextMenuController ContextMenuController
+        {
+            get { return _contextMenuController; }
+        }
         private bool _loadInitialized;
         private string _pendingUrl;
 

@@ -136,6 +136,11 @@ namespace Evernote.Common.Constants
             get { return WebLink("/register"); }
         }
 
+        public static string ForgotPasswordUri
+        {
+            get { return WebLink("/ForgotPassword.action"); }
+        }
+
         public static Uri WelcomeEvernoteVideoLink
         {
             get { return new Uri(WebLink("/video/welcome")); }
