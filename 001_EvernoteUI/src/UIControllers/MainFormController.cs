@@ -21,6 +21,7 @@ using Evernote.UI.Properties;
 using Evernote.UI.Tasks;
 using Evernote.UI.Tasks.UI;
 using Evernote.UI.UpdaterBlock;
+using Evernote.UI.Utils;
 
 namespace Evernote.UI.UIControllers
 {
@@ -123,6 +124,7 @@ namespace Evernote.UI.UIControllers
 			AddClickHandler(control.miNewNote, miNewNote_Click);
 			AddClickHandler(control.miScreenClipping, miScreenClipping_Click);
 			AddClickHandler(control.miSelectionClipping, miSelectionClipping_Click);
+			control.NotifyIcon.Icon = ImageUtils.GetTrayIcon();
 			AddClickHandler(control.miIconAndText, miToolsStyle_Click);
 			AddClickHandler(control.miIconOnly, miToolsStyle_Click);
 			AddClickHandler(control.miTextOnly, miToolsStyle_Click);

@@ -24,14 +24,10 @@ namespace Evernote.UI.Utils
         /// is used as the XML tag.
         /// </summary>
         private const string ResourcePreffix = "NATIVE_";
-        /// <summary>
-        /// An entry that already starts with the prefix is looked up with the prefix twice, e.g.
-        /// "NATIVE_NATIVE_SCREENCAPTURE_WINDOWTITLE".
-        /// </summary>
         static string[] StringResources = {
                                               "SCREENCAPTURE_RECTSIZETIP",
                                               "SCREENCAPTURE_DESKTOPTITLE",
-                                              "NATIVE_SCREENCAPTURE_WINDOWTITLE",
+                                              "SCREENCAPTURE_WINDOWTITLE",
                                               "INKRECO_EVERNOTECOPYRIGHT",
                                               "INKRECO_ALLRIGHTSRESERVED",
                                               "MAILNOTE_NODEFMAILCLIENT",
