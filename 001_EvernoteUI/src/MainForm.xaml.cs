@@ -99,6 +99,32 @@ namespace Evernote.UI
 
         AppCommands.Instance.ChangedToolsStyle += Instance_ChangedToolsStyle;
         pnlTop.MouseUp += new MouseButtonEventHandler(pnlTop_MouseUp);
+        toolsPanel.GetNeedWidth += toolsPanel_GetNeedWidth;
+        pnlTop.SizeChanged += pnlTop_SizeChanged;
+    }
+
+    /// <summary>
+    /// The width the toolbar's button style needs, as the toolbar last asked.
+    /// </summary>
+    double _toolsNeedWidth;
+
+    /// <summary>
+    /// The toolbar takes the width its button style needs, or the width the top panel leaves it
+    /// beside the view switcher and search, less whole buttons; again whenever the panel resizes.
+    /// </summary>
+    void toolsPanel_GetNeedWidth(double needWidth)
+    {
+      _toolsNeedWidth = needWidth;
+      toolsPanel.Controller.ChangedSize(pnlTop.ColumnDefinitions[0].ActualWidth, needWidth);
+    }
+
+    void pnlTop_SizeChanged(object sender, SizeChangedEventArgs e)
+    {
+      // The toolbar's controller comes with its Loaded, after the panel's first size.
+      if (toolsPanel.Controller != null)
+      {
+        toolsPanel.Controller.ChangedSize(pnlTop.ColumnDefinitions[0].ActualWidth, _toolsNeedWidth);
+      }
     }
 
     /// <summary>

@@ -9,5 +9,15 @@ namespace Evernote.UI.Utils
     public static class SizeUtils
     {
         public static readonly DependencyProperty WidthProperty = DependencyProperty.RegisterAttached("Width", typeof(object), typeof(SizeUtils), new PropertyMetadata(null));
+
+        public static object GetWidth(DependencyObject obj)
+        {
+            return obj.GetValue(WidthProperty);
+        }
+
+        public static void SetWidth(DependencyObject obj, object value)
+        {
+            obj.SetValue(WidthProperty, value);
+        }
     }
 }
