@@ -26,9 +26,8 @@ namespace Evernote.UI.UIControllers
             AddClickHandler(_control.btnOK, btnOK_Click);
             AddClickHandler(_control.btnCancel, btnCancel_Click);
 
-            // The radio handler is called directly because the routed Checked event for the
-            // new-passphrase choice may not fire during construction. This applies the enable
-            // state and hint for the starting mode.
+            // The radio of the starting mode is checked, so ValidatePass reads the mode, and the
+            // radio handler is called directly to apply the enable state and hint for it.
             if (Facade.EncryptionManager.UsePreviousSessionPass)
             {
                 _control.rbUseOldPassphrase.IsChecked = true;
@@ -36,6 +35,7 @@ namespace Evernote.UI.UIControllers
             }
             else
             {
+                _control.rbNewPassphrase.IsChecked = true;
                 rbPassphrase_Checked(_control.rbNewPassphrase, null);
             }
             _control.txtPassphrase.Focus();
