@@ -171,12 +171,15 @@ namespace Evernote.UI.UIControllers
         {
             try
             {
-                // Resets to placeholder data and disables the buttons here, since loading may
-                // complete before or after Loaded.
-                _control.DataContext = _nullData;
-                _control.btnCancel.IsEnabled = false;
-                _control.btnOk.IsEnabled = false;
-                _control.btnUpgrade.IsEnabled = false;
+                // Placeholder data and disabled buttons only while the usage has not arrived:
+                // loading may complete before or after Loaded.
+                if (_control.DataContext == null)
+                {
+                    _control.DataContext = _nullData;
+                    _control.btnCancel.IsEnabled = false;
+                    _control.btnOk.IsEnabled = false;
+                    _control.btnUpgrade.IsEnabled = false;
+                }
 
                 _control.Title = Resources.AccountInfo_Title;
                 // The quota indicator tracks the live status only if a QuotaStatusController
