@@ -1582,6 +1582,7 @@ namespace Evernote.UI.UIControllers
                 _registrationUri;
 
             control.lnkGetEvernote.NavigateUri = new Uri("www.notesapp.example", UriKind.RelativeOrAbsolute);
+            control.txtForgotPasswordLink.Tag = ApplicationConstants.ForgotPasswordUri;
 
             // check device specific and set dialog accordingly if applicable
             ApplyDeviceSpecific();
