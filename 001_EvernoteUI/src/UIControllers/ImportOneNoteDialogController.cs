@@ -35,6 +35,7 @@ namespace Evernote.UI.UIControllers
         {
             
             control.Closed += new EventHandler(control_Closed);
+            control.Dialog.btnCancel.Click += new RoutedEventHandler(btnCancel_Click);
             control.Dialog.btnBack.IsEnabled = false;
             control.Dialog.btnNext.IsEnabled = true;
             BaseVisible = true;
@@ -91,6 +92,11 @@ namespace Evernote.UI.UIControllers
                     _control.Dialog.ControlGrid.Visibility = Visibility.Visible;
                 }
             }
+        }
+
+        private void btnCancel_Click(object sender, RoutedEventArgs e)
+        {
+            _control.Close();
         }
 
         private void btnBack_Click(object sender, RoutedEventArgs e)
