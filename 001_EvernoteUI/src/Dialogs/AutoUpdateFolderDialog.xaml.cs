@@ -1,5 +1,8 @@
+using System;
+using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using Evernote.UI.UIControllers;
 
 namespace Evernote.UI.Dialogs
@@ -46,6 +49,22 @@ namespace Evernote.UI.Dialogs
 		private void TxtPath_LostFocus(object sender, RoutedEventArgs e)
 		{
 			if (TxtPath_OnLostFocus != null) TxtPath_OnLostFocus(sender, e);
+		}
+	}
+
+	/// <summary>
+	/// Shows a folder's "1" or "0" flag (Folder.Recursive) as a check box's state, and writes it back.
+	/// </summary>
+	public class FolderFlagConverter : IValueConverter
+	{
+		public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+		{
+			return "1".Equals(value);
+		}
+
+		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+		{
+			return true.Equals(value) ? "1" : "0";
 		}
 	}
 }
