@@ -132,9 +132,21 @@ namespace Evernote.UI.Properties {
             }
         }
         
+        public static string StylableControl_Brush {
+            get {
+                return ResourceManager.GetString("StylableControl_Brush", _resourceCulture);
+            }
+        }
+        
         public static string StylableControl_Bulleted_List {
             get {
                 return ResourceManager.GetString("StylableControl_Bulleted_List", _resourceCulture);
+            }
+        }
+        
+        public static string StylableControl_Cutter {
+            get {
+                return ResourceManager.GetString("StylableControl_Cutter", _resourceCulture);
             }
         }
         
@@ -162,6 +174,54 @@ namespace Evernote.UI.Properties {
             }
         }
         
+        public static string StylableControl_Pen {
+            get {
+                return ResourceManager.GetString("StylableControl_Pen", _resourceCulture);
+            }
+        }
+        
+        public static string StylableControl_PenWidth1 {
+            get {
+                return ResourceManager.GetString("StylableControl_PenWidth1", _resourceCulture);
+            }
+        }
+        
+        public static string StylableControl_PenWidth2 {
+            get {
+                return ResourceManager.GetString("StylableControl_PenWidth2", _resourceCulture);
+            }
+        }
+        
+        public static string StylableControl_PenWidth3 {
+            get {
+                return ResourceManager.GetString("StylableControl_PenWidth3", _resourceCulture);
+            }
+        }
+        
+        public static string StylableControl_PenWidth4 {
+            get {
+                return ResourceManager.GetString("StylableControl_PenWidth4", _resourceCulture);
+            }
+        }
+        
+        public static string StylableControl_PenWidth5 {
+            get {
+                return ResourceManager.GetString("StylableControl_PenWidth5", _resourceCulture);
+            }
+        }
+        
+        public static string StylableControl_PenWidth6 {
+            get {
+                return ResourceManager.GetString("StylableControl_PenWidth6", _resourceCulture);
+            }
+        }
+        
+        public static string StylableControl_RecoShape {
+            get {
+                return ResourceManager.GetString("StylableControl_RecoShape", _resourceCulture);
+            }
+        }
+        
         public static string StylableControl_Redo {
             get {
                 return ResourceManager.GetString("StylableControl_Redo", _resourceCulture);
@@ -171,6 +231,12 @@ namespace Evernote.UI.Properties {
         public static string StylableControl_Ruler {
             get {
                 return ResourceManager.GetString("StylableControl_Ruler", _resourceCulture);
+            }
+        }
+        
+        public static string StylableControl_Selector {
+            get {
+                return ResourceManager.GetString("StylableControl_Selector", _resourceCulture);
             }
         }
         

@@ -1607,7 +1607,11 @@ namespace Evernote.UI.Properties {
             
             public const string StylableControl_Bold = "StylableControl_Bold";
             
+            public const string StylableControl_Brush = "StylableControl_Brush";
+            
             public const string StylableControl_Bulleted_List = "StylableControl_Bulleted_List";
+            
+            public const string StylableControl_Cutter = "StylableControl_Cutter";
             
             public const string StylableControl_Indent = "StylableControl_Indent";
             
@@ -1617,9 +1621,27 @@ namespace Evernote.UI.Properties {
             
             public const string StylableControl_Outdent = "StylableControl_Outdent";
             
+            public const string StylableControl_Pen = "StylableControl_Pen";
+            
+            public const string StylableControl_PenWidth1 = "StylableControl_PenWidth1";
+            
+            public const string StylableControl_PenWidth2 = "StylableControl_PenWidth2";
+            
+            public const string StylableControl_PenWidth3 = "StylableControl_PenWidth3";
+            
+            public const string StylableControl_PenWidth4 = "StylableControl_PenWidth4";
+            
+            public const string StylableControl_PenWidth5 = "StylableControl_PenWidth5";
+            
+            public const string StylableControl_PenWidth6 = "StylableControl_PenWidth6";
+            
+            public const string StylableControl_RecoShape = "StylableControl_RecoShape";
+            
             public const string StylableControl_Redo = "StylableControl_Redo";
             
             public const string StylableControl_Ruler = "StylableControl_Ruler";
+            
+            public const string StylableControl_Selector = "StylableControl_Selector";
             
             public const string StylableControl_Strikethrough = "StylableControl_Strikethrough";
             
