@@ -2290,6 +2290,8 @@ namespace Evernote.UI.UIControllers
 				{
 					ContainerDrop(e);
 				}
+				// Taken here, so the notes panel around the list makes no second note of it.
+				e.Handled = true;
 			}
 			catch (Exception x)
 			{

@@ -1534,6 +1534,8 @@ namespace Evernote.UI.UIControllers
 
 
                 if (notebook == null) return;
+                // A drop on a notebook is taken here; it does not go on to _panelNotes_Drop.
+                e.Handled = true;
                 // Virtual notebooks (Uid below 1) send the drop to the default notebook.
                 if (notebook.Uid < 1) notebook = NotebookController.Instance.GetDefaultNotebook(); // for atlernative virtual notebooks (e.g. linked), going to All Notes
 
