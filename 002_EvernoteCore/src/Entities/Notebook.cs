@@ -12,7 +12,7 @@ namespace Evernote.Core.Entities
         private string _name;
         private NotebookFlags _notebookFlags;
         private bool _isDefaultNotebook;
-        private int[] _notes;
+        private int[] _notes = new int[0]; // a new notebook has no notes
         private string _url;
         private string _description;
 
