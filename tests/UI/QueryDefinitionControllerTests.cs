@@ -84,6 +84,18 @@ namespace Tests.UI
             Assert.Equal(new[] { Reason.AnyExpression }, reasons);
         }
 
+        // A renamed notebook or tag keeps its term under the new name, quoted where it needs it.
+        [Fact]
+        public void RenamedNotebookAndTagStayInTheQuery()
+        {
+            QueryDefinitionController.Instance.AssignFromQueryString("notebook:Work tag:x apple", "s");
+
+            Assert.True(QueryDefinition.Instance.RenameNotebook("Work", "Home Office"));
+            Assert.True(QueryDefinition.Instance.RenameTag("x", "y"));
+
+            Assert.Equal("notebook:\"Home Office\" tag:y apple ", QueryDefinition.Instance.GenerateQuery());
+        }
+
         [Theory]
         [InlineData("notebook:Work", Reason.Notebook)]
         [InlineData("tag:x", Reason.IncludedTags)]

@@ -52,11 +52,15 @@ namespace Evernote.UI.Controllers
 			if (tagList != null)
 			{
 				tagList.SelectedItemsChanged += () => TagsSelected(tagList);
+				TagController.Instance.TagUpdated -= TagsUpdated;
+				TagController.Instance.TagUpdated += TagsUpdated;
 			}
 			if (controller is NotebookListController)
 			{
 				NotebookController.Instance.SelectedNotebookChanged -= NotebookSelected;
 				NotebookController.Instance.SelectedNotebookChanged += NotebookSelected;
+				NotebookController.Instance.NotebookUpdated -= NotebookUpdated;
+				NotebookController.Instance.NotebookUpdated += NotebookUpdated;
 				ApplicationController.Instance.Facade.OnAfterDatabaseOpen -= Facade_OnAfterDatabaseOpen;
 				ApplicationController.Instance.Facade.OnAfterDatabaseOpen += Facade_OnAfterDatabaseOpen;
 			}
@@ -133,6 +137,28 @@ namespace Evernote.UI.Controllers
 			catch (Exception ex)
 			{
 				Logger.Instance.Error(ex);
+			}
+		}
+
+		/// <summary>
+		/// A renamed notebook stays in the query under its new name (OldName is the name before it).
+		/// </summary>
+		private void NotebookUpdated(Notebook notebook, NotebookChanges changes)
+		{
+			if ((changes & NotebookChanges.Name) == NotebookChanges.Name && QueryDefinition.Instance.RenameNotebook(notebook.OldName, notebook.Name))
+			{
+				QueryDefinition.Instance.FireQueryDefinitionChangedEvent(QueryDefinition.ReasonOfChange.Notebook, ReloadNotesPolicy.NotReload);
+			}
+		}
+
+		/// <summary>
+		/// Renamed tags stay in the query under their new names; each tag comes with the name it had.
+		/// </summary>
+		private void TagsUpdated(IDictionary<Tag, string> names)
+		{
+			if (names.Count(t => t.Key.Name != t.Value && QueryDefinition.Instance.RenameTag(t.Value, t.Key.Name)) > 0)
+			{
+				QueryDefinition.Instance.FireQueryDefinitionChangedEvent(QueryDefinition.ReasonOfChange.IncludedTags, ReloadNotesPolicy.NotReload);
 			}
 		}
 
