@@ -509,6 +509,9 @@ namespace Evernote.UI.Controllers
             {
                 ApplicationContext.SetExpandableState(expandable.ExpandableType, expandable.IsExpanded);
             }
+            // The tag list's sort order and hide-unused choice, read back by TagController.
+            ApplicationContext.TagViewSort = TagController.Instance.TagViewSort;
+            ApplicationContext.HideUnusedTags = TagController.Instance.HideUnusedTags;
         }
 
         /// <summary>

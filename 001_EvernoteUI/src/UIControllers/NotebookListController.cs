@@ -28,7 +28,7 @@ namespace Evernote.UI.UIControllers
     public class NotebookListController : BaseController<NotebookList>, IExpandable
     {
         bool _isInternalChanging;
-        private bool _isRootExpanded;
+        private bool _isRootExpanded = ApplicationContext.GetExpandableState(ExpandableControlType.NotebookList); // as saved at exit
         private bool _isNotebooksLoaded;
         private string _notebookNameToSelect;
         private readonly DispatcherTimer _tmrSelectionChanged;        

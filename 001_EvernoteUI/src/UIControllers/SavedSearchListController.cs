@@ -28,7 +28,7 @@ namespace Evernote.UI.UIControllers
     {
         #region Fields
         bool _isInternalChanging = false;
-        bool _isRootExpanded = false;
+        bool _isRootExpanded = ApplicationContext.GetExpandableState(ExpandableControlType.SavedSearchList); // as saved at exit
         bool _isSavedSearchesLoaded = false;
         string _savedSearchDescriptionToSelect = null;
         readonly DispatcherTimer _tmrSelectionChanged;

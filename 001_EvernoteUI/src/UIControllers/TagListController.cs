@@ -195,7 +195,7 @@ namespace Evernote.UI.UIControllers
 		/// </summary>
 		private Point _lButtonClickPosition;
 		private Tag _lastTagOfDrag_n_Drop;
-		private bool _isRootExpanded;
+		private bool _isRootExpanded = ApplicationContext.GetExpandableState(ExpandableControlType.TagList); // as saved at exit
 		/// <summary>
 		/// Set while selection is changed by code, so the query-changed and timer handlers do not
 		/// echo the change back into the query and loop.
