@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Input;
@@ -160,23 +162,22 @@ namespace Evernote.UI.Controllers
 			{
 				if (sender == _control.btnTags)
 				{
-					NoteTagsViewController noteTagsViewController = (NoteTagsViewController)ExistingControllers.Instance.GetController(typeof(NoteTagsViewController));
+					// The tag strip showing the clipped note gets the entry box; a clip shown nowhere
+					// opens in a window of its own, to be tagged there.
+					NoteTagsViewController noteTagsViewController = (ExistingControllers.Instance.GetControllers<NoteTagsViewController>() ?? new List<NoteTagsViewController>())
+						.FirstOrDefault(c => c.CurrentNote != null && c.CurrentNote.Uid == _createdNote.Uid);
 					if (noteTagsViewController != null)
 						noteTagsViewController.AddNewTagBox();
+					else
+						AppCommands.Instance.OpenNote(_createdNote);
 				}
 				else if (sender == _control.btnTrash)
 				{
 					try
 					{
-						NoteContainerController controller =
-							ExistingControllers.Instance.GetController(typeof(NoteContainerController)) as NoteContainerController;
-						if (controller != null)
-						{
-							var selectedNotes = controller.GetSelectedNotes();
-							// Deletes whatever is currently selected in the note list, without
-							// confirmation here.
-							NoteController.Instance.DeleteNotesAsync(selectedNotes);
-						}
+						// The clipped note goes to the trash, and its toolbar with it.
+						NoteController.Instance.DeleteNotesAsync(new List<Note> { _createdNote });
+						Window.GetWindow(_control).Close();
 					}
 					catch (Exception ex)
 					{
