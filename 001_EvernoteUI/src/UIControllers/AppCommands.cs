@@ -1518,6 +1518,8 @@ namespace Evernote.UI.UIControllers
 			trunk = ChromeBrowserController.Create(BaseController.GetMainWindow(), ChromeBrowserType.Trunk);
 			if (trunk != null)
 			{
+				trunk.LoadUrl(ApplicationConstants.TrunkUri);
+				trunk.Control.Title = Resources.TrunkBrowser_Title;
 				trunk.Show();
 			}
 		}

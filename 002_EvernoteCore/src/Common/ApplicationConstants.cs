@@ -141,6 +141,11 @@ namespace Evernote.Common.Constants
             get { return WebLink("/ForgotPassword.action"); }
         }
 
+        public static string TrunkUri
+        {
+            get { return WebLink("/trunk"); }
+        }
+
         public static Uri WelcomeEvernoteVideoLink
         {
             get { return new Uri(WebLink("/video/welcome")); }
