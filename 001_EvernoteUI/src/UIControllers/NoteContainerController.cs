@@ -1337,6 +1337,10 @@ namespace Evernote.UI.UIControllers
 						if ((shouldBeSelected) && (mainWindowIsActive))
 						{
 							_control.ListView.SelectedValue = NoteController.Instance.SelectedNote = newNote.Uid;
+							if (newNote.JustCreated && ApplicationContext.HintEnabled && !ApplicationContext.IsCreatedFirstNote)
+							{
+								BeginInvoke(new Action(ShowFirstNoteHint), System.Windows.Threading.DispatcherPriority.Background);
+							}
 						}
 					}
 				}
@@ -1345,6 +1349,35 @@ namespace Evernote.UI.UIControllers
 				if (notebookListController != null)
 				{
 					notebookListController.RefreshNoteNotebook(0, new List<int>() { note.Uid }, false);
+				}
+			}
+			catch (Exception x)
+			{
+				Logger.Instance.Error(x);
+			}
+		}
+
+		/// <summary>
+		/// The hints balloon for the user's first note, below the note's row in the list and as wide
+		/// as the list; shown once.
+		/// </summary>
+		private void ShowFirstNoteHint()
+		{
+			try
+			{
+				var item = _control.ListView.ItemContainerGenerator.ContainerFromItem(_control.ListView.SelectedItem) as FrameworkElement;
+				if (item == null)
+				{
+					return;
+				}
+				ApplicationContext.IsCreatedFirstNote = true;
+				Point below = item.PointToScreen(new Point(0, item.ActualHeight));
+				Point listBottom = _control.ListView.PointToScreen(new Point(0, _control.ListView.ActualHeight));
+				FirstNoteDialogController hint = FirstNoteDialogController.CreateFirstNoteWindow(GetMainWindow(), GeometryUtils.GetWPFPixels(below.X),
+					GeometryUtils.GetWPFPixels(below.Y), _control.ListView.ActualWidth, GeometryUtils.GetWPFPixels(listBottom.Y - below.Y));
+				if (hint != null)
+				{
+					hint.ShowDialog();
 				}
 			}
 			catch (Exception x)
