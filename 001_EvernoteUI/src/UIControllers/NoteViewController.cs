@@ -1776,7 +1776,9 @@ namespace Evernote.UI.UIControllers
                             // Clearing the decrypted region makes encrypted blocks show as locked
                             // again for the replaced content.
                             CurrentNote.DecryptedRegion = null;
-                            SetEditorContent(CurrentNote);
+                            // Queued, not waited for: a save forced on the UI thread (Ctrl+S in
+                            // another window of this note) waits for this handler to end.
+                            BeginInvoke(new Action<Note>(SetEditorContent), CurrentNote);
                         }
 
                         if ((noteUpdatedChanges & NoteChanges.CryptedContent_Changed) == NoteChanges.CryptedContent_Changed)
