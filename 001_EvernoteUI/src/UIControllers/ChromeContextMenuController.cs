@@ -1155,7 +1155,7 @@ namespace Evernote.UI.UIControllers
 			}
 		}
 
-		private void SetPdfPage(string url, bool next)
+		internal void SetPdfPage(string url, bool next)
 		{
 			if (string.IsNullOrEmpty(url)) { return; }
 			if (_chromeController == null || _chromeController.Disposed) { return; }
@@ -1163,8 +1163,8 @@ namespace Evernote.UI.UIControllers
 			int oldUId, pageNo;
 			var resourceId = Resource.GetResourceIdFromUrl(url, out oldUId, out pageNo);
 
-			// This can go below 0 or past the last page. Bounds are enforced only by the enabled
-			// state set when the menu opened.
+			// This can go below 0 or past the last page. Bounds are enforced by the callers: the
+			// enabled state set when the menu opened, and the editor's check of a clicked arrow.
 			int pageNumber = pageNo + (next ? 1 : -1);
 			
 			var imgs = _chromeController.ChromeWrapper.GetImageCollection();

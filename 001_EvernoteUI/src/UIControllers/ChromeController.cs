@@ -362,7 +362,9 @@ namespace Evernote.UI.UIControllers
         }
 
         /// <summary>
-        /// Addresses of the program's own scheme (native:...) go to CustomUriReceived.
+        /// Addresses of the program's own scheme (native:...) go to CustomUriReceived. A click on a
+        /// PDF page's previous or next arrow (drawn by PDFPreviewRenderer) turns the page, as the
+        /// context menu does; the arrows of the first and last pages are disabled.
         /// </summary>
         private void ChromeWrapper_OnNavigation(string nodeName, ref string url, int clickCount, int x, int y,
             int elementWidth, int elementHeight, IntPtr element)
@@ -370,6 +372,18 @@ namespace Evernote.UI.UIControllers
             if (url != null && url.StartsWith("native:", StringComparison.OrdinalIgnoreCase) && CustomUriReceived != null)
             {
                 CustomUriReceived(url);
+            }
+            else if (_contextMenuController != null && Resource.IsPdf(url))
+            {
+                int index, page;
+                PDFDocument document = Facade.PDFDocumentManager.Get(Resource.GetResourceIdFromUrl(url, out index, out page));
+                PDFPreviewRenderer.HitTestResult hit = document == null ? PDFPreviewRenderer.HitTestResult.Nowhere
+                    : new PDFPreviewRenderer(document).HitTest(_chromiumHwndHost, x, y, elementWidth, elementHeight, document.PageCount);
+                if (hit == PDFPreviewRenderer.HitTestResult.PrevPageIcon && page > 0 ||
+                    hit == PDFPreviewRenderer.HitTestResult.NextPageIcon && page < document.PageCount - 1)
+                {
+                    _contextMenuController.SetPdfPage(url, hit == PDFPreviewRenderer.HitTestResult.NextPageIcon);
+                }
             }
         }
 
