@@ -519,6 +519,10 @@ namespace Evernote.UI.Controllers
             try
             {
                 InitContext();
+                // The watched folders' engine runs with its manager; each file it reports becomes
+                // a note. The manager lives on to the next database, so it is subscribed once.
+                _facade.FolderImportManager.ImportFolderFile -= NoteController.Instance.ImportFolderFile;
+                _facade.FolderImportManager.ImportFolderFile += NoteController.Instance.ImportFolderFile;
             }
             catch (Exception e)
             {

@@ -486,6 +486,46 @@ namespace Evernote.UI.Controllers
 		}
 
 		/// <summary>
+		/// A file of a watched folder, reported by the folder import engine: one note of the folder's
+		/// notebook holding the file as the engine reads it; result tells the engine whether the
+		/// note was made.
+		/// </summary>
+		public void ImportFolderFile(int notebookId, string filePath, long fileSize, ref bool result)
+		{
+			var facade = ApplicationController.Instance.Facade;
+			byte[] content = FolderImportWrapper.LoadFile(filePath);
+			Transaction tran = facade.TransactionManager.CreateTransaction();
+			try
+			{
+				Note note = content.Length == 0 ? null : facade.NoteManager.CreateNote(string.Empty, NoteType.General, tran, false, 3);
+				if (note == null)
+				{
+					tran.Cancel();
+					result = false;
+					return;
+				}
+				string fileName = System.IO.Path.GetFileName(filePath);
+				note.NotebookID = notebookId;
+				note.Creator = Note.CreatedBy.FolderImport;
+				note.Title = fileName;
+				var resource = new Resource { Content = content, SourceUrl = filePath, FileName = fileName, IsAttachment = Resource.IsAttachmentByDefault(fileName, filePath) };
+				facade.ResourceManager.CreateResource(tran, note.Uid, resource);
+				note.Resources.Add(resource);
+				note.HtmlContent = string.Format("<html><body>{0}</body></html>", resource.GetHtmlRepresentation());
+				result = UpdateNote(note, tran, updateRecentlyUsedNotes: false, isNewNote: true) == UpdateNoteResult.Success && tran.Commit();
+				if (result)
+				{
+					facade.NoteManager.LoadNote(note, NoteLoad.Basic | NoteLoad.More);
+					NotifyNoteCreated(note);
+				}
+			}
+			finally
+			{
+				tran.Dispose();
+			}
+		}
+
+		/// <summary>
 		/// A link of the program's own scheme from the command line: its "query" parameter becomes
 		/// the search, when its "user" parameter (if any) names the signed-in account.
 		/// </summary>
