@@ -38,6 +38,14 @@ namespace Tests.UI
             Assert.IsType<Bitmap>(Resources.AdBrowser_Default);
         }
 
+        // Export writes ENEX, HTML or MHT by the file's extension, so its save dialog offers the three.
+        [Fact]
+        public void ExportFilter_OffersEveryFormatTheExportWrites()
+        {
+            var patterns = Resources.ExportController_Filter.Split('|').Where((part, i) => i % 2 == 1);
+            Assert.Equal(new[] { "*.enex", "*.html", "*.mht" }, patterns);
+        }
+
         // A template with a placeholder beyond the helper's arguments throws FormatException; one
         // without a placeholder drops the argument.
         [Fact]

@@ -79,8 +79,9 @@ namespace Evernote.UI.UIControllers
 				controller.ProcessingFinish += controller_ProcessingFinish;
 				controller.SetManager( ApplicationController.Instance.Facade.ExportImportManager );
 
-				// An empty notebookName falls back to the selected notebook.
-				var notebook = string.IsNullOrEmpty( notebookName ) ? NotebookController.Instance.SelectedNotebook.Name : notebookName;
+				// An empty notebookName falls back to the selected notebook, if any (none while the
+				// trash is shown).
+				var notebook = string.IsNullOrEmpty( notebookName ) && NotebookController.Instance.SelectedNotebook != null ? NotebookController.Instance.SelectedNotebook.Name : notebookName;
 				SaveFileDialogWithCheckBox saveFileDialog = new SaveFileDialogWithCheckBox
 				{
 					CustomCheckBoxText =  Resources.ExportController_ExportNoteTags ,
