@@ -404,6 +404,12 @@ namespace Evernote.UI.UIControllers
                         {
                             return;
                         }
+                        // A transform written in the button's template may be shared and frozen;
+                        // the image then spins a copy of its own.
+                        if (_syncImage.RenderTransform.IsFrozen)
+                        {
+                            _syncImage.RenderTransform = _syncImage.RenderTransform.Clone();
+                        }
                     }
                     // One animation object is shared by the start and stop paths, which only
                     // change its repeat behaviour. It turns 0 to 360 degrees over two seconds.
@@ -611,6 +617,12 @@ namespace Evernote.UI.UIControllers
                         if (_syncImage == null)
                         {
                             return;
+                        }
+                        // A transform written in the button's template may be shared and frozen;
+                        // the image then spins a copy of its own.
+                        if (_syncImage.RenderTransform.IsFrozen)
+                        {
+                            _syncImage.RenderTransform = _syncImage.RenderTransform.Clone();
                         }
                     }
                     if (_animation == null)
