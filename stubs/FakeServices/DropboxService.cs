@@ -43,18 +43,6 @@ namespace FakeServices
             }
         }
 
-        /// <summary>The access tokens given out so far, with their secrets.</summary>
-        public Dictionary<string, string> AccessTokens
-        {
-            get
-            {
-                lock (m_server)
-                {
-                    return m_accessTokens.ToDictionary(t => t.Key, t => t.Value.Secret);
-                }
-            }
-        }
-
         internal bool Handle(ServiceRequest request)
         {
             if (request.Host == "www.dropbox.com" && request.Path == "/1/oauth/authorize")

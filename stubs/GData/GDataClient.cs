@@ -53,17 +53,7 @@ namespace Google.GData.Client
     {
         public GDataRequestException(string message, WebException inner) : base(message + ": " + inner.Message, inner)
         {
-            HttpWebResponse response = inner.Response as HttpWebResponse;
-            if (response != null)
-            {
-                using (StreamReader reader = new StreamReader(response.GetResponseStream()))
-                {
-                    ResponseString = reader.ReadToEnd();
-                }
-            }
         }
-
-        public string ResponseString { get; }
     }
 
     public class MediaFileSource

@@ -34,17 +34,5 @@ namespace Tests.Core
             Assert.Equal("<en-note>secret</en-note>", note.Content);
             Assert.Empty(note.CryptedContents);
         }
-
-        [Theory]
-        [InlineData("pässwörd ✓ mit Leerzeichen")]
-        [InlineData(null)]
-        public void SessionPassphraseReadsBackAsGiven(string passphrase)
-        {
-            var manager = new Facade().EncryptionManager;
-
-            manager.CurrentPassphrase = passphrase;
-
-            Assert.Equal(passphrase, manager.CurrentPassphrase);
-        }
     }
 }

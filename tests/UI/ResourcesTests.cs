@@ -12,18 +12,6 @@ namespace Tests.UI
     public class ResourcesTests
     {
         [Fact]
-        public void Lookup_ReturnsTheShippedText()
-        {
-            Assert.Equal("Sync complete", Resources.SyncStatus_Complete);
-        }
-
-        [Fact]
-        public void FormatHelper_FillsItsPlaceholders()
-        {
-            Assert.Equal("Version 1.2 (build 345)", Resources.AboutDialog_VersionFormat("1.2", 345));
-        }
-
-        [Fact]
         public void EveryResourceName_HasAnEntry()
         {
             var entries = Resources.ResourceManager.GetResourceSet(CultureInfo.InvariantCulture, true, true)

@@ -1,4 +1,3 @@
-using Evernote.UI.Controls.CustomNotifyIcon;
 using Evernote.UI.Controls.CustomNotifyIcon.Interop;
 using Xunit;
 
@@ -25,18 +24,6 @@ namespace Tests.UI
         {
             MouseEvent mouseEvent;
             Assert.False(WindowMessageSink.TryGetMouseEvent(lParam, out mouseEvent));
-        }
-
-        [Theory]
-        [InlineData(PopupActivationMode.RightClick, MouseEvent.IconRightMouseUp, true)]
-        [InlineData(PopupActivationMode.RightClick, MouseEvent.IconRightMouseDown, false)]
-        [InlineData(PopupActivationMode.LeftOrDoubleClick, MouseEvent.IconDoubleClick, true)]
-        [InlineData(PopupActivationMode.LeftOrRightClick, MouseEvent.IconMiddleMouseUp, false)]
-        [InlineData(PopupActivationMode.All, MouseEvent.MouseMove, false)]
-        [InlineData(PopupActivationMode.All, MouseEvent.BalloonToolTipClicked, false)]
-        public void MenuOpensOnlyOnTheClickOfItsMode(PopupActivationMode mode, MouseEvent mouseEvent, bool opens)
-        {
-            Assert.Equal(opens, mode.IsMatch(mouseEvent));
         }
     }
 }

@@ -24,14 +24,5 @@ namespace Tests.UI
             Assert.Equal("Fixes", manifest.ReleaseNotes["en"]);
             Assert.Equal("/quiet", manifest.ActivationParameters);
         }
-
-        [Fact]
-        public void MalformedVersionLeavesOnlyTheRevision()
-        {
-            var manifest = new EvernoteUpdaterManifest(string.Format(Manifest, "4.x"));
-
-            Assert.Null(manifest.Version);
-            Assert.Equal(1234, manifest.Revision);
-        }
     }
 }

@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using Evernote.UI.UIControllers;
 
 namespace Evernote.UI.Controls
 {
@@ -9,14 +8,6 @@ namespace Evernote.UI.Controls
     /// </summary>
     public partial class NotebookList : SidePanelList
     {
-        public NotebookListController Controller
-        {
-            get
-            {
-                return GetController<NotebookListController>();
-            }
-        }
-
         /// <summary>
         /// The view of the notebooks the tree shows.
         /// </summary>

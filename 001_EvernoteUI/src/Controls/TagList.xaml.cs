@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using Evernote.UI.UIControllers;
 
 namespace Evernote.UI.Controls
 {
@@ -9,14 +8,6 @@ namespace Evernote.UI.Controls
     /// </summary>
     public partial class TagList : SidePanelList
     {
-        public TaglistController Controller
-        {
-            get
-            {
-                return GetController<TaglistController>();
-            }
-        }
-
         /// <summary>
         /// The view of the tags the tree shows.
         /// </summary>

@@ -11,10 +11,5 @@ namespace Evernote.UI.Entities
     public struct WebDropDataAdapter
     {
         private readonly IntPtr _handle;
-
-        public IntPtr Handle
-        {
-            get { return _handle; }
-        }
     }
 }

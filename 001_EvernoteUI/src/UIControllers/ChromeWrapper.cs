@@ -254,10 +254,6 @@ namespace Evernote.UI.UIControllers
         private static extern bool Chrome_DropCache(IntPtr instance, [MarshalAs(UnmanagedType.LPWStr)] string url);
 
         [DllImport("Evernote.NativeCore.dll")]
-        private static extern void Chrome_RenewCache(IntPtr instance, [MarshalAs(UnmanagedType.LPWStr)] string url,
-            byte[] contents, int count);
-
-        [DllImport("Evernote.NativeCore.dll")]
         private static extern IntPtr Chrome_GetElementById(IntPtr instance, [MarshalAs(UnmanagedType.LPWStr)] string id);
 
         [DllImport("Evernote.NativeCore.dll")]
@@ -443,8 +439,7 @@ namespace Evernote.UI.UIControllers
         public event SetItemContentsForDragAndDrop DragItemContents;
 
         /// <summary>
-        /// A cached resource must be rendered anew; a handler that sets isAsync hands the
-        /// contents over later through RenewCache.
+        /// A cached resource must be rendered anew; the handler gives its contents.
         /// </summary>
         public event RenewCacheEventHandler RenewCacheRequested;
 
@@ -893,17 +888,6 @@ namespace Evernote.UI.UIControllers
         public void DisableCache(bool disable)
         {
             Invoke(() => Chrome_DisableCache(this, disable));
-        }
-
-        /// <summary>
-        /// Hands over contents a RenewCacheRequested handler promised (isAsync).
-        /// </summary>
-        public void RenewCache(string url, byte[] contents)
-        {
-            if (!string.IsNullOrEmpty(url) && contents != null)
-            {
-                Invoke(() => Chrome_RenewCache(this, url, contents, contents.Length));
-            }
         }
 
         #endregion

@@ -51,7 +51,6 @@ namespace Evernote.Core.Entities
     Created = DateCreated,
     NOTE_UPDATED = DateUpdated,
     UPDATED = DateUpdated,
-    Updated = DateUpdated,
     Modified = DateUpdated,
     NOTE_SOURCE_URL = SourceURL,
     SOURCE_URL = SourceURL,

@@ -5,7 +5,6 @@ namespace Evernote.Core.NativeObjects
     /// </summary>
     public enum ENNoteFlags
     {
-        None = 0,
         /// <summary>
         /// The clip comes from an Outlook note.
         /// </summary>

@@ -11,9 +11,8 @@ namespace Evernote.UI.Controls.CustomNotifyIcon
     /// <summary>
     /// The application's icon in the taskbar's status area. The element itself takes no room; it
     /// adds the icon when it is built, shows Icon and ToolTipText there, hides the icon while its
-    /// Visibility is not Visible, opens its ContextMenu at the cursor on the MenuActivation click,
-    /// raises a routed event for every icon event, and removes the icon on Dispose or when its
-    /// dispatcher shuts down.
+    /// Visibility is not Visible, opens its ContextMenu at the cursor on a right click, and removes
+    /// the icon on Dispose or when its dispatcher shuts down.
     /// </summary>
     public class TaskbarIcon : FrameworkElement, IDisposable
     {
@@ -28,22 +27,6 @@ namespace Evernote.UI.Controls.CustomNotifyIcon
 
         public static readonly DependencyProperty ToolTipTextProperty = DependencyProperty.Register("ToolTipText", typeof(string), typeof(TaskbarIcon),
             new PropertyMetadata(string.Empty));
-
-        /// <summary>
-        /// The click that opens the ContextMenu; a right click by default.
-        /// </summary>
-        public static readonly DependencyProperty MenuActivationProperty = DependencyProperty.Register("MenuActivation", typeof(PopupActivationMode), typeof(TaskbarIcon),
-            new PropertyMetadata(PopupActivationMode.RightClick));
-
-        public static readonly RoutedEvent TrayMouseMoveEvent = RegisterTrayEvent("TrayMouseMove");
-        public static readonly RoutedEvent TrayLeftMouseDownEvent = RegisterTrayEvent("TrayLeftMouseDown");
-        public static readonly RoutedEvent TrayLeftMouseUpEvent = RegisterTrayEvent("TrayLeftMouseUp");
-        public static readonly RoutedEvent TrayRightMouseDownEvent = RegisterTrayEvent("TrayRightMouseDown");
-        public static readonly RoutedEvent TrayRightMouseUpEvent = RegisterTrayEvent("TrayRightMouseUp");
-        public static readonly RoutedEvent TrayMiddleMouseDownEvent = RegisterTrayEvent("TrayMiddleMouseDown");
-        public static readonly RoutedEvent TrayMiddleMouseUpEvent = RegisterTrayEvent("TrayMiddleMouseUp");
-        public static readonly RoutedEvent TrayMouseDoubleClickEvent = RegisterTrayEvent("TrayMouseDoubleClick");
-        public static readonly RoutedEvent TrayBalloonTipClickedEvent = RegisterTrayEvent("TrayBalloonTipClicked");
 
         public TaskbarIcon()
         {
@@ -80,12 +63,6 @@ namespace Evernote.UI.Controls.CustomNotifyIcon
             set { SetValue(ToolTipTextProperty, value); }
         }
 
-        public PopupActivationMode MenuActivation
-        {
-            get { return (PopupActivationMode)GetValue(MenuActivationProperty); }
-            set { SetValue(MenuActivationProperty, value); }
-        }
-
         /// <summary>
         /// False until the shell has taken the icon (it may not run yet; the icon is added again
         /// when the taskbar is created).
@@ -93,31 +70,6 @@ namespace Evernote.UI.Controls.CustomNotifyIcon
         public bool IsTaskbarIconCreated { get; private set; }
 
         public bool IsDisposed { get; private set; }
-
-        public event RoutedEventHandler TrayMouseMove { add { AddHandler(TrayMouseMoveEvent, value); } remove { RemoveHandler(TrayMouseMoveEvent, value); } }
-        public event RoutedEventHandler TrayLeftMouseDown { add { AddHandler(TrayLeftMouseDownEvent, value); } remove { RemoveHandler(TrayLeftMouseDownEvent, value); } }
-        public event RoutedEventHandler TrayLeftMouseUp { add { AddHandler(TrayLeftMouseUpEvent, value); } remove { RemoveHandler(TrayLeftMouseUpEvent, value); } }
-        public event RoutedEventHandler TrayRightMouseDown { add { AddHandler(TrayRightMouseDownEvent, value); } remove { RemoveHandler(TrayRightMouseDownEvent, value); } }
-        public event RoutedEventHandler TrayRightMouseUp { add { AddHandler(TrayRightMouseUpEvent, value); } remove { RemoveHandler(TrayRightMouseUpEvent, value); } }
-        public event RoutedEventHandler TrayMiddleMouseDown { add { AddHandler(TrayMiddleMouseDownEvent, value); } remove { RemoveHandler(TrayMiddleMouseDownEvent, value); } }
-        public event RoutedEventHandler TrayMiddleMouseUp { add { AddHandler(TrayMiddleMouseUpEvent, value); } remove { RemoveHandler(TrayMiddleMouseUpEvent, value); } }
-        public event RoutedEventHandler TrayMouseDoubleClick { add { AddHandler(TrayMouseDoubleClickEvent, value); } remove { RemoveHandler(TrayMouseDoubleClickEvent, value); } }
-        public event RoutedEventHandler TrayBalloonTipClicked { add { AddHandler(TrayBalloonTipClickedEvent, value); } remove { RemoveHandler(TrayBalloonTipClickedEvent, value); } }
-
-        /// <summary>
-        /// Shows a balloon over the icon; the shell cuts the title to 63 and the text to 255
-        /// characters.
-        /// </summary>
-        public void ShowBalloonTip(string title, string message, BalloonIcon symbol)
-        {
-            lock (_lock)
-            {
-                _iconData.BalloonTitle = title ?? string.Empty;
-                _iconData.BalloonText = message ?? string.Empty;
-                _iconData.BalloonFlags = symbol;
-                WriteIconData(NotifyCommand.Modify, IconDataMembers.Info);
-            }
-        }
 
         protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
         {
@@ -142,11 +94,6 @@ namespace Evernote.UI.Controls.CustomNotifyIcon
                     WriteIconData(NotifyCommand.Modify, IconDataMembers.State);
                 }
             }
-        }
-
-        private static RoutedEvent RegisterTrayEvent(string name)
-        {
-            return EventManager.RegisterRoutedEvent(name, RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(TaskbarIcon));
         }
 
         /// <summary>
@@ -206,22 +153,7 @@ namespace Evernote.UI.Controls.CustomNotifyIcon
                 return;
             }
 
-            RoutedEvent routedEvent;
-            switch (mouseEvent)
-            {
-                case MouseEvent.MouseMove: routedEvent = TrayMouseMoveEvent; break;
-                case MouseEvent.IconLeftMouseDown: routedEvent = TrayLeftMouseDownEvent; break;
-                case MouseEvent.IconLeftMouseUp: routedEvent = TrayLeftMouseUpEvent; break;
-                case MouseEvent.IconRightMouseDown: routedEvent = TrayRightMouseDownEvent; break;
-                case MouseEvent.IconRightMouseUp: routedEvent = TrayRightMouseUpEvent; break;
-                case MouseEvent.IconMiddleMouseDown: routedEvent = TrayMiddleMouseDownEvent; break;
-                case MouseEvent.IconMiddleMouseUp: routedEvent = TrayMiddleMouseUpEvent; break;
-                case MouseEvent.IconDoubleClick: routedEvent = TrayMouseDoubleClickEvent; break;
-                default: routedEvent = TrayBalloonTipClickedEvent; break;
-            }
-            RoutedEventHelper.RaiseEvent(this, new RoutedEventArgs(routedEvent));
-
-            if (MenuActivation.IsMatch(mouseEvent))
+            if (mouseEvent == MouseEvent.IconRightMouseUp)
             {
                 ShowContextMenu();
             }

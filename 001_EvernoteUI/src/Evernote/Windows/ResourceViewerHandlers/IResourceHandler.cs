@@ -5,15 +5,5 @@ namespace Evernote.Windows.ResourceViewerHandlers
     /// </summary>
     public interface IResourceHandler
     {
-        bool CanHandle(string mimeType);
-
-        bool CanPrint(string mimeType);
-
-        bool CanRotate();
-
-        /// <summary>
-        /// Returns false when the resource was not presented.
-        /// </summary>
-        bool HandleResource(byte[] data, string mimeType, ResourcePresentationContext context);
     }
 }
