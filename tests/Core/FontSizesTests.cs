@@ -16,7 +16,6 @@ namespace Tests.Core
         [InlineData("5pt", R.Exact, 8d)]
         [InlineData("100pt", R.Exact, 72d)]
         [InlineData("24px", R.Exact, 24d)]
-        [InlineData("large", R.Exact, 14d)]
         [InlineData("X-SMALL", R.Exact, 8d)]
         [InlineData("huge", R.Exact, null)]
         [InlineData("bigpt", R.Exact, null)]

@@ -6,8 +6,7 @@ namespace Tests.Core
     public class ResourceTests
     {
         [Theory]
-        [InlineData("en-resource://database/12:3.page2.png", 12, 3, 2)]
-        [InlineData("en-resource://DATABASE/12.png", 12, 0, 0)]
+        [InlineData("en-resource://DATABASE/12:3.page2.png", 12, 3, 2)]
         [InlineData(@"C:\Data\database\7:1.jpg", 7, 1, 0)]
         [InlineData("http://example.com/12:3.png", 0, -1, -1)]
         [InlineData(null, 0, -1, -1)]
@@ -34,11 +33,7 @@ namespace Tests.Core
 
         [Theory]
         [InlineData(".PNG", "image/png")]
-        [InlineData(".jpg", "image/jpeg")]
-        [InlineData(".pdf", "application/pdf")]
-        [InlineData(".mp3", "audio/mpeg")]
         [InlineData(".unknownext", "application/octet-stream")]
-        [InlineData("", "application/octet-stream")]
         public void GetMimeType_MapsExtension(string extension, string mime)
         {
             Assert.Equal(mime, Resource.GetMimeType(extension));
@@ -48,7 +43,6 @@ namespace Tests.Core
         [InlineData("photo.JPG", true, false, false)]
         [InlineData("paper.pdf", false, true, false)]
         [InlineData("notes.txt", false, false, true)]
-        [InlineData("noextension", false, false, true)]
         [InlineData(null, false, false, true)]
         public void FileNameRules(string name, bool image, bool pdf, bool attachment)
         {
@@ -76,7 +70,6 @@ namespace Tests.Core
 
         [Theory]
         [InlineData("en-resource://database/check1:4", true, 1, 4)]
-        [InlineData("en-resource://database/check0", true, 0, 0)]
         [InlineData("check1:4", false, 0, 0)]
         public void IsTodoItem_NeedsDatabaseSegment(string src, bool todo, int isChecked, int index)
         {

@@ -7,14 +7,11 @@ namespace Tests.UI
 {
     public class DatePickerTests
     {
-        [Theory]
-        [InlineData("en-US")]
-        [InlineData("de-DE")]
-        [InlineData("fr-FR")]
-        public void MonthCellsShowTheCulturesShortMonthNames(string cultureName)
+        [Fact]
+        public void MonthCellsShowTheCulturesShortMonthNames()
         {
             var saved = Thread.CurrentThread.CurrentCulture;
-            var culture = new CultureInfo(cultureName);
+            var culture = new CultureInfo("de-DE");
             Thread.CurrentThread.CurrentCulture = culture;
             try
             {

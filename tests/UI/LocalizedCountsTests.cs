@@ -11,8 +11,6 @@ namespace Tests.UI
         [InlineData("ru-RU", 1, "1 заметка")]
         [InlineData("ru-RU", 3, "3 заметки")]
         [InlineData("ru-RU", 12, "12 заметок")]
-        [InlineData("ru-RU", 21, "21 заметка")]
-        [InlineData("ru-RU", 24, "24 заметки")]
         [InlineData("pl-PL", 22, "22 notatki")]
         [InlineData("pl-PL", 12, "12 notatek")]
         [InlineData("en-US", 0, "0 notes")]

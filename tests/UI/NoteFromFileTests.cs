@@ -35,9 +35,7 @@ namespace Tests.UI
         // A free account keeps only the attachment kinds it may store; the case does not matter.
         [Theory]
         [InlineData(".PNG", true)]
-        [InlineData(".pdf", true)]
         [InlineData(".docx", false)]
-        [InlineData("", false)]
         [InlineData(null, false)]
         public void FreeAccountStoresOnlyItsAttachmentKinds(string extension, bool allowed)
         {

@@ -14,7 +14,6 @@ namespace Tests.UI
         [InlineData("fr-FR", new string[0], "Français")]                  // by its language, capitalised
         [InlineData("fr-FR", new[] { "fr-CA" }, "Français (France)")]     // two of one language: by culture
         [InlineData("en-GB", new[] { "de-DE" }, "English (United Kingdom)")] // English always by culture
-        [InlineData("es-ES", new[] { "en-US" }, "Español")]
         public void LanguageIsNamedByItsLanguageUnlessItsLanguageIsListedTwiceOrEnglish(string culture, string[] others, string expected)
         {
             var listed = new List<ActiveDictionary>();

@@ -162,22 +162,23 @@ namespace Evernote.UI.Controllers
 			{
 				if (sender == _control.btnTags)
 				{
-					// The tag strip showing the clipped note gets the entry box; a clip shown nowhere
-					// opens in a window of its own, to be tagged there.
+					// The tag strip showing the clipped note gets the entry box.
 					NoteTagsViewController noteTagsViewController = (ExistingControllers.Instance.GetControllers<NoteTagsViewController>() ?? new List<NoteTagsViewController>())
 						.FirstOrDefault(c => c.CurrentNote != null && c.CurrentNote.Uid == _createdNote.Uid);
 					if (noteTagsViewController != null)
 						noteTagsViewController.AddNewTagBox();
-					else
-						AppCommands.Instance.OpenNote(_createdNote);
 				}
 				else if (sender == _control.btnTrash)
 				{
 					try
 					{
-						// The clipped note goes to the trash, and its toolbar with it.
-						NoteController.Instance.DeleteNotesAsync(new List<Note> { _createdNote });
-						Window.GetWindow(_control).Close();
+						// The clipped note goes to the trash through the note list, which drops its row.
+						NoteContainerController controller =
+							ExistingControllers.Instance.GetController(typeof(NoteContainerController)) as NoteContainerController;
+						if (controller != null)
+						{
+							controller.DeleteNote(_createdNote);
+						}
 					}
 					catch (Exception ex)
 					{

@@ -156,7 +156,15 @@ namespace Evernote.UI.Controllers
 		/// </summary>
 		private void TagsUpdated(IDictionary<Tag, string> names)
 		{
-			if (names.Count(t => t.Key.Name != t.Value && QueryDefinition.Instance.RenameTag(t.Value, t.Key.Name)) > 0)
+			bool renamed = false;
+			foreach (KeyValuePair<Tag, string> pair in names)
+			{
+				if (pair.Key.Name != pair.Value && QueryDefinition.Instance.RenameTag(pair.Value, pair.Key.Name))
+				{
+					renamed = true;
+				}
+			}
+			if (renamed)
 			{
 				QueryDefinition.Instance.FireQueryDefinitionChangedEvent(QueryDefinition.ReasonOfChange.IncludedTags, ReloadNotesPolicy.NotReload);
 			}

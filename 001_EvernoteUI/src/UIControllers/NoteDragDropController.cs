@@ -1713,6 +1713,8 @@ namespace Evernote.UI.UIControllers
                     if (CurrentContainer.DragSource != null)
                         // ReSharper disable once PossibleNullReferenceException
                         DragDrop.DoDragDrop(CurrentContainer.DragSource, selectedItems, DragDropEffects.Move); // here will be freeze thread
+                    // Every drag ends with the pressed note forgotten, whether or not a drop took it.
+                    CurrentContainer.DragNote = null;
                 } else {
                     IsDragging = false;
                 }
