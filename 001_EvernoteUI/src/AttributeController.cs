@@ -25,6 +25,7 @@ namespace Evernote.UI
 
 		private readonly AttributeManager _attributeManager;
 		private readonly AttributeListSource _attributes;
+		private Attribute _namedRoot;
 		public IListHelper<Attribute> Attributes { get { return _attributes; } }
 
 		public static AttributeController Instance
@@ -107,18 +108,22 @@ namespace Evernote.UI
 			{
 				if (_attributeManager.Facade.Connected)
 				{
-					// The query-to-name map is cleared first because SetAttributeName refills it
-					// for the whole tree.
-					ApplicationController.Instance.CurrentContext.QueryToAttributeString.Clear();
 					if(_attributeManager.RootAttribute == null)
 					{
 						_attributeManager.LoadAttributes();
 					}
 					if (_attributeManager.RootAttribute != null )
 					{
-						for (int i = 0; i < _attributeManager.RootAttribute.SubAttributes.Count; i++)
+						if (!ReferenceEquals(_namedRoot, _attributeManager.RootAttribute))
 						{
-							SetAttributeName(_attributeManager.RootAttribute.SubAttributes[i]);
+							// The query-to-name map is cleared first because SetAttributeName refills it
+							// for the whole tree.
+							ApplicationController.Instance.CurrentContext.QueryToAttributeString.Clear();
+							for (int i = 0; i < _attributeManager.RootAttribute.SubAttributes.Count; i++)
+							{
+								SetAttributeName(_attributeManager.RootAttribute.SubAttributes[i]);
+							}
+							_namedRoot = _attributeManager.RootAttribute;
 						}
 						return _attributeManager.RootAttribute.SubAttributes;
 					}
