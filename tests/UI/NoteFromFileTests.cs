@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Reflection;
+using System.Text;
 using Evernote.Core.Entities;
 using Evernote.Core.Managers;
 using Evernote.UI.Controllers;
@@ -30,6 +32,21 @@ namespace Tests.UI
             {
                 File.Delete(file);
             }
+        }
+
+        // A dropped HTML page is read in the charset its <meta charset="..."> names.
+        [Fact]
+        public void DroppedHtmlPageIsReadInTheCharsetOfItsMetaTag()
+        {
+            byte[] page = Encoding.GetEncoding("iso-8859-1").GetBytes(
+                "<html><head><meta charset=\"iso-8859-1\"></head><body>caf\u00e9</body></html>");
+            var reader = new HtmlAttachementsReader("page.html", AttachType.DropIntoApp);
+
+            var text = (string)typeof(HtmlAttachementsReader)
+                .GetMethod("GetPageEncoding", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(reader, new object[] { page });
+
+            Assert.Contains("caf\u00e9", text);
         }
 
         // A free account keeps only the attachment kinds it may store; the case does not matter.

@@ -221,7 +221,7 @@ namespace Evernote.UI.Controllers
 			@params.DisableErrorNotifications = this.AttachType != Controllers.AttachType.FileExport ? false : true;
 			// Resource ids are captured before normalization so that resources it adds can be told
 			// apart afterwards.
-			IEnumerable<int> initalResources = note.Resources.Select(r => r.Uid);
+			IEnumerable<int> initalResources = note.Resources.Select(r => r.Uid).ToList();
 			result.Contents = HtmlPackageData.GetBodyContents(NoteController.Instance.NormalizeHtml(@params));
 
 			// Only resources created by NormalizeHtml are returned, e.g. ids 1,2 before and 1,2,5
@@ -257,7 +257,10 @@ namespace Evernote.UI.Controllers
 						StringBuilder charsetStringBuilder = new StringBuilder();
 						// The charset value ends at a quote or at the end of the tag, e.g.
 						// content="text/html; charset=windows-1252" gives windows-1252.
-						for (int j = i + charsetString.Length; j < metaTagLower.Length; j++)
+						int start = i + charsetString.Length;
+						if (start < metaTagLower.Length && (metaTagLower[start] == '"' || metaTagLower[start] == '\''))
+							start++;
+						for (int j = start; j < metaTagLower.Length; j++)
 						{
 							char ch = metaTagLower[j];
 							bool stop = false;
