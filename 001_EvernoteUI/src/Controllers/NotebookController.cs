@@ -305,11 +305,11 @@ namespace Evernote.UI.Controllers
 							    {
 							        newDefaultNb.EndEdit();
 							    }
-							    // The change flags come from the deleted notebook, not from the
-							    // new default. Dictionary.Add throws if the same notebook is
+							    // The change flags come from the new default, with the default
+							    // flag always set. Dictionary.Add throws if the same notebook is
 							    // picked twice in one batch, and the whole delete is then logged
 							    // as failed.
-							    _updatedNotebooks.Add(newDefaultNb, notebook.NotebookChanges);
+							    _updatedNotebooks.Add(newDefaultNb, newDefaultNb.NotebookChanges | NotebookChanges.IsDefaultNotebook);
 								_notebookManager.UpdateNotebook(tran, newDefaultNb);
 							}
 						}
