@@ -48,7 +48,7 @@ namespace Evernote.UI.Controllers
                     return null;
                 }
 
-                if (this.Culture.Parent != null)
+                if (this.Culture.Parent != null && !this.Culture.Parent.Equals(CultureInfo.InvariantCulture))
                 {
                     // Special cases to check for:
                     // 1) English. English appears too many times so we display the actual native name instead e.g.: English (US)
@@ -67,7 +67,7 @@ namespace Evernote.UI.Controllers
                     }
                 }
 
-                // Covers a parent with no native name, such as the invariant culture.
+                // Covers a neutral culture, whose parent is the invariant culture.
                 if (string.IsNullOrEmpty(displayname))
                 {
                     displayname = this.Culture.NativeName;
