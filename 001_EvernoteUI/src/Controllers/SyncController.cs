@@ -357,12 +357,14 @@ namespace Evernote.UI.Controllers
                 // Set before the async call so callers see processing at once, before the
                 // SyncStarting event arrives.
                 IsProcessing = true;
+                _eventFinishSync.Reset();
                 // The handler is passed as state so SyncEnded can call EndInvoke on the same
                 // delegate.
                 _startSyncHandler.BeginInvoke(name, password, SyncEnded, _startSyncHandler);
             }
             catch (Exception ex)
             {
+                _eventFinishSync.Set();
                 Logger.Instance.Error(ex);
             }
         }
