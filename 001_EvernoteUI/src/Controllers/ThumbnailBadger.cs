@@ -133,7 +133,10 @@ namespace Evernote.UI.Controllers
                 {
                     using (badgeStream.Stream)
                     {
-                        badge = System.Drawing.Image.FromStream(badgeStream.Stream);
+                        using (var loadedBadge = System.Drawing.Image.FromStream(badgeStream.Stream))
+                        {
+                            badge = new Bitmap(loadedBadge);
+                        }
                     }
                 }
 
