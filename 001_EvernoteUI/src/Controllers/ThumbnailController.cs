@@ -206,15 +206,20 @@ namespace Evernote.UI.Controllers
             _event.Reset();
             _creatorSync.Set();
             _note = null;
-            // Both creators must already be registered through SetCreator, or this dereferences
-            // null.
+            // A creator that has not been registered through SetCreator yet is skipped.
             IThumbnailCreator creator = GetCreator(true);
-            creator.LoadNote(null);
-            creator.Args = null;
+            if (creator != null)
+            {
+                creator.LoadNote(null);
+                creator.Args = null;
+            }
 
             creator = GetCreator(false);
-            creator.LoadNote(null);
-            creator.Args = null;
+            if (creator != null)
+            {
+                creator.LoadNote(null);
+                creator.Args = null;
+            }
         }
 
         /// <summary>
