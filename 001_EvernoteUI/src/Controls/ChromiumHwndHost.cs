@@ -307,7 +307,7 @@ namespace Evernote.UI.Controls
             _currentNote = note;
             // Toggling the cache off and back on makes the browser drop any previously cached
             // content before the new note is loaded.
-            if (!ChromeWrapper.Disposed)
+            if (ChromeWrapper != null && !ChromeWrapper.Disposed)
             {
                 ChromeWrapper.DisableCache(true);
                 ChromeWrapper.DisableCache(false);
