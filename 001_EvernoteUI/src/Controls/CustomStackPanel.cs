@@ -45,8 +45,8 @@ namespace Evernote.UI.Controls
 
         /// <summary>
         /// Finds the first ancestor scroll viewer that is not the panel's own owner, falling back
-        /// to the owner when no outer one exists. Handlers are attached each time the field is
-        /// re-resolved, so a lookup that lands on the owner again can attach them twice.
+        /// to the owner when no outer one exists. Handlers are detached before being attached each
+        /// time the field is re-resolved, so a lookup that lands on the owner again keeps one.
         /// </summary>
         public ScrollViewer ParentScrollViewer
         {
@@ -60,7 +60,9 @@ namespace Evernote.UI.Controls
 
                     if (_parentScrollView != null)
                     {
+                        _parentScrollView.ScrollChanged -= _parentScrollView_ScrollChanged;
                         _parentScrollView.ScrollChanged += _parentScrollView_ScrollChanged;
+                        _parentScrollView.SizeChanged -= _parentScrollView_SizeChanged;
                         _parentScrollView.SizeChanged += _parentScrollView_SizeChanged;
                     }
                 }
@@ -279,7 +281,7 @@ namespace Evernote.UI.Controls
         }
 
         /// <summary>
-        /// Runs once; the handler removes itself so a reload does not subscribe again.
+        /// Runs once per load; the handler removes itself and is attached again on unload.
         /// </summary>
         private void CustomStackPanel_Loaded(object sender, RoutedEventArgs e)
         {
@@ -297,6 +299,7 @@ namespace Evernote.UI.Controls
         {
             var selector = (Selector) sender;
             selector.Unloaded -= CustomStackPanel_Unloaded;
+            Loaded += CustomStackPanel_Loaded;
             selector.SelectionChanged -= CustomStackPanel_SelectionChanged;
             if (selector is TreeList)
             {
@@ -517,12 +520,18 @@ namespace Evernote.UI.Controls
                                 if (Children[i].IsKeyboardFocusWithin)
                                 {
                                     // Target is the bottom of the row after the focused one. On
-                                    // the last row the key is marked handled, so focus stays put.
+                                    // the last item of the list the key is marked handled, so
+                                    // focus stays put.
                                     start = start + VisualTreeHelper.GetOffset(Children[i]).Y +
                                             Children[i].DesiredSize.Height;
                                     if (i < count - 1)
                                     {
                                         start += Children[i + 1].DesiredSize.Height;
+                                    }
+                                    else if (ItemContainerGenerator.IndexFromGeneratorPosition(new GeneratorPosition(i, 0)) <
+                                             ItemsControl.GetItemsOwner(this).Items.Count - 1)
+                                    {
+                                        start += _itemHeight;
                                     }
                                     else
                                     {
@@ -763,7 +772,6 @@ namespace Evernote.UI.Controls
                         var newUiElement = generator.GenerateNext(out isNewAdded) as UIElement;
                         if (newUiElement != null)
                         {
-                            GetActualHeightItem(itemIndex, newUiElement, constraint);
                             if (isNewAdded)
                             {
                                 if (childUiElemIndex >= childrens.Count)
@@ -772,6 +780,7 @@ namespace Evernote.UI.Controls
                                     InsertInternalChild(childUiElemIndex, newUiElement);
                                 generator.PrepareItemContainer(newUiElement);
                             }
+                            GetActualHeightItem(itemIndex, newUiElement, constraint);
                         }
                     }
                 }
@@ -837,10 +846,19 @@ namespace Evernote.UI.Controls
             {
                 case NotifyCollectionChangedAction.Remove:
                 case NotifyCollectionChangedAction.Replace:
-                case NotifyCollectionChangedAction.Move:
                     // Removes the affected containers directly; the panel regenerates them on the
                     // next measure.
                     RemoveInternalChildRange(args.Position.Index, args.ItemUICount);
+                    break;
+                case NotifyCollectionChangedAction.Move:
+                    // The generator keeps a moved container realized, so its child moves from the
+                    // old slot to the new one.
+                    if (args.ItemUICount > 0)
+                    {
+                        UIElement moved = InternalChildren[args.OldPosition.Index];
+                        RemoveInternalChildRange(args.OldPosition.Index, 1);
+                        InsertInternalChild(args.Position.Index, moved);
+                    }
                     break;
                 case NotifyCollectionChangedAction.Add:
                     _isKeyEnd = Keyboard.IsKeyDown(Key.End) && Keyboard.Modifiers != ModifierKeys.Shift;
