@@ -316,7 +316,10 @@ namespace Evernote.UI.Controls
             if (checkDataFormat && UseParentDragDropAction)
             {
                 var baseArguments = IsEnableBaseAllowDrop ? e : new RoutedEventArgs(e.RoutedEvent, e.OriginalSource) as DragEventArgs;
-                dragEvent(baseArguments);
+                if (baseArguments != null)
+                {
+                    dragEvent(baseArguments);
+                }
             }
         }
 
