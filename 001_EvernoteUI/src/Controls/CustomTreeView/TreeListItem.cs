@@ -627,6 +627,7 @@ namespace Evernote.UI.Controls.CustomTreeView
             try
             {
                 Unloaded -= new RoutedEventHandler(TreeListItem_Unloaded);
+                Loaded += new RoutedEventHandler(TreeListItem_Loaded);
                 if (Items != null)
                 {
                     Items.ItemCollectionChanged -= new Action<System.Collections.IEnumerable, System.Collections.Specialized.NotifyCollectionChangedAction>(Items_ItemsChanged);
