@@ -734,8 +734,8 @@ namespace Evernote.UI.Controls
         }
 
         /// <summary>
-        /// Only removals, replacements and moves drop child slots, so Children stays aligned with
-        /// the generator. Adds and resets are left to the next measure.
+        /// Removals and replacements drop child slots and a move shifts its child, so Children
+        /// stays aligned with the generator. Adds and resets are left to the next measure.
         /// </summary>
         protected override void OnItemsChanged(object sender, ItemsChangedEventArgs args)
         {
@@ -745,9 +745,18 @@ namespace Evernote.UI.Controls
 
                 case System.Collections.Specialized.NotifyCollectionChangedAction.Remove:
                 case System.Collections.Specialized.NotifyCollectionChangedAction.Replace:
-                case System.Collections.Specialized.NotifyCollectionChangedAction.Move:
                     // ItemUICount is the number of realized containers affected and can be 0.
                     RemoveInternalChildRange(args.Position.Index, args.ItemUICount);
+                    break;
+                case System.Collections.Specialized.NotifyCollectionChangedAction.Move:
+                    // The generator keeps a moved container realized, so its child moves from the
+                    // old slot to the new one.
+                    if (args.ItemUICount > 0)
+                    {
+                        UIElement moved = InternalChildren[args.OldPosition.Index];
+                        RemoveInternalChildRange(args.OldPosition.Index, 1);
+                        InsertInternalChild(args.Position.Index, moved);
+                    }
                     break;
             }
         }
@@ -2116,7 +2125,7 @@ namespace Evernote.UI.Controls
                     {
                         item = row[row.Count - 1];
                     }
-                    else if (row.Count <= column)
+                    else if (column < 0 || row.Count <= column)
                     {
                         if ((key == Key.Down || key == Key.PageDown) && row == matrix.GetBottomNotesRow())
                         {
