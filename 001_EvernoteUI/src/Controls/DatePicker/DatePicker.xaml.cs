@@ -35,6 +35,22 @@ namespace Evernote.UI.Controls.DatePicker
             set { SetValue(AllowDropTypeProperty, value); }
         }
 
+        static DatePicker()
+        {
+            // Class handlers apply to every UIElement and cannot be removed, so one is added for
+            // the type. The Target check dispatches each call to the matching instance.
+            EventManager.RegisterClassHandler(typeof(UIElement), AccessKeyManager.AccessKeyPressedEvent, new AccessKeyPressedEventHandler(OnAccessKeyPressedClass));
+        }
+
+        private static void OnAccessKeyPressedClass(object sender, AccessKeyPressedEventArgs e)
+        {
+            var picker = e.Target as DatePicker;
+            if (picker != null)
+            {
+                picker.OnAccessKeyPressed(sender, e);
+            }
+        }
+
         public DatePicker()
         {
             InitializeComponent();
@@ -44,9 +60,6 @@ namespace Evernote.UI.Controls.DatePicker
             // Leaving the control hides the hint panel just as a drop does.
             control.DragLeave += control_previewDrop;
             stack.PreviewMouseMove += stack_PreviewMouseMove;
-            // Class handlers apply to every UIElement, cannot be removed, and one is added per
-            // construction. The Target check in the handler ties each call to this instance.
-            EventManager.RegisterClassHandler(typeof(UIElement), AccessKeyManager.AccessKeyPressedEvent, new AccessKeyPressedEventHandler(OnAccessKeyPressed));
         }
 
         private void OnAccessKeyPressed(object sender, AccessKeyPressedEventArgs e)
