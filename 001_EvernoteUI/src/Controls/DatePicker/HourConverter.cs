@@ -15,9 +15,10 @@ namespace Evernote.UI.Controls.DatePicker
         private const int maxValueHour = 12;
 
         /// <summary>
-        /// Static, so every binding using this converter shares the last converted hour.
+        /// The last hour converted by this converter instance; App.xaml gives each TimePicker's
+        /// binding an instance of its own (x:Shared="False").
         /// </summary>
-        private static int? reallyHour;
+        private int? reallyHour;
 
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
