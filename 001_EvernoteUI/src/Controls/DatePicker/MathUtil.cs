@@ -49,7 +49,7 @@ namespace Evernote.UI.Controls.DatePicker
 
             if (newVal > (maxValue + 1) && int.TryParse(newNum.Substring(newNum.Length - 1), out newVal))
             {
-                return newVal;
+                return ValidateNumber(newVal, minValue, maxValue);
             }
 
             return ValidateNumber(newVal, minValue, maxValue);
