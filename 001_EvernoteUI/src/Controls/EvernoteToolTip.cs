@@ -168,6 +168,8 @@ namespace Evernote.UI.Controls
             {
                 // A fresh ToolTip is built for every show; _toolTip is swapped under the lock
                 // because timer threads read it.
+                if (_toolTip != null)
+                    _toolTip.IsOpen = false;
                 _toolTip = new ToolTip();
                 _toolTip.Content = _content;
                 _toolTip.Focusable = false;
@@ -251,6 +253,7 @@ namespace Evernote.UI.Controls
 
         public void Dispose()
         {
+            ApplicationController.Instance.SystemSuspended -= Instance_SystemSuspended;
             if(_toolTip!=null)
               SafelyHide();
             if (_closeTimer != null)
