@@ -61,8 +61,8 @@ namespace Evernote.UI.Controls
             ListView.PreviewMouseLeftButtonDown += ListView_PreviewMouseLeftButtonDown;
             ListView.PreviewMouseLeftButtonUp += ListView_PreviewMouseLeftButtonUp;
             SizeChanged += NoteContainer_SizeChanged;
-            // Bound to both KeyDown and PreviewKeyDown; e.Handled set on the preview pass is what
-            // keeps Delete from being handled twice.
+            // Bound to both KeyDown and PreviewKeyDown; the handler acts only on the preview pass,
+            // which keeps Delete from being handled twice.
             KeyDown += LstNotesPreviewKeyDown;
             PreviewKeyDown += LstNotesPreviewKeyDown;
 
@@ -92,7 +92,7 @@ namespace Evernote.UI.Controls
         {
             try
             {
-                if (e.Key == Key.Delete)
+                if (e.Key == Key.Delete && e.RoutedEvent == PreviewKeyDownEvent)
                 {
                     // Handled only when the controller reports the delete went through, so an
                     // unhandled Delete keeps routing.
