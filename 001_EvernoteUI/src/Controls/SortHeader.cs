@@ -95,6 +95,7 @@ namespace Evernote.UI.Controls
 		public void SetShowGroup(bool value)
 		{
 			this._lastShowGroup = value;
+			this.ShowInTheGroups = value;
 			if (this.chkShowGroup != null)
 			{
 				this.chkShowGroup.Click -= new RoutedEventHandler(this.chkShowGroup_Click);
