@@ -156,12 +156,31 @@ namespace Evernote.UI.Controls
         private void SplitButton_Unloaded(object sender, RoutedEventArgs e)
         {
             Unloaded -= SplitButton_Unloaded;
+            Loaded -= SplitButton_Loaded;
+            Loaded += SplitButton_Loaded;
             Click -= SplitButton_Click;
             ContextMenuOpening -= SplitButton_ContextMenuOpening;
             ButtonBase dropDown = Template.FindName("PART_DropDown", this) as ButtonBase;
             if (dropDown != null)
             {
                 dropDown.Click -= SplitButton_Click;
+            }
+        }
+
+        private void SplitButton_Loaded(object sender, RoutedEventArgs e)
+        {
+            Loaded -= SplitButton_Loaded;
+            Unloaded -= SplitButton_Unloaded;
+            Unloaded += SplitButton_Unloaded;
+            Click -= SplitButton_Click;
+            Click += SplitButton_Click;
+            ContextMenuOpening -= SplitButton_ContextMenuOpening;
+            ContextMenuOpening += SplitButton_ContextMenuOpening;
+            ButtonBase dropDown = Template.FindName("PART_DropDown", this) as ButtonBase;
+            if (dropDown != null)
+            {
+                dropDown.Click -= SplitButton_Click;
+                dropDown.Click += SplitButton_Click;
             }
         }
 
