@@ -1,3 +1,4 @@
+using System;
 using System.Windows.Controls;
 using Evernote.UI.Controls;
 using Evernote.UI.UIControllers;
@@ -44,7 +45,8 @@ namespace Evernote.UI.Controls
         }
 
         /// <summary>
-        /// The ink area takes the full width and the height left below the toolbar's set Height.
+        /// The ink area takes the full width and the height left below the toolbar's set Height
+        /// (or its actual height when none is set), never less than zero.
         /// For example, a 300-high control with a 40-high toolbar leaves 260.
         /// </summary>
         private void StylableInkControl_SizeChanged(object sender, SizeChangedEventArgs e)
@@ -55,7 +57,8 @@ namespace Evernote.UI.Controls
             }
             if (e.HeightChanged)
             {
-                ink.Height = e.NewSize.Height - pnlInkTools.Height;
+                double toolbarHeight = double.IsNaN(pnlInkTools.Height) ? pnlInkTools.ActualHeight : pnlInkTools.Height;
+                ink.Height = Math.Max(0, e.NewSize.Height - toolbarHeight);
             }
         }
     }
