@@ -70,11 +70,13 @@ namespace Evernote.UI.Controls
 
 
         /// <summary>
-        /// Runs at most once per instance. A cached source for the note is shown without loading.
+        /// Runs at most once per load. A cached source for the note is shown without loading.
         /// Otherwise the default thumbnail shows while a background task loads the real one.
         /// </summary>
         private void ThumbnailImage_Loaded(object sender, RoutedEventArgs e1)
         {
+            CustomWrapPanel.OnAdjustBorders -= CustomWrapPanel_OnAdjustBorders;
+            CustomWrapPanel.OnAdjustBorders += CustomWrapPanel_OnAdjustBorders;
             if (_onceLoaded)
             {
                 return;
@@ -120,6 +122,7 @@ namespace Evernote.UI.Controls
             try
             {
                 CustomWrapPanel.OnAdjustBorders -= CustomWrapPanel_OnAdjustBorders;
+                _onceLoaded = false;
 
                 Source = null;
                 if (_currentTask != null)
