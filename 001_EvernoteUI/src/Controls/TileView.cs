@@ -145,7 +145,7 @@ namespace Evernote.UI.Controls
                 else if (o != null
                   && DependencyProperty.UnsetValue != o)
                 {
-                    item.ContentTemplate = this.ItemTemplateSelector.SelectTemplate(item, this);
+                    item.ContentTemplate = this.ItemTemplateSelector.SelectTemplate(item.Content, item);
                 }
                 else
                 {
