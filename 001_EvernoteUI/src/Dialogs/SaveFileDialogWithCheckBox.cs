@@ -47,7 +47,7 @@ namespace Evernote.UI.Dialogs
 
 			public IntPtr hwndOwner;
 
-			public int hInstance;
+			public IntPtr hInstance;
 
 			[MarshalAs(UnmanagedType.LPTStr)]
 			public string lpstrFilter;
@@ -85,17 +85,17 @@ namespace Evernote.UI.Dialogs
 			public string lpstrDefExt;
 
 			/// <summary>
-			/// The last three int fields make up the 12 bytes that are removed from lStructSize on
+			/// The last three fields make up the 12 bytes that are removed from lStructSize on
 			/// non-NT platforms.
 			/// </summary>
-			public int lCustData;
+			public IntPtr lCustData;
 
 			public OFNHookProcDelegate lpfnHook;
 
 			[MarshalAs(UnmanagedType.LPTStr)]
 			public string lpTemplateName;
 
-			public int pvReserved;
+			public IntPtr pvReserved;
 
 			public int dwReserved;
 
