@@ -83,7 +83,7 @@ namespace Evernote.UI.Entities
         /// <summary>
         /// Runs once per pass. Each token lands in at most one bucket, chosen by the first operator
         /// that matches. Buckets are written in a fixed order: titles, prefix words, phrases, tags,
-        /// sources, types, created, updated, then other operators.
+        /// sources, types, created, updated, due, then other operators.
         /// </summary>
         static void ProcessTokens(IQueryDefinitionBuilder builder, IEnumerable<QueryToken> tokens, TokenType tokenType)
         {
@@ -101,8 +101,8 @@ namespace Evernote.UI.Entities
             foreach (QueryToken token in tokens)
             {
                 // Date tokens are collected only in the regular pass, whatever their Negated flag,
-                // so negated dates are not repeated in the negated pass. Due tokens are gathered
-                // here but are not written by this method.
+                // so negated dates are not repeated in the negated pass. Due tokens are written
+                // after the updated tokens.
                 if (!negated)
                 {
                     if (token.hasCreatedOperator)
@@ -256,6 +256,7 @@ namespace Evernote.UI.Entities
                     builder.AddToken(GetUIStringForQueryToken(token), token);   
                 }
             }
+            BuildDueExplanation(dueTokens, builder);
             if (otherOperatorTokens.Count > 0)
             {
                 builder.AddText(Evernote.UI.Properties.Resources.QueryWithAdvancedFilters);
@@ -275,10 +276,9 @@ namespace Evernote.UI.Entities
         {
             if (dateTokens.Count > 0) 
             {
-                builder.AddText(Evernote.UI.Properties.Resources.SearchExplanation_Due);
-
                 if (dateTokens.Count == 1)
                 {
+                    builder.AddText(Evernote.UI.Properties.Resources.SearchExplanation_Due);
                     QueryToken token = dateTokens[0];
                     if (!token.Negated)
                     {
