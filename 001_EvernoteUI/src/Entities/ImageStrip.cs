@@ -54,9 +54,12 @@ namespace Evernote.UI.Entities
             StreamResourceInfo resourceInfo = System.Windows.Application.GetResourceStream(new Uri(resourcePath, UriKind.Relative));
             using (Stream resourceStream = resourceInfo.Stream)
             {
-                // The Bitmap is built while the stream is still open, and the stream is closed
-                // when this returns.
-                return new ImageStrip(resourceStream);
+                // The resource is copied into a memory stream that stays with the Bitmap, and the
+                // resource stream is closed when this returns.
+                MemoryStream memoryStream = new MemoryStream();
+                resourceStream.CopyTo(memoryStream);
+                memoryStream.Position = 0;
+                return new ImageStrip(memoryStream);
             }
         }
 
