@@ -311,10 +311,10 @@ namespace Evernote.UI.Entities.Localization
 
         protected string ApplyGeneralRule(string format, object arg, IFormatProvider formatProvider)
         {
-            // A format without the "W|" prefix is returned as it is, and the argument is not used.
+            // A format without the "W|" prefix is applied to the argument in the ordinary way.
             if (!format.StartsWith("W|"))
             {
-                return format;
+                return ApplyDefaultFormat(format, arg, formatProvider);
             }
 
             var matches = format.Split(new string[] { "W|" }, StringSplitOptions.RemoveEmptyEntries);
