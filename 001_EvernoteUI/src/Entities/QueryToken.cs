@@ -192,7 +192,7 @@ namespace Evernote.UI.Entities
                         if( cleanValue.StartsWith( QuotaOperator ) ) {
                             cleanValue = cleanValue.Remove(0,1);
                         }
-                        if( _term.EndsWith( QuotaOperator )) {
+                        if( _term.Length > 1 && _term.EndsWith( QuotaOperator )) {
                             // Index uses the original length less two because one character was
                             // already removed at the front.
                             cleanValue = cleanValue.Remove( _term.Length -2, 1 );
@@ -206,7 +206,7 @@ namespace Evernote.UI.Entities
                     if( cleanValue.StartsWith( QuotaOperator ) ) {
                         cleanValue = cleanValue.Remove(0,1);
                     }
-                    if( _term.EndsWith( QuotaOperator ) ) {
+                    if( _term.Length > 1 && _term.EndsWith( QuotaOperator ) ) {
                         cleanValue = cleanValue.Remove( _term.Length -2, 1 );
                     }
                 }
@@ -226,7 +226,7 @@ namespace Evernote.UI.Entities
                         if( cleanValue.StartsWith( QuotaOperator ) ) {
                             cleanValue = cleanValue.Remove(0,1);
                         }
-                        if( _term.EndsWith( QuotaOperator )) {
+                        if( _term.Length > 1 && _term.EndsWith( QuotaOperator )) {
                             cleanValue = cleanValue.Remove( _term.Length -2, 1 );
                         }
                     }
@@ -435,6 +435,7 @@ namespace Evernote.UI.Entities
             // The regex is anchored at the start, so at most one match is possible here.
             if(results.Count == 0) {
                 // No operator found
+                _operator = null;
                 _term = noNegationTerm;
                 if(string.IsNullOrEmpty(_term)) {
                     _valid = false;
