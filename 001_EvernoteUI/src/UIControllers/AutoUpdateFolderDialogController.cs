@@ -478,17 +478,19 @@ namespace Evernote.UI.UIControllers
                             {
                                 index = Math.Max(i1, i2);
                             }
+                            string root = folder.Root;
+                            string path = folder.Path;
                             if (index != -1)
                             {
-                                // This rewrites the Folder objects still bound to the list, so
-                                // Path holds only the part after the root once the method returns.
-                                folder.Root = folder.Path.Substring(0, index + 1);
-                                folder.Path = folder.Path.Substring(index + 1);
+                                // Only local copies are split, so the Folder objects still bound
+                                // to the list keep their full Path.
+                                root = folder.Path.Substring(0, index + 1);
+                                path = folder.Path.Substring(index + 1);
                             }
-                            builder.AppendFormat(" path=\"{0}\" ", System.Security.SecurityElement.Escape(folder.Path));
-                            if (!string.IsNullOrEmpty(folder.Root))
+                            builder.AppendFormat(" path=\"{0}\" ", System.Security.SecurityElement.Escape(path));
+                            if (!string.IsNullOrEmpty(root))
                             {
-                                builder.AppendFormat(" root=\"{0}\" ", System.Security.SecurityElement.Escape(folder.Root));
+                                builder.AppendFormat(" root=\"{0}\" ", System.Security.SecurityElement.Escape(root));
                             }
                             if (!string.IsNullOrEmpty(folder.Drive))
                             {
