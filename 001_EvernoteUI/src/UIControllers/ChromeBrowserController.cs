@@ -321,7 +321,7 @@ namespace Evernote.UI.UIControllers
 					baseUrl = uri.GetLeftPart(UriPartial.Authority);
 					if (!string.IsNullOrEmpty(baseUrl))
 					{
-						isDownloadUrl = uri.ToString().Remove(0, baseUrl.Length).ToLower().StartsWith("/shard/");
+						isDownloadUrl = IsEvernoteWebServer(uri) && uri.ToString().Remove(0, baseUrl.Length).ToLower().StartsWith("/shard/");
 					}					
 				}
 				else
