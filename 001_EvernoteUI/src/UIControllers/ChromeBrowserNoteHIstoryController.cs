@@ -35,12 +35,31 @@ namespace Evernote.UI.UIControllers
 			// Setup listenser for when notes deleted so we don't open a window for a deleted note
 			_coControllerOnNoteDeleted = new CloseOnNoteDeletedController<ChromeBrowser>(control);
 
+			Facade.OnAfterDatabaseClose -= Facade_OnAfterDatabaseClose;
+			ApplicationController.Instance.BeforeApplicationClosing -= Instance_BeforeApplicationClosing;
 			Facade.OnAfterDatabaseClose += Facade_OnAfterDatabaseClose;
 			ApplicationController.Instance.BeforeApplicationClosing += Instance_BeforeApplicationClosing;
 		}
 
+		private void UnsubscribeApplicationEvents()
+		{
+			Facade.OnAfterDatabaseClose -= Facade_OnAfterDatabaseClose;
+			ApplicationController.Instance.BeforeApplicationClosing -= Instance_BeforeApplicationClosing;
+		}
+
+		public override void Dispose()
+		{
+			base.Dispose();
+			// The base does nothing while the window is open; once it has run, the window is gone.
+			if (Disposed)
+			{
+				UnsubscribeApplicationEvents();
+			}
+		}
+
 		private void Instance_BeforeApplicationClosing()
 		{
+			UnsubscribeApplicationEvents();
 			SafeCloseParentWindow();
 		}
 
@@ -65,6 +84,7 @@ namespace Evernote.UI.UIControllers
 
 		private void Facade_OnAfterDatabaseClose()
 		{
+			UnsubscribeApplicationEvents();
 			SafeCloseParentWindow();
 		}
 
