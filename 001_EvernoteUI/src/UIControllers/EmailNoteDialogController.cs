@@ -584,7 +584,7 @@ namespace Evernote.UI.UIControllers
             {
                 var window = (Window)sender;
                 window.Closed -= Control_Closed;
-                var mailStatus = (MailStatus)window.Tag;
+                var mailStatus = window.Tag as MailStatus?;
                 // This branch covers every status except Successful. A failure box with a
                 // non-Cancel result queues the send for later and then closes the dialog. Cancel
                 // on a failure box returns and leaves the dialog open for another try. For the
