@@ -174,6 +174,27 @@ namespace Evernote.UI.UIControllers
         }
 
         /// <summary>
+        /// Also reached without an export, when the save dialog is cancelled after SetManager.
+        /// </summary>
+        public override void Finish()
+        {
+            DetachManager();
+            base.Finish();
+        }
+
+        private void DetachManager()
+        {
+            if (_manager == null)
+                return;
+            _manager.ExportStarted -= ExportStarted;
+            _manager.ExportFinished -= ExportFinished;
+            _manager.ExportProgress -= ExportProgress;
+            _manager.ImportStarted -= ExportStarted;
+            _manager.ImportFinished -= ExportFinished;
+            _manager.ImportProgress -= ExportProgress;
+        }
+
+        /// <summary>
         /// The list must really be an IList&lt;Section&gt;; any other list fails the cast here,
         /// before the dialog is shown.
         /// </summary>
@@ -253,6 +274,7 @@ namespace Evernote.UI.UIControllers
             }
             catch (Exception ex)
             {
+                DetachManager();
                 Logger.Instance.Error(ex);
                 OnInvokeException(ex);
             }
@@ -266,6 +288,7 @@ namespace Evernote.UI.UIControllers
             }
             catch (Exception ex)
             {
+                DetachManager();
                 Logger.Instance.Error(ex);
                 OnInvokeException(ex);
             }
