@@ -51,8 +51,8 @@ namespace Evernote.UI.UIControllers
 			{
 				// The dialog is shown only when it lies fully inside the primary working area;
 				// otherwise the result is null, the same as on error.
-				if( !  ( _control.Top < SystemInformation.WorkingArea.Top || _control.Left < SystemInformation.WorkingArea.Left ||_control.Top + _control.Height > SystemInformation.WorkingArea.Bottom
-					|| _control.Left + _control.Width > SystemInformation.WorkingArea.Right ) )
+				if( !  ( _control.Top < SystemParameters.WorkArea.Top || _control.Left < SystemParameters.WorkArea.Left ||_control.Top + _control.Height > SystemParameters.WorkArea.Bottom
+					|| _control.Left + _control.Width > SystemParameters.WorkArea.Right ) )
 				{
 					// Manual is set so the Left and Top chosen earlier are kept.
 					_control.WindowStartupLocation = WindowStartupLocation.Manual;
