@@ -202,7 +202,7 @@ namespace Evernote.UI.UIControllers
 											string text = xmlReader.ReadContentAsString( );
 											foreach( string searchTerm in searchTerms )
 											{
-												if( MatchSearchString( searchTerm, text ) )
+												if( !rect.IsEmpty && MatchSearchString( searchTerm, text ) )
 												{
 													// The rectangle is reset after each match, so a
 													// later term that also matches the same text finds
