@@ -52,6 +52,7 @@ namespace Evernote.UI.UIControllers
             try
             {
                 _parent = parent;
+                _isCancel = false;
                 // The counter is clamped to zero before the increment, so a negative value left
                 // over from earlier imports cannot hide this one.
                 if (ApplicationController.Instance.ImportCount < 0)
@@ -452,8 +453,8 @@ namespace Evernote.UI.UIControllers
         }
 
         /// <summary>
-        /// Deletes the given notes and, if requested, the notebook in one transaction. The tags of
-        /// each note are deleted first.
+        /// Deletes the given notes and, if requested, the notebook in one transaction. The tags
+        /// that only these notes carry, which the import created, are deleted first.
         /// </summary>
         private void RemoveImportData(int uid, int[] notes, bool removeNotebook)
         {
@@ -461,10 +462,16 @@ namespace Evernote.UI.UIControllers
             {
                 using (Transaction tran = ApplicationController.Instance.Facade.TransactionManager.CreateTransaction())
                 {
+                    var tags = new HashSet<int>();
                     foreach (int noteId in notes)
                     {
-                        int[] tags = ApplicationController.Instance.Facade.TagManager.GetNotesTag(noteId);
-                        ApplicationController.Instance.Facade.TagManager.DeleteTags(tags);
+                        int[] noteTags;
+                        ApplicationController.Instance.Facade.CurrentENBase.GetNoteTags(noteId, out noteTags);
+                        tags.UnionWith(noteTags);
+                    }
+                    foreach (int tag in tags.Where(t => ApplicationController.Instance.Facade.TagManager.GetNotesTag(t).All(notes.Contains)))
+                    {
+                        ApplicationController.Instance.Facade.TagManager.DeleteTag(tran, tag);
                     }
 
                     // DeleteNotes is skipped for an empty note array.
