@@ -27,6 +27,7 @@ namespace Evernote.UI.UIControllers
         private Tag _noteTag;
         private Steps _step = Steps.Fisrt;
         private readonly List<int> _noteList;
+        private readonly List<int> _importedTags = new List<int>();
         private string _notebookName;
         bool _isImportFinished;
 
@@ -196,15 +197,14 @@ namespace Evernote.UI.UIControllers
             try
             {
                 // Rollback runs only when a notebook and transaction were both created in
-                // import_Started; the tags of each imported note are deleted first, then the
+                // import_Started; the tags this import created are deleted first, then the
                 // notes, then the notebook, and the deletion is committed as one unit.
                 if (_importNotebook != null && _transaction != null)
                 {
-                    int[] notes =  ApplicationController.Instance.Facade.NotebookManager.GetNotebooksNotes(_importNotebook.Uid);
-                    foreach (int note in notes)
+                    int[] notes = _noteList.ToArray();
+                    foreach (int tag in _importedTags)
                     {
-                        int[] tags = ApplicationController.Instance.Facade.TagManager.GetNotesTag(note);
-                        ApplicationController.Instance.Facade.TagManager.DeleteTags(tags);
+                        ApplicationController.Instance.Facade.TagManager.DeleteTag(_transaction, tag);
                     }
                     // DeleteNotes is skipped for an empty note array, so a failure before the
                     // first page still removes the notebook.
@@ -277,9 +277,12 @@ namespace Evernote.UI.UIControllers
                                 // transaction.
                                 if (_noteTag == null || _noteTag.Name != tagName)
                                 {
-                                    _noteTag = Facade.TagManager.TagExist(tagName) ?
+                                    bool tagExists = Facade.TagManager.TagExist(tagName);
+                                    _noteTag = tagExists ?
                                         Facade.TagManager.GetTags().Find(t => t.Name == tagName) :
                                         Facade.TagManager.CreateTag(_transaction, tagName);
+                                    if (!tagExists && _noteTag != null)
+                                        _importedTags.Add(_noteTag.Uid);
                                 }
 
                                 if (_noteTag != null)
@@ -519,6 +522,7 @@ namespace Evernote.UI.UIControllers
                 
                 ApplicationController.Instance.ImportCount += 1;
                 _noteList.Clear();
+                _importedTags.Clear();
                 // The notebook and its transaction are created when the importer reports its
                 // start, not when Finish is clicked; if CreateLocalNotebook returns null, no
                 // transaction is opened and import_NewPage ignores every page.
