@@ -55,7 +55,7 @@ namespace Evernote.UI.UIControllers
             _editorType = type;
 
             // Size warnings are subscribed only for editable editor types. These handlers are
-            // static-event subscriptions and are not removed in Dispose.
+            // static-event subscriptions and are removed in Dispose.
             if (IsEditable)
             {
                 Note.MaxNoteSizeExceeded += Note_MaxNoteSizeExceeded;
@@ -500,6 +500,8 @@ namespace Evernote.UI.UIControllers
 
         public override void Dispose()
         {
+            Note.MaxNoteSizeExceeded -= Note_MaxNoteSizeExceeded;
+            Note.MaxNoteContentSizeExceeded -= Note_MaxNoteContentSizeExceeded;
             if (_inkHwndHost != null)
             {
                 _inkHwndHost.Dispose();
@@ -756,6 +758,11 @@ namespace Evernote.UI.UIControllers
             else if (query.EndsWith("*"))
             {
                 query = query.TrimEnd('*');
+            }
+
+            if (query.Length == 0)
+            {
+                return queryResWordList;
             }
 
             foreach (string noteWord in noteWords)
