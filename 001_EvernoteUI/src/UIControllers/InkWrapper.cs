@@ -334,7 +334,10 @@ namespace Evernote.UI.UIControllers
                     // draws.
                     lock (_sync)
                     {
-                        InkNoteCtrl_DrawDC(this, hdcDest, width, height);
+                        if (!Disposed)
+                        {
+                            InkNoteCtrl_DrawDC(this, hdcDest, width, height);
+                        }
                     }
 
                     // The HDC must be released before the Graphics is disposed, or the bitmap
@@ -377,6 +380,10 @@ namespace Evernote.UI.UIControllers
             {
                 lock (_sync)
                 {
+                    if (Disposed)
+                    {
+                        return;
+                    }
                     InkNoteCtrl_LoadNote(this, uid);
                 }
             }
@@ -939,16 +946,19 @@ namespace Evernote.UI.UIControllers
         /// </summary>
         public bool CanUndo()
         {
+            VerifyDisposed();
             return InkNoteCtrl_CanUndo(this);
         }
 
         public bool CanRedo()
         {
+            VerifyDisposed();
             return InkNoteCtrl_CanRedo(this);
         }
 
         public bool HasSelection()
         {
+            VerifyDisposed();
             return InkNoteCtrl_HasSelection(this);
         }
 
