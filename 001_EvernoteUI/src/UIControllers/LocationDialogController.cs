@@ -129,7 +129,8 @@ namespace Evernote.UI.UIControllers
                 ((UIElement) sender).Focus();
                 // Cancel sets DialogResult to false, which closes the window. OK sets it to true,
                 // but the window only closes after validation passes.
-                _control.DialogResult = sender == _control.btnOk;
+                if (sender != _control.btnOk)
+                    _control.DialogResult = false;
                 if (sender == _control.btnOk)
                 {
                     bool xOk = !(bool) _control.txtLongitude.GetValue(Validation.HasErrorProperty);
@@ -137,6 +138,7 @@ namespace Evernote.UI.UIControllers
                     bool heightOk = !(bool) _control.txtAltitude.GetValue(Validation.HasErrorProperty);
                     if (xOk && yOk && heightOk)
                     {
+                        _control.DialogResult = true;
                         _control.Close();
                     }
                     else
