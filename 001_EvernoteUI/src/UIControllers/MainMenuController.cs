@@ -931,7 +931,7 @@ namespace Evernote.UI.UIControllers
 			{
 				MainFormController mainFormController = ExistingControllers.Instance.GetController<MainFormController>();
 				NoteViewController noteViewController = NoteViewController.GetFocusedNoteController();
-				Note currentNote = noteViewController.CurrentNote;
+				Note currentNote = noteViewController != null ? noteViewController.CurrentNote : null;
 				NoteContainerController noteContainerController = ExistingControllers.Instance.GetController<NoteContainerController>();
 				TrashPanelController trashController = ExistingControllers.Instance.GetController<TrashPanelController>();
 
