@@ -683,7 +683,7 @@ namespace Evernote.UI.UIControllers
                             // The note is created inside the transaction. Every later failure path
                             // cancels it, so no empty note is left behind.
                             var note = Facade.NoteManager.CreateNote(String.Empty, NoteType.General, tran, 3);
-                            if (notebook.Uid == 0) notebook = NotebookController.Instance.GetDefaultNotebook();
+                            if (notebook.Uid < 1) notebook = NotebookController.Instance.GetDefaultNotebook();
                             note.NotebookID = notebook.Uid;
 
                             // PrepareNoteFromDataObject may replace tran (ENEX import) or set note
