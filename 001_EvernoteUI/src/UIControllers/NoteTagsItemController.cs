@@ -209,9 +209,9 @@ namespace Evernote.UI.UIControllers
         {
             try
             {
-                // Each typed chunk must itself pass the name pattern, so a space on its own, a
-                // comma or a control character is blocked at input time.
-                if(!Regex.IsMatch(e.Text, @"^[^,\p{Cc}\p{Z}]([^,\p{Cc}\p{Zl}\p{Zp}]{0,98}[^,\p{Cc}\p{Z}])?$"))
+                // Each typed chunk may hold only characters allowed in a name, so a comma, a
+                // control character or a line or paragraph separator is blocked at input time.
+                if(!Regex.IsMatch(e.Text, @"^[^,\p{Cc}\p{Zl}\p{Zp}]+$"))
                     e.Handled = true;
             }
             catch (Exception ex)
