@@ -2730,7 +2730,7 @@ namespace Evernote.UI.UIControllers
             try
             {
                 NoteController.LoadNoteTask loadTask = arg1 as NoteController.LoadNoteTask;
-                if (loadTask != null)
+                if (loadTask != null && CurrentNote != null && CurrentNote.Uid == loadTask.Args.Note.Uid)
                 {
                     // The reloaded note object replaces the current one, so later saves use the
                     // synced data.
