@@ -1027,7 +1027,7 @@ namespace Evernote.UI.UIControllers
             try
             {
                 // All global keys are unregistered first and then re-registered one by one from
-                // settings. A failure part-way leaves only the keys handled before it registered.
+                // settings. A rejected combination makes every key register again from settings.
                 Facade.HotKeysManager.UnregisterKeys();
                 foreach (var control in _controlActions.Keys)
                 {
@@ -1053,6 +1053,7 @@ namespace Evernote.UI.UIControllers
                     if (info != null && ((info.Key == Key.None && info.ModifiersCount > 0) || (info.ModifiersCount == 0 && !AllowedKeys.Contains(info.Key))))
                     {
                         _keybardFocusedHotKey = control;
+                        RegisterStoredKeys();
                         return false;
                     }
                     // The setting is written only when the new combination differs from the stored
@@ -1086,6 +1087,19 @@ namespace Evernote.UI.UIControllers
             // Returns true even when an exception was logged, so a failed save still lets the
             // dialog close.
             return true;
+        }
+
+        private void RegisterStoredKeys()
+        {
+            Facade.HotKeysManager.UnregisterKeys();
+            foreach (var action in _controlActions.Values)
+            {
+                if (ShouldRegisterKey(action))
+                {
+                    var key = ApplicationContext.GetHotkeyInfo(action);
+                    Facade.HotKeysManager.RegisterKey(key.Key, key.Modifiers);
+                }
+            }
         }
 
         private bool SaveSpellingTabOptions()
