@@ -210,7 +210,7 @@ namespace Evernote.UI.UIControllers
                 _control.cmbNotebookList.SelectedValue = selectedNotebook != null ? selectedNotebook.Uid : -1;
                 // If the value did not actually change, no SelectionChanged will fire to clear the
                 // flag, so it is cleared here instead.
-                if (value == _control.cmbNotebookList.SelectedValue)
+                if (object.Equals(value, _control.cmbNotebookList.SelectedValue))
                 {
                     _externalChange = false;
                 }
