@@ -31,6 +31,7 @@ namespace Evernote.UI.UIControllers
         bool _isRootExpanded = ApplicationContext.GetExpandableState(ExpandableControlType.SavedSearchList); // as saved at exit
         bool _isSavedSearchesLoaded = false;
         string _savedSearchDescriptionToSelect = null;
+        int? _savedSearchUidToSelect = null;
         readonly DispatcherTimer _tmrSelectionChanged;
         #endregion
 
@@ -838,17 +839,13 @@ namespace Evernote.UI.UIControllers
                 // RefreshView replaces the list objects.
                 SavedSearch search = (SavedSearch)_control.lstSavedSearches.SelectedItem;
 
-                // RefreshView only queues a task, so the list may not have reloaded yet when the
-                // Uid lookup below runs.
+                // RefreshView only queues a task, so the Uid is kept and looked up in
+                // RefreshDataView once the list has reloaded.
                 RefreshView();
 
                 if (search != null)
                 {
-                    SavedSearch newSearch = SavedSearch.FindSavedSearchByUid(SavedSearches, search.Uid);
-                    if (newSearch != null)
-                    {
-                        _control.lstSavedSearches.SelectedItem = newSearch;
-                    }
+                    _savedSearchUidToSelect = search.Uid;
                 }
             }
             catch (Exception e)
@@ -971,10 +968,17 @@ namespace Evernote.UI.UIControllers
                     if (isSelected && isChangedQueryAndSearchSelected)
                     {
                         // The flag stops the resulting QueryDefinitionChanged from reselecting by
-                        // name. It is not reset here.
+                        // name. It is reset once the query has been assigned.
                         _isInternalChanging = true;
 
-                        QueryDefinitionController.Instance.AssignFromQueryString(search.Query, search.Description);
+                        try
+                        {
+                            QueryDefinitionController.Instance.AssignFromQueryString(search.Query, search.Description);
+                        }
+                        finally
+                        {
+                            _isInternalChanging = false;
+                        }
                     }
                 }
             }
@@ -1061,6 +1065,17 @@ namespace Evernote.UI.UIControllers
 
                         // The pending name is consumed even when no match is found.
                         _savedSearchDescriptionToSelect = string.Empty;
+                    }
+
+                    if (_savedSearchUidToSelect.HasValue)
+                    {
+                        SavedSearch syncedSearch = SavedSearch.FindSavedSearchByUid(SavedSearches, _savedSearchUidToSelect.Value);
+                        if (syncedSearch != null)
+                        {
+                            _control.lstSavedSearches.SelectedItem = syncedSearch;
+                        }
+
+                        _savedSearchUidToSelect = null;
                     }
 
                     TreeListItem rootItem = (TreeListItem)_control.lstSavedSearches.ItemContainerGenerator.ContainerFromIndex(0);
