@@ -1288,7 +1288,7 @@ namespace Evernote.UI.UIControllers
         /// <summary>
         /// Returns true only when the OK path opens the database and closes the dialog, or when the
         /// prompt returns anything other than OK or Cancel. If the database file is missing, the
-        /// button is re-enabled and false is returned without any message.
+        /// input is re-enabled and false is returned without any message.
         /// </summary>
         private bool SignInWithoutInternet()
         {
@@ -1327,6 +1327,7 @@ namespace Evernote.UI.UIControllers
                         // path sets them only after it succeeds.
                         if (!Facade.OpenDatabase(fullpath, Login, storePasswrod ? Password : null, _control))
                         {
+                            EnableInput(true);
                             return false;
                         }
                         _isReallyClose = false;
@@ -1343,12 +1344,13 @@ namespace Evernote.UI.UIControllers
 
                 if (result == MessageBoxResult.Cancel)
                 {
+                    EnableInput(true);
                     return false;
                 }
             }
             else
             {
-                _control.btnSignIn.IsEnabled = true;
+                EnableInput(true);
                 return false;
             }
             return true;
