@@ -44,6 +44,10 @@ namespace Evernote.UI.UIControllers
     {
       try
       {
+        if ( Control.Owner != null )
+        {
+          Control.Owner.StateChanged -= control_StateChanged;
+        }
         Control.Owner = null;
       }
       catch ( Exception ex )
