@@ -799,6 +799,10 @@ namespace Evernote.UI.UIControllers
                             Dictionary<string, System.Windows.Media.Color> cmbItems = (Dictionary<string, System.Windows.Media.Color>)_control.cmbFontColors.ItemsSource;
                             cmbItems.Add(style.ForeColor, System.Windows.Media.Color.FromRgb(r, g, b));
                             colorIndex = cmbItems.Count - 1;
+                            // A Dictionary raises no change notification, so ItemsSource is reset
+                            // to make the picker list the added colour.
+                            _control.cmbFontColors.ItemsSource = null;
+                            _control.cmbFontColors.ItemsSource = cmbItems;
                         }
                     }
                 }
@@ -936,8 +940,16 @@ namespace Evernote.UI.UIControllers
             {
                 colors.Add(propertyInfo.Name, (System.Windows.Media.Color)propertyInfo.GetValue(null, null));
             }
-            _control.cmbFontColors.ItemsSource = colors;
-            _control.cmbFontColors.SelectedIndex = 0;
+            RemoveHandler(_control.cmbFontColors, Selector.SelectionChangedEvent, new RoutedEventHandler(ColorComboChanged));
+            try
+            {
+                _control.cmbFontColors.ItemsSource = colors;
+                _control.cmbFontColors.SelectedIndex = 0;
+            }
+            finally
+            {
+                AddHandler(_control.cmbFontColors, Selector.SelectionChangedEvent, new RoutedEventHandler(ColorComboChanged));
+            }
         }
 
 
