@@ -60,8 +60,8 @@ namespace Evernote.UI.UIControllers
 
         private void _syncController_SyncProgress(uint done, uint total, ref bool cancel)
         {
-            // uint done/total are passed to an Action<int, int>.
-            Invoke(_syncProgress, done, total);
+            // uint done/total are converted to int for an Action<int, int>.
+            Invoke(_syncProgress, (int)done, (int)total);
         }
 
         public void Sync(string userName, string userPassword)
