@@ -1481,7 +1481,8 @@ namespace Evernote.UI.UIControllers
 							_control.lstTags.ExpandedItems.Add(tag);
 					}
 					if(_tagsToSelect != null)
-						SelectTagsByNamesAsync(_tagsToSelect);
+						SelectTagsByNamesAsync(_tagsToSelect.Count > 0 ?
+							_tagsToSelect : QueryDefinition.Instance.IncludedTags);
 					// The uid set is emptied after use; the ExpandedTags getter refills it from
 					// the tree when it is next read.
 					ExpandedTags.Clear();
