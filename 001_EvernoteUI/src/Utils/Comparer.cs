@@ -119,6 +119,10 @@ namespace Evernote.UI.Utils
             {
                 return -1;
             }
+            if ((NotIncludedUids != null) && NotIncludedUids.Contains(y.Uid))
+            {
+                return 1;
+            }
             if (x.Uid < 0)
             {
                 return 1;
