@@ -500,7 +500,7 @@ namespace Evernote.UI.Utils
 				if (String.IsNullOrEmpty(authHeader)) return String.Empty;
 				// Takes the quoted text after realm=, for example realm="corp" gives "corp"; no
 				// match gives an empty string.
-				Regex regex = new Regex(@"realm\=\""(?<host>(.*?)+)\""", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+				Regex regex = new Regex(@"realm\=\""(?<host>[^\""]*)\""", RegexOptions.IgnoreCase | RegexOptions.Compiled);
 				Match m = regex.Match(authHeader);
 				if (m.Success) return m.Groups["host"].Value;
 				return String.Empty;
