@@ -9,6 +9,7 @@ using System.Linq;
 using System.Windows.Forms;
 using System.Windows.Interop;
 using System.Drawing;
+using System.Runtime.InteropServices;
 using ApplicationContext = Evernote.UI.Entities.ApplicationContext;
 using Point = System.Drawing.Point;
 
@@ -28,10 +29,13 @@ namespace Evernote.UI.Utils
         /// </summary>
         private const int LogPixelsX = 88;
 
+        [DllImport("user32.dll")]
+        private static extern int ReleaseDC(IntPtr hWnd, IntPtr hDC);
+
         #region Methods
         /// <summary>
         /// Horizontal DPI of the whole screen, read again on every access; the device context
-        /// obtained here is not released.
+        /// obtained here is released after the read.
         /// </summary>
         public static int DPI
         {
@@ -39,7 +43,14 @@ namespace Evernote.UI.Utils
             {
                 IntPtr dc = WinAPI.GetDC(IntPtr.Zero);
 
-                return WinAPI.GetDeviceCaps(dc, LogPixelsX);
+                try
+                {
+                    return WinAPI.GetDeviceCaps(dc, LogPixelsX);
+                }
+                finally
+                {
+                    ReleaseDC(IntPtr.Zero, dc);
+                }
             }
         }
 
