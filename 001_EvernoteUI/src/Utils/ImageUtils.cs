@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Media;
@@ -11,6 +12,9 @@ namespace Evernote.UI.Utils
     {
         public const string ApplicaitonIconPath = "LocalResources/Evernote.ico";
         public const string ApplicaitonTratIconPath = "LocalResources/EvernoteTray.ico";
+
+        [DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
 
         #region Methods
         /// <summary>
@@ -86,11 +90,19 @@ namespace Evernote.UI.Utils
             }
 
             // Only Bitmap instances are converted; other Image types return null. The HBITMAP from
-            // GetHbitmap is not deleted here.
+            // GetHbitmap is deleted after the conversion.
             if (image is Bitmap)
             {
                 Bitmap bitmap = (Bitmap)image;
-                return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(bitmap.GetHbitmap(), IntPtr.Zero, System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                IntPtr hBitmap = bitmap.GetHbitmap();
+                try
+                {
+                    return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                }
+                finally
+                {
+                    DeleteObject(hBitmap);
+                }
             }
 
             return null;
