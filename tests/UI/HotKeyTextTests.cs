@@ -1,5 +1,6 @@
 using System.Windows.Input;
 using Evernote.UI.UIControllers;
+using Evernote.UI.Utils;
 using Xunit;
 
 namespace Tests.UI
@@ -13,6 +14,17 @@ namespace Tests.UI
             var info = new KeyMapInfo { Modifiers = KeyMapInfo.GetModifiers(ModifierKeys.Control | ModifierKeys.Alt), Key = Key.N };
 
             Assert.Equal("Ctrl+Alt+N", info.GetInputGestureText());
+        }
+
+        // The editor reports keys by their virtual-key codes: the keypad's are not letters, and
+        // Enter is found under its alias too.
+        [Theory]
+        [InlineData(97, Key.NumPad1)]
+        [InlineData(109, Key.Subtract)]
+        [InlineData(13, Key.Enter)]
+        public void EditorKeyCodesGiveTheirKeys(int code, Key key)
+        {
+            Assert.Equal(key, NativeControlKeyHelper.GetKey(code));
         }
     }
 }

@@ -15,16 +15,16 @@ namespace Evernote.UI.Utils
 
 		/// <summary>
 		/// Builds a lookup from each lowercased Key member name to its value, so lookups ignore
-		/// case. Where several members share a value, the last name enumerated is the one stored.
+		/// case. Where several members share a value, each of their names is stored.
 		/// </summary>
 		static NativeControlKeyHelper()
 		{
 			Type enumType = typeof(Key);
             stringKeyMap = new Hashtable();
-            Array keysArray = Enum.GetValues(enumType);
-            foreach (Key key in keysArray)
+            Array keysArray = Enum.GetNames(enumType);
+            foreach (string name in keysArray)
             {
-                stringKeyMap[key.ToString().ToLower()] = key;
+                stringKeyMap[name.ToLower()] = (Key)Enum.Parse(enumType, name);
             }
 		}
 
@@ -226,11 +226,16 @@ namespace Evernote.UI.Utils
                     case 46:
                         keyStr = "Delete";
                         break;
-                    // Remaining codes are read as characters: 65 gives "A", and 48 to 57 give
-                    // "NumPad0" to "NumPad9".
+                    // Codes 96 to 111 are the keypad: "NumPad0" to "NumPad9", then Multiply, Add,
+                    // Separator, Subtract, Decimal and Divide. Remaining codes are read as
+                    // characters: 65 gives "A", and 48 to 57 give "NumPad0" to "NumPad9".
                     default: //All normal keys here
                         char c = (char)key;
-                        if (Char.IsDigit(c))
+                        if (key >= 96 && key <= 111)
+                        {
+                            keyStr = (Key.NumPad0 + (key - 96)).ToString();
+                        }
+                        else if (Char.IsDigit(c))
                         {
                             keyStr = "NumPad" + c;
                         }
