@@ -47,5 +47,16 @@ namespace Tests.UI
             Assert.Contains("<SCREENCAPTURE_WINDOWTITLE>Screen capture</SCREENCAPTURE_WINDOWTITLE>", builder.ToString());
             Assert.DoesNotMatch(new Regex(@"<(\w+)></\1>"), builder.ToString());
         }
+
+        // Export hands the native engine a template for the page and one for each note.
+        [Fact]
+        public void NativeHtmlSection_GivesTheExportNoteTemplate()
+        {
+            var builder = new StringBuilder();
+            typeof(NativeResourcesComposer).GetMethod("PrepareHtmlSection", BindingFlags.NonPublic | BindingFlags.Static)
+                .Invoke(null, new object[] { builder, CultureInfo.InvariantCulture });
+
+            Assert.Contains("<HTMLTEMPLATE_EXPORT_NOTE><![CDATA[<div class=\"note\"></div>]]></HTMLTEMPLATE_EXPORT_NOTE>", builder.ToString());
+        }
     }
 }

@@ -37,8 +37,7 @@ namespace Evernote.UI.Utils
                                               "NOTE_UNTITLEDNOTE"
                                           };
         /// <summary>
-        /// These keys are looked up without the prefix. A key listed twice is written as two
-        /// identical tags.
+        /// These keys are looked up without the prefix.
         /// </summary>
         static string[] HtmlResources = {
                                             "HTMLTEMPLATE_MAIL",
@@ -48,7 +47,7 @@ namespace Evernote.UI.Utils
                                             "HTMLTEMPLATE_PRINT",
                                             "HTMLTEMPLATE_PRINT_NOTE",
                                             "HTMLTEMPLATE_EXPORT",
-                                            "HTMLTEMPLATE_EXPORT"
+                                            "HTMLTEMPLATE_EXPORT_NOTE"
                                         };
         #endregion
 
