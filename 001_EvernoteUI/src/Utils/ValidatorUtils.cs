@@ -114,9 +114,8 @@ namespace Evernote.UI.Utils
 
                 // A pattern not ending in "$" may carry a numeric range suffix after its last "$",
                 // e.g. "^\d+$" + "{[max=10,min=-2.5]}". The suffix is cut off and parsed into the
-                // value limits; if there is no "$" at all, maxPos is 0 and the whole text is
-                // treated as the suffix.
-                if (!value.EndsWith("$"))
+                // value limits; if there is no "$" at all, the pattern is kept whole.
+                if (!value.EndsWith("$") && value.Contains("$"))
                 {
                     int maxPos = tempRegText.LastIndexOf("$") + 1;
                     string maxRegText = tempRegText.Substring(maxPos);
@@ -147,10 +146,10 @@ namespace Evernote.UI.Utils
                                 string strMaxLength = param.Replace(isMax.GetValueOrDefault() ? "max=" : "min=", string.Empty);
                                 double maxLength;
 
-                                // Parsed with the current culture, while Validate parses input as
-                                // en-US; a bound that fails to parse leaves the earlier value in
+                                // Parsed with the invariant culture, since the suffix always uses
+                                // a dot; a bound that fails to parse leaves the earlier value in
                                 // place.
-                                if (double.TryParse(strMaxLength, out maxLength))
+                                if (double.TryParse(strMaxLength, NumberStyles.Float, CultureInfo.InvariantCulture, out maxLength))
                                 {
                                     if (isMax != null && isMax.GetValueOrDefault())
                                     {
@@ -293,9 +292,8 @@ namespace Evernote.UI.Utils
         public static void SetRegexText(TextBox textBox, string value)
         {
             textBox.SetValue(RegexTextProperty, value);
-            // Moves the caret to just before the last character; with empty text this is -1, and
-            // the exception is caught by the change callback.
-            textBox.SelectionStart = textBox.Text.Length - 1;
+            // Moves the caret to just before the last character; with empty text it goes to 0.
+            textBox.SelectionStart = Math.Max(0, textBox.Text.Length - 1);
         }
 
         public static object GetMinLength(TextBox textBox)
