@@ -40,7 +40,7 @@ namespace Evernote.UI.Utils
                         result += ",";
                     }
 
-                    result += v;
+                    result += v.ToString(CultureInfo.InvariantCulture);
                 }
             }
 
