@@ -48,7 +48,7 @@ namespace Evernote.UI.Utils
 
         /// <summary>
         /// Same search over the logical tree; children that are not DependencyObjects, such as
-        /// plain strings, would fail the foreach cast.
+        /// plain strings, are skipped.
         /// </summary>
         public static T FindLogicalChild<T>(DependencyObject obj)
             where T : DependencyObject
@@ -60,8 +60,9 @@ namespace Evernote.UI.Utils
 
             try
             {
-                foreach (DependencyObject child in LogicalTreeHelper.GetChildren(obj))
+                foreach (object item in LogicalTreeHelper.GetChildren(obj))
                 {
+                    DependencyObject child = item as DependencyObject;
                     if ((child != null) && (child is T))
                     {
                         return (T) child;
@@ -145,7 +146,9 @@ namespace Evernote.UI.Utils
                 // A Hyperlink is not a Visual, so its parent is read directly.
                 parent = (obj is Hyperlink)
                     ? ((Hyperlink) obj).Parent
-                    : (isLogical ? LogicalTreeHelper.GetParent(obj) : VisualTreeHelper.GetParent(obj));
+                    : ((isLogical || !(obj is Visual || obj is System.Windows.Media.Media3D.Visual3D))
+                        ? LogicalTreeHelper.GetParent(obj)
+                        : VisualTreeHelper.GetParent(obj));
             }
 
             return (parent != null && parent is T)
