@@ -96,6 +96,8 @@ namespace Evernote.Core.Entities {
             };
             _childs.CollectionChanged += _subAttributes_CollectionChanged;
             _notes = new ListHelper<int>((BindableObject) this);
+            _notes.ListItemsChanged += _notes_ListItemsChanged;
+            _notes.ListItemsChanging += _notes_ListItemsChanging;
         }
 
         /// <summary>
