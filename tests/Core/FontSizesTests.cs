@@ -1,3 +1,4 @@
+using System.Globalization;
 using Evernote.Core.Entities;
 using Xunit;
 using R = Evernote.Core.Entities.FontSizes.RetValue;
@@ -22,6 +23,22 @@ namespace Tests.Core
         public void GetFontSize_FromAnyFormat(string size, R ret, double? pt)
         {
             Assert.Equal(pt, new FontSizes().GetFontSize(size, ret)?.Pt);
+        }
+
+        // The editor's CSS sizes use a decimal point, whatever the user's culture.
+        [Fact]
+        public void GetFontSize_ReadsCssDecimalPointUnderACommaCulture()
+        {
+            var old = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(14d, new FontSizes().GetFontSize("13.6pt", R.Exact).Pt);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = old;
+            }
         }
 
         [Theory]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace Evernote.Core.Entities
 {
@@ -91,7 +92,7 @@ namespace Evernote.Core.Entities
             {
                 size = sizeInAnyFormat.TrimEnd('p', 't');
                 float pt;
-                if (float.TryParse(size, out pt))
+                if (float.TryParse(size, NumberStyles.Float, CultureInfo.InvariantCulture, out pt))
                 {
                     return GetFontSize(pt, retValue);
                 }
@@ -103,7 +104,7 @@ namespace Evernote.Core.Entities
                     : sizeInAnyFormat;
 
                 float px;
-                if (float.TryParse(size, out px))
+                if (float.TryParse(size, NumberStyles.Float, CultureInfo.InvariantCulture, out px))
                 {
                     return GetByPx(px, retValue);
                 }
