@@ -329,11 +329,13 @@ namespace Evernote.Core.Entities
             if (copyResources)
             {
                 // Builds a new list from a snapshot array; the Resource objects themselves are
-                // shared with the source. The new list has none of the constructor's event
-                // handlers attached.
+                // shared with the source. The new list gets the same event handlers as the
+                // constructor attaches.
                 Resource[] resources = new Resource[source.Resources.Count];
                 source.Resources.CopyTo(resources);
                 destination._resources = new ListHelper<Resource>(resources);
+                destination._resources.ListItemsChanged += destination.resources_ListItemsChanged;
+                destination._resources.ListItemsChanging += destination._resources_ListItemsChanging;
             }
 
             destination.DateCreated = source._dateCreated;
@@ -811,13 +813,12 @@ namespace Evernote.Core.Entities
                 if (checkLimits && WillContentExceedMaxSize(contents, false))
                 {
                     // When the limit is hit the content is left unchanged and handlers get the
-                    // rejected length. contents cannot be null here, because a null string adds
-                    // nothing to the size.
+                    // rejected length, which is 0 for null contents.
                     var dlg = MaxNoteContentSizeExceededEvent;
 
                     if (dlg != null)
                     {
-                        dlg(this, contents.Length);
+                        dlg(this, contents == null ? 0 : contents.Length);
                     }
 
                     return;
