@@ -41,7 +41,7 @@ namespace Evernote.Core.Entities
     TagsInfo        = 0x00080000,
     ContentType     = 0x00100000,
 
-    GeoCountry       = 0x00100000,
+    GeoCountry       = 0x01000000,
     GeoAdminLevel1   = 0x00200000,
     GeoAdminLevel2   = 0x00400000,
     GeoAdminLevel3   = 0x00800000,
