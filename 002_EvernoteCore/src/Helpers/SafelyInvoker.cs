@@ -25,7 +25,7 @@ namespace Evernote.Core.Helpers
 
 		/// <summary>
 		/// When alwaysFromControl is false and the caller is already on the dispatcher thread, the
-		/// delegate runs on a thread-pool thread instead of the UI thread.
+		/// delegate runs directly on that thread.
 		/// </summary>
 		public static object BeginInvoke(Dispatcher dispatcher, Delegate method, bool alwaysFromControl, DispatcherPriority priority, params object[] parameters)
 		{
@@ -54,10 +54,9 @@ namespace Evernote.Core.Helpers
 				}
 				else
 				{
-					Action action = () => method.DynamicInvoke(parameters);
-					// Returns the IAsyncResult of the delegate, not a DispatcherOperation, so
+					// Returns the result of the delegate, not a DispatcherOperation, so
 					// callers must not assume a single return type.
-					retval = action.BeginInvoke(null, null);
+					retval = method.DynamicInvoke(parameters);
 				}
 
 				if (Logger.Instance.IsDebugEnabled)
