@@ -243,6 +243,10 @@ namespace Evernote.Core.Managers
 
                 foreach (XmlNode node in attributesList)
                 {
+                    if (node.NodeType != XmlNodeType.Element)
+                    {
+                        continue;
+                    }
                     // Top-level nodes get no Parent, so SaveAttributeToENBase stores them without
                     // a parent query and they load back as roots.
                     Attribute attribute = ProcessXmlNode(node);
@@ -365,6 +369,10 @@ namespace Evernote.Core.Managers
                         // Recursion call to self and process next set of attributes
                         Attribute childAttr = ProcessXmlNode(childAttrNode);
                         childAttr.Parent = attribute;
+                        if (!string.IsNullOrEmpty(childAttr.Query) && IsAttributeMutuallyExlusive(childAttr.Query) && !attribute.AllowOnlyOneItemsSelect)
+                        {
+                            attribute.AllowOnlyOneItemsSelect = true;
+                        }
                         attribute.SubAttributes.BaseAdd(childAttr);
                     }
                 }
