@@ -589,11 +589,12 @@ namespace Evernote.Core.Managers
 						{
 							e.Data["NoteHtmlContent"] = note.HtmlContent;
 							Logger.Instance.Error(e);
+							actualResources.AddRange(note.Resources.Select(r => r.Uid));
 						}
 					}
 					// Any resource the converter did not report as still referenced in the HTML is
-					// queued for deletion. If conversion threw, actualResources stays empty, so
-					// every resource of the note is queued.
+					// queued for deletion. If conversion threw, every resource of the note is kept
+					// as actual, so none is queued.
 					for (int i = 0; i < note.Resources.Count; i++)
 					{
 						if (!actualResources.Contains(note.Resources[i].Uid))
@@ -705,10 +706,10 @@ namespace Evernote.Core.Managers
 			catch (Exception e)
 			{
 				Logger.Instance.Error(e);
+				// Reported as TranFailure, so UpdateNote(note, changes) does not commit.
+				return UpdateNoteResult.TranFailure;
 			}
 
-			// Exceptions are logged and still reported as Success, so a failure after the early
-			// returns can only show through the commit result.
 			return UpdateNoteResult.Success;
 		}
 
@@ -799,7 +800,7 @@ namespace Evernote.Core.Managers
 						// For OneNote imports a resource is matched when the reference contains
 						// its source URL, checking live resources before deleted ones. An
 						// unmatched image is still converted to en-media.
-						Resource resource = note.Resources.Find(r => resValue.Contains(r.SourceUrl)) ??
+						Resource resource = note.Resources.Find(r => !r.IsDeleted && resValue.Contains(r.SourceUrl)) ??
 							note.Resources.Find(r => r.IsDeleted && resValue.Contains(r.SourceUrl));
 
 						if (resource != null)
