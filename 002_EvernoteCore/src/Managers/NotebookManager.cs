@@ -103,7 +103,7 @@ namespace Evernote.Core.Managers
         {
             int uid = CurrentENBase.CreateNotebook(null, name);
             // Passing a null transaction lets the native call create the notebook on its own.
-            return new Notebook(uid, name, NotebookFlags.DefaultNotebook);
+            return LoadNotebook(uid);
         }
 
         public Notebook CreateLocalNotebook(string name)
