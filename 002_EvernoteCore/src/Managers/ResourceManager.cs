@@ -35,7 +35,7 @@ namespace Evernote.Core.Managers
             // content.
             if (mime == null && newResource.FileName != null)
             {
-                mime = Resource.GetMimeType("." + System.IO.Path.GetExtension(newResource.FileName));
+                mime = Resource.GetMimeType(System.IO.Path.GetExtension(newResource.FileName));
             }
 
             // Fixing only the uploading issue is too much.
