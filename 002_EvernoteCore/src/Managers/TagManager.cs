@@ -153,11 +153,14 @@ namespace Evernote.Core.Managers
 					}
 				}
 
-				_tags.Clear();
-				foreach (int p in topUidTags)
+				lock (sync)
 				{
-					Tag tag = GetTag(new Tag { Uid = p });
-					tags.Add(tag);
+					_tags.Clear();
+					foreach (int p in topUidTags)
+					{
+						Tag tag = GetTag(new Tag { Uid = p });
+						tags.Add(tag);
+					}
 				}
 			}
 			catch (Exception e)
