@@ -98,7 +98,16 @@ namespace Evernote.Core.NativeObjects.PDFView
         public static extern double FPDF_GetPageHeight(IntPtr page);
 
         [DllImport(DllName, EntryPoint = "FPDF_GetPageSizeByIndex", CallingConvention = CallingConvention.StdCall)]
-        public static extern int FPDF_GetPageSizeByIndex(IntPtr document, int page_index, out int width, out int height);
+        private static extern int FPDF_GetPageSizeByIndexNative(IntPtr document, int page_index, out double width, out double height);
+
+        public static int FPDF_GetPageSizeByIndex(IntPtr document, int page_index, out int width, out int height)
+        {
+            double w, h;
+            int result = FPDF_GetPageSizeByIndexNative(document, page_index, out w, out h);
+            width = (int)w;
+            height = (int)h;
+            return result;
+        }
 
         [DllImport(DllName, EntryPoint = "FPDF_EnumPageSize", CallingConvention = CallingConvention.StdCall)]
         public static extern void FPDF_EnumPageSize(IntPtr document, IntPtr callback);
