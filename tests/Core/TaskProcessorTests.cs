@@ -68,6 +68,28 @@ namespace Tests.Core
             }
         }
 
+        // The waiter of an async task is released once its work has ended, with its result.
+        [Fact]
+        public void AsyncTask_WaitOneReturnsOnceTheWorkHasEnded()
+        {
+            var category = "TestsCore_" + Guid.NewGuid();
+            var processor = new TaskProcessor(category, false);
+            try
+            {
+                Func<string> work = () => { System.Threading.Thread.Sleep(300); return "done"; };
+                var task = new LazyTask(work) { Category = category, IsAsync = true };
+                processor.EnqueTask(task);
+                processor.Start();
+
+                Assert.True(task.WaitOne(5000));
+                Assert.Equal("done", task.Result);
+            }
+            finally
+            {
+                processor.Quit();
+            }
+        }
+
         [Fact]
         public void WaitOne_OnUnqueuedTask_Throws()
         {

@@ -57,6 +57,10 @@ namespace Evernote.UI.UIControllers
             {
                 Logger.Instance.Error(exc);
             }
+            finally
+            {
+                _waitTask.Set();
+            }
         }
 
         protected override object SyncExecution()

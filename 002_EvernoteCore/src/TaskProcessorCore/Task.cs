@@ -119,7 +119,15 @@ namespace Evernote.Core.TaskProcessorCore
             {
                 if (IsAsync)
                 {
-                    AsyncExecution();
+                    try
+                    {
+                        AsyncExecution();
+                    }
+                    catch
+                    {
+                        _waitTask.Set();
+                        throw;
+                    }
                 }
                 else
                 {
@@ -140,8 +148,11 @@ namespace Evernote.Core.TaskProcessorCore
             finally
             {
                 // The wait handle is always set, even when the work throws, so waiters never hang;
-                // for async tasks this happens before the work ends.
-                _waitTask.Set();
+                // for async tasks it is set when the work ends.
+                if (!IsAsync)
+                {
+                    _waitTask.Set();
+                }
             }
         }
 
@@ -195,6 +206,10 @@ namespace Evernote.Core.TaskProcessorCore
             catch (Exception e)
             {
                 Logger.Instance.Error(e);
+            }
+            finally
+            {
+                _waitTask.Set();
             }
         }
 
