@@ -275,8 +275,8 @@ namespace Evernote.Core.TaskProcessorCore
         public virtual void Start()
         {
             // Starting a thread that has already run or stopped throws ThreadStateException; only
-            // the Running state is excluded here.
-            if (thread.ThreadState != ThreadState.Running)
+            // an unstarted thread is started here.
+            if ((thread.ThreadState & ThreadState.Unstarted) != 0)
             {
                 thread.Start();
             }
