@@ -22,10 +22,25 @@ namespace Evernote.UI.Controls
             InitializeComponent();
 
             Unloaded += NoteTagsItem_Unloaded;
+            Loaded += NoteTagsItem_Loaded;
 
             Controller = new NoteTagsItemController(this);
             if (Controller != null)
             {
+                Controller.TagAction += Controller_TagAction;
+            }
+        }
+
+        /// <summary>
+        /// Attaches again what an unload detached, without doubling the first load's handlers.
+        /// </summary>
+        private void NoteTagsItem_Loaded(object sender, RoutedEventArgs e)
+        {
+            Unloaded -= NoteTagsItem_Unloaded;
+            Unloaded += NoteTagsItem_Unloaded;
+            if (Controller != null)
+            {
+                Controller.TagAction -= Controller_TagAction;
                 Controller.TagAction += Controller_TagAction;
             }
         }

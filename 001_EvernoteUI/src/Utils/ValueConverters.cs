@@ -308,8 +308,8 @@ namespace Evernote.UI.Utils
         }
 
         /// <summary>
-        /// Unhooks everything on unload so the helper does not keep handlers alive; once unloaded
-        /// it does not rehook if loaded again.
+        /// Unhooks everything on unload so the helper does not keep handlers alive, and hooks it
+        /// again when the control is loaded again.
         /// </summary>
         void MouseClickHelper_Unloaded(object sender, RoutedEventArgs e)
         {
@@ -320,12 +320,22 @@ namespace Evernote.UI.Utils
                 control.MouseLeave -= control_MouseLeave;
                 control.PreviewMouseDown -= control_MouseDown;
                 control.PreviewMouseUp -= control_MouseUp;
-                _events.Dispose();
+                control.Loaded += MouseClickHelper_Loaded;
             }
             catch (Exception ex)
             {
                 Logger.Instance.Error(ex);
             }
+        }
+
+        void MouseClickHelper_Loaded(object sender, RoutedEventArgs e)
+        {
+            FrameworkElement control = (FrameworkElement)sender;
+            control.Loaded -= MouseClickHelper_Loaded;
+            control.Unloaded += MouseClickHelper_Unloaded;
+            control.MouseLeave += control_MouseLeave;
+            control.PreviewMouseDown += control_MouseDown;
+            control.PreviewMouseUp += control_MouseUp;
         }
 
         void control_MouseLeave(object sender, MouseEventArgs e)

@@ -143,16 +143,12 @@ namespace Evernote.UI.Controls.CustomTreeView
       AllowUnselect = true;
     }
 
+    /// <summary>
+    /// Stops a pending re-sort; the timer stays, so the list sorts again once it is loaded again.
+    /// </summary>
     private void TreeList_Unloaded(object sender, RoutedEventArgs e)
     {
-      if (_timer is not null)
-      {
-        _timer.Tick -= _timer_Tick;
-      }
-
-      _timer = null;
-
-      Unloaded -= TreeList_Unloaded;
+      _timer.Stop();
     }
 
     #region public void ScrollIntoView(object item)
