@@ -73,7 +73,7 @@ namespace Tests.UI
             return "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(credentials));
         }
 
-        // Job 31: the user's answer goes with the retry and stays kept for that host.
+        // The user's answer goes with the retry and stays kept for that host.
         [Fact]
         public void ChallengeAsksTheUserAndTheRetryCarriesTheAnswer()
         {

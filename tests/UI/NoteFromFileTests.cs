@@ -11,7 +11,7 @@ namespace Tests.UI
 {
     public class NoteFromFileTests
     {
-        // Job 43: a dropped text file becomes the new note's content, as HTML text.
+        // A dropped text file becomes the new note's content, as HTML text.
         [Fact]
         public void DroppedTextFileBecomesTheNotesText()
         {

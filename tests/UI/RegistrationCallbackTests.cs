@@ -6,7 +6,7 @@ namespace Tests.UI
 {
     public class RegistrationCallbackTests
     {
-        // Job 27: the registration page's callback names the new account, which the sign-in dialog
+        // The registration page's callback names the new account, which the sign-in dialog
         // then signs in with.
         [Theory]
         [InlineData("native://registrationdone/new.user", true, ChromeBrowserCallbackCommand.RegistrationDone, "new.user")]
