@@ -342,11 +342,11 @@ namespace Evernote.UI
     {
       try
       {
-        Action readFileListTask = InitSpellChekcerTask;
-        LazyTask readFileList = new LazyTask(readFileListTask);
+        Action initSpellCheckerTask = InitSpellChekcerTask;
+        LazyTask initSpellCheckerAction = new LazyTask(initSpellCheckerTask);
         // Requires _processor, which InitControllers assigns. The spell checker is then created
         // lazily on the task processor.
-        _processor.PushTask(readFileList);
+        _processor.PushTask(initSpellCheckerAction);
       }
       catch (Exception e)
       {

@@ -68,12 +68,12 @@ namespace Evernote.UI.Controllers
                 bool drawHalfTransparentOverlay = false;
                 bool hasOtherAttachment = false;
 
-                var voldResources = new List<Resource>(note.Resources.Where(r=> !r.IsDeleted));
-                var hasPdfResource = HasResourcesOfType(voldResources, NoteSummaryFlags.HasPdf); 
-                var hasAudioResource = HasResourcesOfType(voldResources, NoteSummaryFlags.HasAudio); 
-                var hasExelResource = HasResourcesOfType(voldResources, NoteSummaryFlags.HasExcel); 
-                var hasPowerPointResource = HasResourcesOfType(voldResources, NoteSummaryFlags.HasPowerPoint); 
-                var hasWordResource = HasResourcesOfType(voldResources, NoteSummaryFlags.HasWord); 
+                var undeletedResources = new List<Resource>(note.Resources.Where(r=> !r.IsDeleted));
+                var hasPdfResource = HasResourcesOfType(undeletedResources, NoteSummaryFlags.HasPdf); 
+                var hasAudioResource = HasResourcesOfType(undeletedResources, NoteSummaryFlags.HasAudio); 
+                var hasExelResource = HasResourcesOfType(undeletedResources, NoteSummaryFlags.HasExcel); 
+                var hasPowerPointResource = HasResourcesOfType(undeletedResources, NoteSummaryFlags.HasPowerPoint); 
+                var hasWordResource = HasResourcesOfType(undeletedResources, NoteSummaryFlags.HasWord); 
 
                 var hasAudioTag = FlagExist(noteSummaryFlags, NoteSummaryFlags.HasAudioTag);
                 var isCalendarNote = FlagExist(noteSummaryFlags, NoteSummaryFlags.HasCalendarTag);

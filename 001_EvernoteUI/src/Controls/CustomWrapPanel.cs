@@ -2547,9 +2547,9 @@ namespace Evernote.UI.Controls
                 return false;
             }
 
-            FrameworkElement element1 = (FrameworkElement)element;
+            FrameworkElement frameworkElement = (FrameworkElement)element;
 
-            if (element1.DataContext != null && element1.DataContext is Note)
+            if (frameworkElement.DataContext != null && frameworkElement.DataContext is Note)
             {
                 return true;
             }

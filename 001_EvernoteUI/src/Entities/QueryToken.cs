@@ -37,7 +37,7 @@ namespace Evernote.UI.Entities
         public const string WildcardOperator = "*";
         public const string NegationOperator = "-";
         public const string SpaceOperator = " ";
-        public const string QuotaOperator = "\"";
+        public const string QuoteOperator = "\"";
         public const string AmpersandOperator = "&";
 
         static readonly string[] _validOperators = new string[] {
@@ -84,10 +84,10 @@ namespace Evernote.UI.Entities
         /// </summary>
         public static void QuoteString( ref string str ) {
             if( str.Contains( WildcardOperator ) || str.Contains( NegationOperator ) ||
-                str.Contains( SpaceOperator ) || str.Contains( QuotaOperator ) 
+                str.Contains( SpaceOperator ) || str.Contains( QuoteOperator ) 
                 || str.Contains( AmpersandOperator ) ) {
-                str = str.Insert( 0, QuotaOperator );
-                str = str + QuotaOperator;
+                str = str.Insert( 0, QuoteOperator );
+                str = str + QuoteOperator;
             }
         }
 
@@ -188,29 +188,29 @@ namespace Evernote.UI.Entities
             get {
                 string cleanValue = _term;
                 if( TermIsQuoted ) {
-                    if( cleanValue.StartsWith( QuotaOperator ) || cleanValue.EndsWith( QuotaOperator ) ) {
-                        if( cleanValue.StartsWith( QuotaOperator ) ) {
+                    if( cleanValue.StartsWith( QuoteOperator ) || cleanValue.EndsWith( QuoteOperator ) ) {
+                        if( cleanValue.StartsWith( QuoteOperator ) ) {
                             cleanValue = cleanValue.Remove(0,1);
                         }
-                        if( _term.Length > 1 && _term.EndsWith( QuotaOperator )) {
+                        if( _term.Length > 1 && _term.EndsWith( QuoteOperator )) {
                             // Index uses the original length less two because one character was
                             // already removed at the front.
                             cleanValue = cleanValue.Remove( _term.Length -2, 1 );
                         }
                     }
-                    return cleanValue.Replace( "\\\"", QuotaOperator );
+                    return cleanValue.Replace( "\\\"", QuoteOperator );
                 }
                 cleanValue = _term;
 
-                if( cleanValue.StartsWith( QuotaOperator ) || cleanValue.EndsWith( QuotaOperator ) ) {
-                    if( cleanValue.StartsWith( QuotaOperator ) ) {
+                if( cleanValue.StartsWith( QuoteOperator ) || cleanValue.EndsWith( QuoteOperator ) ) {
+                    if( cleanValue.StartsWith( QuoteOperator ) ) {
                         cleanValue = cleanValue.Remove(0,1);
                     }
-                    if( _term.Length > 1 && _term.EndsWith( QuotaOperator ) ) {
+                    if( _term.Length > 1 && _term.EndsWith( QuoteOperator ) ) {
                         cleanValue = cleanValue.Remove( _term.Length -2, 1 );
                     }
                 }
-                return cleanValue.Replace( "\\\"", QuotaOperator );;
+                return cleanValue.Replace( "\\\"", QuoteOperator );;
             }
         }
 
@@ -222,15 +222,15 @@ namespace Evernote.UI.Entities
             get {
                 if( TermIsQuoted ) {
                     string cleanValue = _term;
-                    if( cleanValue.StartsWith( QuotaOperator ) || cleanValue.EndsWith( QuotaOperator ) ) {
-                        if( cleanValue.StartsWith( QuotaOperator ) ) {
+                    if( cleanValue.StartsWith( QuoteOperator ) || cleanValue.EndsWith( QuoteOperator ) ) {
+                        if( cleanValue.StartsWith( QuoteOperator ) ) {
                             cleanValue = cleanValue.Remove(0,1);
                         }
-                        if( _term.Length > 1 && _term.EndsWith( QuotaOperator )) {
+                        if( _term.Length > 1 && _term.EndsWith( QuoteOperator )) {
                             cleanValue = cleanValue.Remove( _term.Length -2, 1 );
                         }
                     }
-                    return cleanValue.Replace( "\\\"", QuotaOperator );;
+                    return cleanValue.Replace( "\\\"", QuoteOperator );;
                 } else {
                     return _term;
                 }
@@ -468,7 +468,7 @@ namespace Evernote.UI.Entities
             FindOperatorAndTerm(_tokenString);
             // Quoting is only set, never cleared, so a re-parse to an unquoted term keeps
             // TermIsQuoted true.
-            if( _valid && _term.StartsWith( QuotaOperator ) && _term.EndsWith( QuotaOperator ) ) {
+            if( _valid && _term.StartsWith( QuoteOperator ) && _term.EndsWith( QuoteOperator ) ) {
                 _termIsQuoted = true;
             }
 

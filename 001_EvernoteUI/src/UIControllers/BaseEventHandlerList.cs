@@ -21,11 +21,11 @@ namespace Evernote.UI.UIControllers
         {
             // The first handler for a key is stored as is; later ones are combined into one
             // multicast delegate.
-            Delegate delegate1 = eventHandlers[key] as Delegate;
-            if (delegate1 == null)
+            Delegate existing = eventHandlers[key] as Delegate;
+            if (existing == null)
                 eventHandlers[key] = value;
             else
-                eventHandlers[key] = Delegate.Combine(delegate1, value);
+                eventHandlers[key] = Delegate.Combine(existing, value);
         }
 
         public void Dispose()
@@ -42,12 +42,12 @@ namespace Evernote.UI.UIControllers
         /// </summary>
         public void RemoveHandler(object key, Delegate value)
         {
-            Delegate delegate1 = eventHandlers[key] as Delegate;
-            if (delegate1 == null)
+            Delegate existing = eventHandlers[key] as Delegate;
+            if (existing == null)
                 return;
             // Removing the last handler leaves null stored under the key, which reads the same as
             // an absent key.
-            eventHandlers[key] = Delegate.Remove(delegate1, value);
+            eventHandlers[key] = Delegate.Remove(existing, value);
         }
     }
 }

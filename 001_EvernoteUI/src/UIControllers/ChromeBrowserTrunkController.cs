@@ -7,7 +7,7 @@ namespace Evernote.UI.UIControllers
 {
     class ChromeBrowserTrunkController : ChromeBrowserController
     {
-        private const int HRREF = 768;
+        private const int PageWidth = 768;
 
         public override void SetChromeBrowserControl(ChromeBrowser control)
         {
@@ -20,7 +20,7 @@ namespace Evernote.UI.UIControllers
             //for X we use hard coded sized to avoid problems if the original document layout changes, as well as caters for
             //for title and browsers controls.
 
-            SetInitialSize(new Size(HRREF + ((SystemInformation.FixedFrameBorderSize.Width) * 2), 660));
+            SetInitialSize(new Size(PageWidth + ((SystemInformation.FixedFrameBorderSize.Width) * 2), 660));
         }
 
         protected override void Decorate(BaseWindowDecorator decorator, DecorationOptions options)

@@ -633,8 +633,8 @@ namespace Evernote.UI.UIControllers
 						{
 							if ((item is MenuItem) && (item != _control.miFind))
 							{
-								MenuItem mitsm = (MenuItem)item;
-								mitsm.IsEnabled = false;
+								MenuItem menuItem = (MenuItem)item;
+								menuItem.IsEnabled = false;
 							}
 						}
 				}

@@ -344,9 +344,9 @@ namespace Evernote.UI.UIControllers
             {
                 if ( IsDeleteNoteWindow && _control.Tag is List<Note> )
                 {
-                    var noteS = (List<Note>)_control.Tag;
+                    var notesToDelete = (List<Note>)_control.Tag;
 
-                    foreach ( var note in noteS )
+                    foreach ( var note in notesToDelete )
                     {
                         if ( !notes.Contains(note) )
                         {

@@ -780,9 +780,9 @@ namespace Evernote.UI.UIControllers
 								}
 								else
 								{
-									var git = ((GridViewColumnHeader)column1.Header);
+									var header = ((GridViewColumnHeader)column1.Header);
 									var tb = new TextBlock();
-									tb.Text = git.Content.ToString();
+									tb.Text = header.Content.ToString();
 
 									//Width should be not less than text width
 									column1.Width = Math.Max(AppCommands.Instance.GetTextWidth(tb.Text, tb) + 50, 40);

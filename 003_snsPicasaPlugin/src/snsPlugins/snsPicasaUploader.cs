@@ -88,18 +88,18 @@ namespace snsPlugins
         /// @copydoc ISNSPlugin::ProcessAutorizedURL(string sUrl)
         public override void ProcessAutorizedURL(string sUrl)
         {
-            int liSambung = sUrl.IndexOf("http://www.vendor.example/edc");
-            LOG.MethodEntry(GetCompleteFunctionName(MethodInfo.GetCurrentMethod()), "sUrl:{0} index:{1}", sUrl, liSambung);
+            int index = sUrl.IndexOf("http://www.vendor.example/edc");
+            LOG.MethodEntry(GetCompleteFunctionName(MethodInfo.GetCurrentMethod()), "sUrl:{0} index:{1}", sUrl, index);
             // IndexOf of 0 means the address starts with the OAuth2 redirect address, so this is
             // the callback carrying the authorization result, and the base class handles it.
-            if (liSambung == 0)           // starts by callback
+            if (index == 0)           // starts by callback
             {
                 base.ProcessAutorizedURL(sUrl); // get access points
             }
             else
             {   // test if authorized
-                liSambung = sUrl.IndexOf(googlePicasaAlbumsUrl);
-                if (liSambung == 0)
+                index = sUrl.IndexOf(googlePicasaAlbumsUrl);
+                if (index == 0)
                 {
                     // The album overview page clears the target, so the next upload goes to the
                     // default album.

@@ -65,13 +65,13 @@ namespace edcPlugins
         public DropboxRequestTokenData GetRequestToken()
         {
             Uri uri = new Uri(RequestToken);
-            OAuth.OAuthBase base1 = new OAuthBase();
-            string nonce = base1.GenerateNonce();
-            string timeStamp = base1.GenerateTimeStamp();
+            OAuth.OAuthBase oauthBase = new OAuthBase();
+            string nonce = oauthBase.GenerateNonce();
+            string timeStamp = oauthBase.GenerateTimeStamp();
             string normalizedUrl;
             string normalizedRequestParameters;
 
-            string sig = base1.GenerateSignature(uri,
+            string sig = oauthBase.GenerateSignature(uri,
                           m_appKey, m_appSecret,
                           string.Empty, string.Empty, "GET", timeStamp, nonce,
                         OAuthBase.SignatureTypes.HMACSHA1,
@@ -112,15 +112,15 @@ namespace edcPlugins
         {
             Uri uri = new Uri(AccessToken);
 
-            OAuth.OAuthBase base1 = new OAuthBase();
-            string nonce = base1.GenerateNonce();
-            string timeStamp = base1.GenerateTimeStamp();
+            OAuth.OAuthBase oauthBase = new OAuthBase();
+            string nonce = oauthBase.GenerateNonce();
+            string timeStamp = oauthBase.GenerateTimeStamp();
             string normalizedUrl;
             string normalizedRequestParameters;
 
             // This call signs with the authorized token but the request token's secret, the
             // pairing the token exchange requires.
-            string sig = base1.GenerateSignature(uri,
+            string sig = oauthBase.GenerateSignature(uri,
                           m_appKey, m_appSecret,
                           authorized_token, requestToken.oauth_token_secret, "GET", timeStamp, nonce,
                         OAuthBase.SignatureTypes.HMACSHA1,
@@ -148,13 +148,13 @@ namespace edcPlugins
             try
             {
                 Uri uri = new Uri(AccountInfo);
-                OAuth.OAuthBase base1 = new OAuthBase();
-                string nonce = base1.GenerateNonce();
-                string timeStamp = base1.GenerateTimeStamp();
+                OAuth.OAuthBase oauthBase = new OAuthBase();
+                string nonce = oauthBase.GenerateNonce();
+                string timeStamp = oauthBase.GenerateTimeStamp();
                 string normalizedUrl;
                 string normalizedRequestParameters;
 
-                string sig = base1.GenerateSignature(uri,
+                string sig = oauthBase.GenerateSignature(uri,
                               m_appKey, m_appSecret,
                               token.oauth_token, token.oauth_token_secret, "GET", timeStamp, nonce,
                             OAuthBase.SignatureTypes.HMACSHA1,
@@ -192,15 +192,15 @@ namespace edcPlugins
             string url = FilesPost + "dropbox/" + filename;
             Uri uri = new Uri(url);
 
-            OAuth.OAuthBase base1 = new OAuthBase();
-            string nonce = base1.GenerateNonce();
-            string timeStamp = base1.GenerateTimeStamp();
+            OAuth.OAuthBase oauthBase = new OAuthBase();
+            string nonce = oauthBase.GenerateNonce();
+            string timeStamp = oauthBase.GenerateTimeStamp();
             string normalizedUrl;
             string normalizedRequestParameters;
 
             // The signature is computed for POST on the full file URL, so the URL passed to
             // Construct must be exactly the one signed.
-            string sig = base1.GenerateSignature(uri,
+            string sig = oauthBase.GenerateSignature(uri,
                           m_appKey, m_appSecret,
                           token.oauth_token, token.oauth_token_secret, "POST", timeStamp, nonce,
                         OAuthBase.SignatureTypes.HMACSHA1,

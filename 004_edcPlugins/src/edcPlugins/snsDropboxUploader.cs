@@ -404,8 +404,8 @@ namespace edcPlugins
         {
             // m_percent counts finished files, so overall progress is the current file's share
             // plus earlier ones, e.g. 3 files, 1 done, 50% gives 50/3 + 100/3 = 50.
-            float percentage = m_sFiles.Length;
-            object o = (uint)(e.ProgressPercentage / percentage + ((float)(m_percent * 100) / (float)percentage));
+            float fileCount = m_sFiles.Length;
+            object o = (uint)(e.ProgressPercentage / fileCount + ((float)(m_percent * 100) / (float)fileCount));
             if (m_send != null)
             {
                 // Values outside 0–100 are computed but not sent to the host.
