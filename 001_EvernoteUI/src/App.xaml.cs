@@ -307,12 +307,12 @@ namespace Evernote.UI
       // Name.dll in the application directory.
       Assembly asm = Assembly.GetExecutingAssembly();
 
-      AssemblyName[] asmRefrences = asm.GetReferencedAssemblies();
-      foreach (AssemblyName asmRefrence in asmRefrences)
+      AssemblyName[] asmReferences = asm.GetReferencedAssemblies();
+      foreach (AssemblyName asmReference in asmReferences)
       {
-        if (asmRefrence.Name.ToLower().StartsWith("evernote."))
+        if (asmReference.Name.ToLower().StartsWith("evernote."))
         {
-          string assemblyName = asmRefrence.Name + ".dll";
+          string assemblyName = asmReference.Name + ".dll";
           if (!File.Exists(Path.Combine(ApplicationConstants.ApplicationDirectory, assemblyName)))
           {
             throw new DllNotFoundException(assemblyName);
@@ -342,7 +342,7 @@ namespace Evernote.UI
     {
       try
       {
-        Action initSpellCheckerTask = InitSpellChekcerTask;
+        Action initSpellCheckerTask = InitSpellCheckerTask;
         LazyTask initSpellCheckerAction = new LazyTask(initSpellCheckerTask);
         // Requires _processor, which InitControllers assigns. The spell checker is then created
         // lazily on the task processor.
@@ -354,7 +354,7 @@ namespace Evernote.UI
       }
     }
 
-    private void InitSpellChekcerTask()
+    private void InitSpellCheckerTask()
     {
       try
       {

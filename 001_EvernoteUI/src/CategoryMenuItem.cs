@@ -6,7 +6,7 @@ namespace Evernote.UI
     public enum CategoryMenuItem
     {
         Create,
-        Remane,
+        Rename,
         Delete,
         Properties,
         Export,

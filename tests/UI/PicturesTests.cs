@@ -24,8 +24,8 @@ namespace Tests.UI
                     pictures[entry.Key] = entry.Value;
             Stream Picture(string name) => Assert.IsAssignableFrom<Stream>(pictures[name.ToLowerInvariant()]);
 
-            using (var icon = new Icon(Picture(ImageUtils.ApplicaitonIconPath), 48, 48)) Assert.Equal(48, icon.Width);
-            using (var icon = new Icon(Picture(ImageUtils.ApplicaitonTratIconPath), 16, 16)) Assert.Equal(16, icon.Width);
+            using (var icon = new Icon(Picture(ImageUtils.ApplicationIconPath), 48, 48)) Assert.Equal(48, icon.Width);
+            using (var icon = new Icon(Picture(ImageUtils.ApplicationTrayIconPath), 16, 16)) Assert.Equal(16, icon.Width);
             // The PDF controls are strips of six frames (ImageStrip).
             foreach (var strip in new[] { "PDFIcon", "PrevPage", "NextPage" })
                 using (var bitmap = new Bitmap(Picture("LocalResources/PDFCtrl_" + strip + ".png")))

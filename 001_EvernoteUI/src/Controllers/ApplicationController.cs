@@ -544,11 +544,11 @@ namespace Evernote.UI.Controllers
             sm.GetUserNameAndPassword(out login, out password);
 
             // Reset first so that an empty stored password always means it is not kept.
-            _context.StorePasswrod = false;
+            _context.StorePassword = false;
             if (!String.IsNullOrEmpty(password))
             {
                 _context.Password = password;
-                _context.StorePasswrod = true;
+                _context.StorePassword = true;
             }
 
             _context.LastSyncTime = sm.LastSyncTime;
@@ -588,7 +588,7 @@ namespace Evernote.UI.Controllers
                     (context.Modifications & ApplicationContextModidfications.UserName) ==
                     ApplicationContextModidfications.UserName)
                 {
-                    sm.SetUserNameAndPassword(context.UserName, context.StorePasswrod ? context.Password : null);
+                    sm.SetUserNameAndPassword(context.UserName, context.StorePassword ? context.Password : null);
                 }
                 if ((context.Modifications & ApplicationContextModidfications.LastSyncTime) ==
                     ApplicationContextModidfications.LastSyncTime)
@@ -845,7 +845,7 @@ namespace Evernote.UI.Controllers
             public String[] DropFiles { get; set; }
 
             public Uri EnScriptQuery { get; set; }
-            public string WokringDir { get; set; }
+            public string WorkingDir { get; set; }
         }
 
 
@@ -855,12 +855,12 @@ namespace Evernote.UI.Controllers
         /// Sends arguments to the action listener
         /// </summary>
         /// <param name="args">command line arguments passed</param>
-        /// <param name="workindDir"> </param>
-        public void SendArguments(string[] args, string workindDir)
+        /// <param name="workingDir"> </param>
+        public void SendArguments(string[] args, string workingDir)
         {
             // Only the last launch command is kept; a newer one overwrites options still waiting
             // for sign-in or for the main window to load.
-            _options = ParseArgs(args, workindDir);
+            _options = ParseArgs(args, workingDir);
             if (_options.HasValue)
             {
                 // Three cases: with an open database the command runs at once, with a stored user
@@ -1060,7 +1060,7 @@ namespace Evernote.UI.Controllers
                             // Relative paths from a later launch are resolved against that
                             // launch's working directory, not this process's.
                             if (!File.Exists(fullPath))
-                                fullPath = Path.Combine(_options.Value.WokringDir, fullPath);
+                                fullPath = Path.Combine(_options.Value.WorkingDir, fullPath);
                             if (File.Exists(fullPath))
                             {
                                 var selectedNotebook = NotebookController.Instance.SelectedNotebook;
@@ -1123,7 +1123,7 @@ namespace Evernote.UI.Controllers
         private StartUpOptions? ParseArgs(string[] args, string workingDir)
         {
             StartUpOptions options = new StartUpOptions();
-            options.WokringDir = workingDir;
+            options.WorkingDir = workingDir;
             if (args != null && args.Length > 0)
             {
 

@@ -83,7 +83,7 @@ namespace Evernote.UI.Controllers
 
 		public virtual bool IsBrowserItem { get { return false; } }
 		public virtual bool IsScreenItem { get { return false; } }
-		public virtual bool IsClibpoardItem { get { return false; } }
+		public virtual bool IsClipboardItem { get { return false; } }
 	}
 
 	public class BrowserClipItem : ClipItem
@@ -192,7 +192,7 @@ namespace Evernote.UI.Controllers
 		}
 
 		#region Overrides of ClipItem
-		public override bool IsClibpoardItem{get{return true;}}
+		public override bool IsClipboardItem{get{return true;}}
 		#endregion
 
 		#region Implementation of IDataObject

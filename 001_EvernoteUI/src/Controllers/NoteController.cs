@@ -223,7 +223,7 @@ namespace Evernote.UI.Controllers
 		/// <summary>
 		/// Raised with the uids of the notes deleted for good when the trash is emptied.
 		/// </summary>
-		public event Action<HashSet<int>> AfterEmptyTresh;
+		public event Action<HashSet<int>> AfterEmptyTrash;
 
 		/// <summary>
 		/// Raised when the trash has been emptied.
@@ -366,7 +366,7 @@ namespace Evernote.UI.Controllers
 						?? NotebookController.Instance.SelectedNotebook;
 					return target == null ? 0 : target.Uid;
 				},
-				clip, clip != null && clip.IsClibpoardItem ? (IDataObject)clip : null, false, action, noteCreated);
+				clip, clip != null && clip.IsClipboardItem ? (IDataObject)clip : null, false, action, noteCreated);
 		}
 
 		/// <summary>
@@ -967,7 +967,7 @@ namespace Evernote.UI.Controllers
 
 		/// <summary>
 		/// Empties the trash on the database thread: its notes are deleted for good, the note list
-		/// is reloaded when it shows the trash, and NoteDeleted (Expunged), AfterEmptyTresh and
+		/// is reloaded when it shows the trash, and NoteDeleted (Expunged), AfterEmptyTrash and
 		/// TrashNotesCleared are raised.
 		/// </summary>
 		public void ClearTrashNotes(bool trashSelected)
@@ -994,7 +994,7 @@ namespace Evernote.UI.Controllers
 					LoadNoteList(string.Empty, -1, ReasonOfNoteLoad.Regular);
 				}
 				FireNoteDeleted(uids.Select(uid => new Note(uid) { IsDeletedNote = true }).ToList(), DeleteNotesReason.Expunged);
-				Action<HashSet<int>> afterEmptyTrash = AfterEmptyTresh;
+				Action<HashSet<int>> afterEmptyTrash = AfterEmptyTrash;
 				if (afterEmptyTrash != null)
 				{
 					afterEmptyTrash(new HashSet<int>(uids));

@@ -30,7 +30,7 @@ namespace Evernote.UI.Controllers
 			var choices = new List<KeyValuePair<string, string[]>>();
 			AddChoice(choices, dataObject, Resources.PasteSpec_FormattedText, NoteDragDropController.RichTextDataFormats);
 			AddChoice(choices, dataObject, Resources.PasteSpec_SimpleText, NoteDragDropController.TextDataFormats);
-			AddChoice(choices, dataObject, Resources.PasteSpec_Bitmap, NoteDragDropController.ImageDataFromats);
+			AddChoice(choices, dataObject, Resources.PasteSpec_Bitmap, NoteDragDropController.ImageDataFormats);
 			AddChoice(choices, dataObject, Resources.PasteSpec_FileDrop, new[] { DataFormats.FileDrop });
 
 			_control.lstFormats.DisplayMemberPath = "Key";

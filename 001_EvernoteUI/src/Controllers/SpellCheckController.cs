@@ -581,7 +581,7 @@ namespace Evernote.UI.Controllers
             }
 
             // Words with any digit, such as "v2", are always treated as correct.
-            if (ContainsDidgit(word))
+            if (ContainsDigit(word))
             {
                 return true;
             }
@@ -598,7 +598,7 @@ namespace Evernote.UI.Controllers
             return false;
         }
 
-        private bool ContainsDidgit(string word)
+        private bool ContainsDigit(string word)
         {
             foreach (char c in word)
             {
@@ -624,7 +624,7 @@ namespace Evernote.UI.Controllers
                 return null;
             }
             
-            if (ContainsDidgit(word))
+            if (ContainsDigit(word))
             {
                 return null;
             }

@@ -71,7 +71,7 @@ namespace Evernote.UI.Controllers
                 var undeletedResources = new List<Resource>(note.Resources.Where(r=> !r.IsDeleted));
                 var hasPdfResource = HasResourcesOfType(undeletedResources, NoteSummaryFlags.HasPdf); 
                 var hasAudioResource = HasResourcesOfType(undeletedResources, NoteSummaryFlags.HasAudio); 
-                var hasExelResource = HasResourcesOfType(undeletedResources, NoteSummaryFlags.HasExcel); 
+                var hasExcelResource = HasResourcesOfType(undeletedResources, NoteSummaryFlags.HasExcel); 
                 var hasPowerPointResource = HasResourcesOfType(undeletedResources, NoteSummaryFlags.HasPowerPoint); 
                 var hasWordResource = HasResourcesOfType(undeletedResources, NoteSummaryFlags.HasWord); 
 
@@ -80,7 +80,7 @@ namespace Evernote.UI.Controllers
 
                 // Only the five file types listed here count toward "multiple" and "none"; other
                 // attachment types leave every entry false, which selects the generic badge.
-                var hasResources = new List<bool> { hasAudioResource, hasWordResource, hasExelResource, hasPdfResource, hasPowerPointResource };
+                var hasResources = new List<bool> { hasAudioResource, hasWordResource, hasExcelResource, hasPdfResource, hasPowerPointResource };
                 var hasMoreThanOneResource = hasResources.Where(value => value).Count() > 1;
                 var hasNoResources = !hasResources.Contains(true);
 
@@ -114,7 +114,7 @@ namespace Evernote.UI.Controllers
                             badgeUri = new Uri(MultipleBadge, UriKind.Relative);
                         else if (hasWordResource)
                             badgeUri = new Uri(WordBadge, UriKind.Relative);
-                        else if (hasExelResource)
+                        else if (hasExcelResource)
                             badgeUri = new Uri(ExcelBadge, UriKind.Relative);
                         else if (hasPowerPointResource)
                             badgeUri = new Uri(PowerPointBadge, UriKind.Relative);

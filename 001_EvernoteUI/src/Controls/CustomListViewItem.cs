@@ -78,7 +78,7 @@ namespace Evernote.UI.Controls
                 if (parent != null)
                 {
                     NoteSource selectedNotesUids = new NoteSource(parent.SelectedItems.OfType<Note>().ToList());
-                    List<int> oldSelecetedIndexes = new List<int>();
+                    List<int> oldSelectedIndexes = new List<int>();
                     bool oldSelectionContainsMe = selectedNotesUids.Count > 1 && DataContext is Note && selectedNotesUids.Contains(((Note)DataContext).Uid);
                     // True only when neither Ctrl nor Shift is held.
                     bool controlIsNotDown = (Keyboard.Modifiers & ModifierKeys.Control) != ModifierKeys.Control && (Keyboard.Modifiers & ModifierKeys.Shift) != ModifierKeys.Shift;
@@ -103,7 +103,7 @@ namespace Evernote.UI.Controls
                                 if (controlIsNotDown)
                                 {
                                     EnsureMatrix(parentPanel, ref matrix);
-                                    oldSelecetedIndexes.AddRange(selectedNotesUids.NoteListReadOnly.Select((item) => GetNoteMatrixIndex(matrix, item)));
+                                    oldSelectedIndexes.AddRange(selectedNotesUids.NoteListReadOnly.Select((item) => GetNoteMatrixIndex(matrix, item)));
                                 }
                             }
                         }
@@ -145,10 +145,10 @@ namespace Evernote.UI.Controls
                             // Without a panel, Shift-click keeps the earlier selection: its
                             // indexes are recorded before the base click and each item is re-added
                             // afterwards.
-                            oldSelecetedIndexes.AddRange(selectedNotesUids.NoteListReadOnly.Select((item) => parent.Items.IndexOf(item)));
+                            oldSelectedIndexes.AddRange(selectedNotesUids.NoteListReadOnly.Select((item) => parent.Items.IndexOf(item)));
                             FireMouseLeftButtonDown(e);
 
-                            foreach (int index in oldSelecetedIndexes)
+                            foreach (int index in oldSelectedIndexes)
                             {
                                 parent.SelectedItems.Add(parent.Items[index]);
                             }

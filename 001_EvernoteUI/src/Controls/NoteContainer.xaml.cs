@@ -812,7 +812,7 @@ namespace Evernote.UI.Controls
             try
             {
                 // A manual slider move turns smart zoom off without saving that state.
-                UseSamrtZoom(false, false);
+                UseSmartZoom(false, false);
 
                 if (Controller != null)
                 {
@@ -837,16 +837,16 @@ namespace Evernote.UI.Controls
         {
             ZoomProps.CustomZoomSet = false;
             ZoomProps.AutoZoomEnabled = true;
-            UseSamrtZoom(true, true);
+            UseSmartZoom(true, true);
         }
 
         private void cbSmartZoom_Unchecked(object sender, RoutedEventArgs e)
         {
             ZoomProps.AutoZoomEnabled = false;
-            UseSamrtZoom(false, true);
+            UseSmartZoom(false, true);
         }
 
-        public void UseSamrtZoom(bool state, bool saveState)
+        public void UseSmartZoom(bool state, bool saveState)
         {
             try
             {
@@ -1198,11 +1198,11 @@ namespace Evernote.UI.Controls
             public string GroupByAdditional { get; private set; }
             public IValueConverter Converter { get; private set; }
 
-            public GroupProperties(string groupBy, string groupAddtional, IValueConverter converter)
+            public GroupProperties(string groupBy, string groupAdditional, IValueConverter converter)
             {
                 GroupBy = groupBy;
                 Converter = converter;
-                GroupByAdditional = groupAddtional;
+                GroupByAdditional = groupAdditional;
             }
         }
 

@@ -20,9 +20,9 @@ namespace Evernote.UI.Controls
         private MethodInfo _select;
         private MethodInfo _unselect;
 
-        public SelectionChangerWrapper(object selctionChangerInstance)
+        public SelectionChangerWrapper(object selectionChangerInstance)
         {
-            _instance = selctionChangerInstance;
+            _instance = selectionChangerInstance;
             _selectionChangerType = _instance.GetType();
 
             _begin = GetMethodInfo("Begin");

@@ -31,7 +31,7 @@ namespace Evernote.UI.Entities
 
 		public const string DefaultLanguageCode = "en-us";
 
-		public const string SatteliteResourceAssemblyName = "Evernote.resources.dll";
+		public const string SatelliteResourceAssemblyName = "Evernote.resources.dll";
 		public const string EvernoteDatabaseExt = ".exb";
 		public const string EvernoteFileResource = "Evernote.resources";
 		public const string DatabaseFolderName = "Databases";
@@ -95,10 +95,10 @@ namespace Evernote.UI.Entities
 
 		public const string KeySelectedWebCam = "SelectedWebCam";
 
-		public const string KeyViewSortFiels = "ViewSortField";
+		public const string KeyViewSortFields = "ViewSortField";
 		public const string KeyViewShowInGroups = "ViewShowInGroups";
 
-		public const string KeyToolbatButtonsType = "ToolbarButtonsType";
+		public const string KeyToolbarButtonsType = "ToolbarButtonsType";
 		public const string KeyDialogToolbarButtonsType = "DialogToolbarButtonsType";
         public const string KeyShowMessageBox = "ShowConfirmMessageBox";
         public const string KeySettingsOfGridView = "GridViewHeaderSettings";
@@ -150,7 +150,7 @@ namespace Evernote.UI.Entities
         public const string DefaultMailRecipient = "info@mailbox.example";
          public const string DefaultMailSubject = "Evernote rocks!";
 
-		public bool StorePasswrod { get; set; }
+		public bool StorePassword { get; set; }
 
 		private string _password;
 		private string _userName;
@@ -515,7 +515,7 @@ namespace Evernote.UI.Entities
 
 			string locPath = Path.Combine(ApplicationConstants.ApplicationDirectory, lang);
 
-			return File.Exists(Path.Combine(locPath, SatteliteResourceAssemblyName));
+			return File.Exists(Path.Combine(locPath, SatelliteResourceAssemblyName));
 		}
 
 		#endregion
@@ -716,9 +716,9 @@ namespace Evernote.UI.Entities
 				Rectangle workingArea = GeometryUtils.GetWorkingScreenAreaOrDefault(BaseController.GetMainWindow());
 				// The default is the working-area height in device pixels, which is later capped
 				// to the WPF-unit height. On a 150% display, 900 px becomes 600.
-				string heigth = GetEvernoteKeyValue(KeyHeight, workingArea.Height.ToString()) as string;
+				string height = GetEvernoteKeyValue(KeyHeight, workingArea.Height.ToString()) as string;
 				double h;
-                if (!string.IsNullOrEmpty(heigth) && Double.TryParse(heigth, out h))
+                if (!string.IsNullOrEmpty(height) && Double.TryParse(height, out h))
                 {
                     double screenHeight = GeometryUtils.GetWPFPixels(workingArea.Height);
                     // The registry value is not corrected. The cap applies only to the returned
@@ -891,10 +891,10 @@ namespace Evernote.UI.Entities
 		{
 			get
 			{
-                string unCorrrectedValues = GetEvernoteKeyValue(KeyTableValues, "") as string;
-                if (!string.IsNullOrEmpty(unCorrrectedValues))
+                string unCorrectedValues = GetEvernoteKeyValue(KeyTableValues, "") as string;
+                if (!string.IsNullOrEmpty(unCorrectedValues))
                 {
-                    _tableValues = unCorrrectedValues.Trim();
+                    _tableValues = unCorrectedValues.Trim();
                 }
 				return _tableValues;
 			}
@@ -1331,10 +1331,10 @@ namespace Evernote.UI.Entities
 			set
 			{
 				// Clearing the password also turns off storing it. A non-null value does not turn
-				// StorePasswrod back on.
+				// StorePassword back on.
 				if (value == null)
 				{
-					StorePasswrod = false;
+					StorePassword = false;
 				}
 
 				if (_password != value)
@@ -1883,11 +1883,11 @@ namespace Evernote.UI.Entities
 		{
 			get
 			{
-				return (int)GetEvernoteKeyValue(KeyViewSortFiels, -1);
+				return (int)GetEvernoteKeyValue(KeyViewSortFields, -1);
 			}
 			set
 			{
-				SetEvernoteKeyValue(KeyViewSortFiels, value);
+				SetEvernoteKeyValue(KeyViewSortFields, value);
 			}
 		}
 
@@ -2106,12 +2106,12 @@ namespace Evernote.UI.Entities
 		{
 			get
 			{
-				int type = (int)GetEvernoteKeyValue(KeyToolbatButtonsType, (int)ButtonsTypeEnum.TextAndIcon);
+				int type = (int)GetEvernoteKeyValue(KeyToolbarButtonsType, (int)ButtonsTypeEnum.TextAndIcon);
 				return (ButtonsTypeEnum)type;
 			}
 			set
 			{
-				SetEvernoteKeyValue(KeyToolbatButtonsType, (int)value);
+				SetEvernoteKeyValue(KeyToolbarButtonsType, (int)value);
 			}
 		}
 

@@ -441,7 +441,7 @@ namespace Evernote.UI.UIControllers
                 var password = _context.Password;
                 _initalPass = password;
                 _control.tbPassword.Password = password;
-                _control.cbRememberPass.IsChecked = _context.StorePasswrod;
+                _control.cbRememberPass.IsChecked = _context.StorePassword;
             }
             catch (Exception ex)
             {
@@ -463,7 +463,7 @@ namespace Evernote.UI.UIControllers
                     SyncController.Instance.Authenticate(_context.UserName, _context.Password);
                 }
                 // IsChecked may be null; only an explicit true stores the password.
-                _context.StorePasswrod = _control.cbRememberPass.IsChecked == true;
+                _context.StorePassword = _control.cbRememberPass.IsChecked == true;
                 ApplicationController.Instance.UpdateContext(_context);
             }
             catch (Exception ex)

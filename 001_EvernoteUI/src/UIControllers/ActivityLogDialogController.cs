@@ -113,10 +113,10 @@ namespace Evernote.UI.UIControllers
                 fileWatch = new Timer(1000.0);
                 fileWatch.Elapsed += FileWatch_Elapsed;
                 fileWatch.Start();
-                Action suscribe = SubscribeOnScrolling;
+                Action subscribe = SubscribeOnScrolling;
                 // Subscribing at idle priority skips the ScrollChanged events raised by the
                 // initial ScrollToEnd, so they are not taken as user scrolling.
-                BeginInvoke(suscribe, DispatcherPriority.ApplicationIdle);
+                BeginInvoke(subscribe, DispatcherPriority.ApplicationIdle);
 
             }
             catch (Exception ex)
@@ -222,7 +222,7 @@ namespace Evernote.UI.UIControllers
             }
         }
 
-        private void AppendLogString(string str, bool scrollWithSubscibe)
+        private void AppendLogString(string str, bool scrollWithSubscribe)
         {
             try
             {
@@ -247,7 +247,7 @@ namespace Evernote.UI.UIControllers
                     Control.btnCopyToClipboard.IsEnabled = true;
                 }
 
-                if (scrollWithSubscibe)
+                if (scrollWithSubscribe)
                 {
                     ScrollToEndIfNeed(previousOffset);
                 }

@@ -149,13 +149,13 @@ namespace Evernote.UI.UIControllers
 			return Window.GetWindow(control);
 		}
 
-		private delegate Window GetWindowDelgate();
+		private delegate Window GetWindowDelegate();
 
 		public static Window GetMainWindow()
 		{
-			GetWindowDelgate getWindowDelgate = GetWindow;
+			GetWindowDelegate getWindowDelegate = GetWindow;
 			if (Application.Current != null && Application.Current.Dispatcher != null)
-				return SafelyInvoker.Invoke(Application.Current.Dispatcher, getWindowDelgate) as Window;
+				return SafelyInvoker.Invoke(Application.Current.Dispatcher, getWindowDelegate) as Window;
 			return null; 
 		}
 

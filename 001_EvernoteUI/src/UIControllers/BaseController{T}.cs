@@ -414,7 +414,7 @@ namespace Evernote.UI.UIControllers
 		/// True once the application is shutting down, the controller is disposed, or it has no
 		/// control. Check it before touching Control.
 		/// </summary>
-		public bool IsDispoedOrNullControllOrShuttingDown
+		public bool IsDisposedOrNullControlOrShuttingDown
 		{
 			get
 			{

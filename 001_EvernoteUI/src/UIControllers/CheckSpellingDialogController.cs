@@ -20,13 +20,13 @@ namespace Evernote.UI.UIControllers
 
 		public static CheckSpellingDialogController CurrentController
 		{
-			get { return _currectController; }
+			get { return _currentController; }
 			protected set
 			{
 				if (value == null)
-					_currectController = null;
+					_currentController = null;
 				else
-					_currectController=value;      
+					_currentController=value;      
 				
 			}
 		}
@@ -257,7 +257,7 @@ namespace Evernote.UI.UIControllers
           }
           
 
-          MessageBoxController messageBoxController = MessageBoxController.CheckSplellingCompletedMessageBox(parent);
+          MessageBoxController messageBoxController = MessageBoxController.CheckSpellingCompletedMessageBox(parent);
           Note currentNote = NoteView.CurrentNote;
           if (currentNote != null)
             messageBoxController.NoteId = currentNote.Uid;
@@ -381,7 +381,7 @@ namespace Evernote.UI.UIControllers
 
     private NoteViewController _noteView=null;
     private HashSet<string> _ignoreList = null;
-    static CheckSpellingDialogController _currectController;
+    static CheckSpellingDialogController _currentController;
     private string currentMisspelledWord;
 
 	}

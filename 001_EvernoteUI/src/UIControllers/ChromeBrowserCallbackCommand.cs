@@ -11,7 +11,7 @@ namespace Evernote.UI.UIControllers
 
         Close,
 
-        BackroundSync,
+        BackgroundSync,
 
         NotACommand,
         RegistrationDone

@@ -256,7 +256,7 @@ namespace Evernote.UI.UIControllers
 							SafeCloseParentWindow();
 							break;
 
-						case ChromeBrowserCallbackCommand.BackroundSync:
+						case ChromeBrowserCallbackCommand.BackgroundSync:
 							AppCommands.Instance.Sync();
 							break;
 					}
@@ -884,7 +884,7 @@ namespace Evernote.UI.UIControllers
 					break;
 
 				case "backgroundsync":
-					cmd = ChromeBrowserCallbackCommand.BackroundSync;
+					cmd = ChromeBrowserCallbackCommand.BackgroundSync;
 					break;
 
 				case "registrationdone":

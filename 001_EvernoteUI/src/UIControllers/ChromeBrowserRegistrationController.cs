@@ -15,7 +15,7 @@ namespace Evernote.UI.UIControllers
 	{
 		private const string HTTPSSecret = "YOUR_HTTPS_SECRET";
 
-		private bool _captchHidden;
+		private bool _captchaHidden;
 
 		public ChromeBrowserRegistrationController()
 		{
@@ -103,7 +103,7 @@ namespace Evernote.UI.UIControllers
 
 		public void HideCaptcha()
 		{
-			if (_captchHidden)
+			if (_captchaHidden)
 			{
 				return;
 			}
@@ -114,7 +114,7 @@ namespace Evernote.UI.UIControllers
 				if (captchaElement != null)
 				{
 					captchaElement.Hide();
-					_captchHidden = true;
+					_captchaHidden = true;
 				}
 			}
 		}

@@ -355,10 +355,10 @@ namespace Evernote.UI.UIControllers
         }
 
         /// <summary>
-        /// showEncripted true keeps the index selected through Init; false clears the context
+        /// showEncrypted true keeps the index selected through Init; false clears the context
         /// completely.
         /// </summary>
-        private void CloseEncryptedText(Note note, bool showEncripted)
+        private void CloseEncryptedText(Note note, bool showEncrypted)
         {
             if (note == null)
                 return;
@@ -384,7 +384,7 @@ namespace Evernote.UI.UIControllers
 
                     _control.Controller.ChromeWrapper.ClearUndoRedoStack();
 
-                    if (showEncripted)
+                    if (showEncrypted)
                         Init(note);
                     else
                         note.DecryptedRegion = null;

@@ -7,7 +7,7 @@ namespace Evernote.UI.UIControllers
     {
         Constructor,
 
-        ControlItialized,
+        ControlInitialized,
 
         ControlLoaded
     }

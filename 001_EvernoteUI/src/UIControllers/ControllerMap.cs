@@ -52,7 +52,7 @@ namespace Evernote.UI.UIControllers
 			infos.Add(new ControllerInfo()
 			{
 				Controller = typeof(TaglistController),
-				AssignTime = ControllerAssignTime.ControlItialized
+				AssignTime = ControllerAssignTime.ControlInitialized
 			});
 			_map.Add(typeof(Controls.TagList), infos);
 
@@ -61,7 +61,7 @@ namespace Evernote.UI.UIControllers
 			infos.Add(new ControllerInfo()
 			{
 				Controller = typeof(NotebookListController),
-				AssignTime = ControllerAssignTime.ControlItialized
+				AssignTime = ControllerAssignTime.ControlInitialized
 			});
 			_map.Add(typeof(Controls.NotebookList), infos);
 		}
@@ -70,7 +70,7 @@ namespace Evernote.UI.UIControllers
 		{
 			try
 			{
-				this.InitControllers(obj, ControllerAssignTime.ControlItialized);
+				this.InitControllers(obj, ControllerAssignTime.ControlInitialized);
 			}
 			catch (Exception exception)
 			{

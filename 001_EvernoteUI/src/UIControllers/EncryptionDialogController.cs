@@ -14,7 +14,7 @@ namespace Evernote.UI.UIControllers
     public class EncryptionDialogController : CloseOnNoteDeletedController<EncryptionDialog>
     {
         private const int MinPassLen = 4;
-        private string _oldPasshint = null;
+        private string _oldPassHint = null;
 
         public EncryptionDialogController(EncryptionDialog control)
             : base(control)
@@ -45,7 +45,7 @@ namespace Evernote.UI.UIControllers
         {
             try
             {
-                _oldPasshint = Facade.EncryptionManager.GetOldPassphraseHint();
+                _oldPassHint = Facade.EncryptionManager.GetOldPassphraseHint();
             }
             catch (Exception ex)
             {
@@ -64,7 +64,7 @@ namespace Evernote.UI.UIControllers
                 _control.lblReenter.IsEnabled = !useOldPass;
                 _control.lblHint.IsEnabled = !useOldPass;
                 _control.txtHint.IsEnabled = !useOldPass;
-                _control.txtHint.Text = useOldPass ? _oldPasshint : string.Empty;
+                _control.txtHint.Text = useOldPass ? _oldPassHint : string.Empty;
             }
             catch (Exception ex)
             {

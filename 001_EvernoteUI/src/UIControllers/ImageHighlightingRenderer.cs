@@ -24,9 +24,9 @@ namespace Evernote.UI.UIControllers
 		/// Alpha 127 out of 255 is about half opacity, so the text under the highlight stays
 		/// readable.
 		/// </summary>
-		private static int _hightlitingAlpha = 127;
-		private static Color _hightlitingColor = Color.Yellow;
-		private static Pen _hightlitingFramePen = Pens.Yellow;
+		private static int _highlightingAlpha = 127;
+		private static Color _highlightingColor = Color.Yellow;
+		private static Pen _highlightingFramePen = Pens.Yellow;
 		/// <summary>
 		/// Each box grows by 2 pixels on every side; a 10x10 box at (5,5) becomes 14x14 at (3,3).
 		/// </summary>
@@ -82,7 +82,7 @@ namespace Evernote.UI.UIControllers
             // A null result means the recognition data was missing or unparsable.
             if (rectangles == null || rectangles.Count() == 0)
                 return false;
-            using (var brush = new SolidBrush(Color.FromArgb(_hightlitingAlpha, _hightlitingColor)))
+            using (var brush = new SolidBrush(Color.FromArgb(_highlightingAlpha, _highlightingColor)))
             {
                 foreach (var rectangle in rectangles)
                     gx.FillRectangle(brush, rectangle);

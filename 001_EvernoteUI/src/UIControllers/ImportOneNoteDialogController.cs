@@ -25,7 +25,7 @@ namespace Evernote.UI.UIControllers
         private Transaction _transaction;
         private Notebook _importNotebook;
         private Tag _noteTag;
-        private Steps _step = Steps.Fisrt;
+        private Steps _step = Steps.First;
         private readonly List<int> _noteList;
         private readonly List<int> _importedTags = new List<int>();
         private string _notebookName;
@@ -105,7 +105,7 @@ namespace Evernote.UI.UIControllers
             _control.Dialog.btnNext.IsEnabled = true;
             if(_step == Steps.Second)
             {
-                _step = Steps.Fisrt;
+                _step = Steps.First;
                 _control.Dialog.btnBack.IsEnabled = false;
                 _control.Dialog.txtHeader.Text = Resources.OneNoteImport_FirstHeader;
                 _control.Dialog.txtInforamtion.Text = Resources.OneNoteImport_FirstInformation;
@@ -126,7 +126,7 @@ namespace Evernote.UI.UIControllers
             // A fresh list on every click; the Second step uses it only to count the checked
             // sections, and the Third step builds it again before starting the import.
             IList list = new List<Section>();
-            if (_step == Steps.Fisrt)
+            if (_step == Steps.First)
             {
                 _step = Steps.Second;
                 BaseVisible = false;

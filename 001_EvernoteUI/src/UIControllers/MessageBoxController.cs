@@ -855,7 +855,7 @@ namespace Evernote.UI.UIControllers
             return wnd.Controller;
         }
 
-        public static MessageBoxController CheckSplellingCompletedMessageBox( Window wnd )
+        public static MessageBoxController CheckSpellingCompletedMessageBox( Window wnd )
         {
             return CreateMessageBoxSmall( wnd, Resources.MessageBoxController_CheckSpellingCompleted, MessageBoxButton.OK );
         }

@@ -908,7 +908,7 @@ namespace Evernote.UI.UIControllers
 		{
 			try
 			{
-				if (IsDispoedOrNullControllOrShuttingDown) { return; }
+				if (IsDisposedOrNullControlOrShuttingDown) { return; }
 				if ((!(_control.ListView.SelectedItem is Note)) && (_control.ListView.SelectedItem != null))
 				{
 					return;
@@ -916,9 +916,9 @@ namespace Evernote.UI.UIControllers
 
 				var newSelectedNote = (Note)_control.ListView.SelectedItem;
 
-				var selecedNotes = GetSelectedNotes();
+				var selectedNotes = GetSelectedNotes();
 
-				if (selecedNotes.Count > 1)
+				if (selectedNotes.Count > 1)
 				{
 					NoteController.Instance.FireBeforeNoteChanging(newSelectedNote);
 				}
@@ -927,7 +927,7 @@ namespace Evernote.UI.UIControllers
 
 				// With several notes selected, only the change events fire, and no note is shown.
 				// A null selection still clears the note view.
-				if (selecedNotes.Count == 1 || newSelectedNote == null)
+				if (selectedNotes.Count == 1 || newSelectedNote == null)
 				{
 					DisplaySelectedNote(newSelectedNote);
 				}
@@ -2065,7 +2065,7 @@ namespace Evernote.UI.UIControllers
 		/// In fact, it updates title and source URL
 		/// </summary>
 		/// <param name="note"></param>
-		public void UpdateNoteProperites(Note note)
+		public void UpdateNoteProperties(Note note)
 		{
 			try
 			{

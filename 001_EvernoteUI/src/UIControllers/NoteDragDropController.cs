@@ -85,7 +85,7 @@ namespace Evernote.UI.UIControllers
             DataFormats.Text
         };
 
-        public static readonly HashSet<string> ImageDataFromats = new HashSet<string>
+        public static readonly HashSet<string> ImageDataFormats = new HashSet<string>
         {
             DataFormats.Bitmap,
             DataFormats.Dib,
@@ -102,7 +102,7 @@ namespace Evernote.UI.UIControllers
         {
             {DataFormatType.KeyRichTextDataFormats, RichTextDataFormats},
             {DataFormatType.KeyTextDataFormats, TextDataFormats},
-            {DataFormatType.KeyImageDataFormats, ImageDataFromats}
+            {DataFormatType.KeyImageDataFormats, ImageDataFormats}
         };
 
         /// <summary>
@@ -155,7 +155,7 @@ namespace Evernote.UI.UIControllers
             SupportedDataFormats = new HashSet<string>();
             InitSupportedDataFormats(RichTextDataFormats);
             InitSupportedDataFormats(TextDataFormats);
-            InitSupportedDataFormats(ImageDataFromats);
+            InitSupportedDataFormats(ImageDataFormats);
             InitSupportedDataFormats(OLAttachmentDataFormats);
             // SupportedDataFormats is filled before any paste or drop check reads it. The all-text
             // group is added to GroupedDataFormatTypes only here, after its set is built.

@@ -858,7 +858,7 @@ namespace Evernote.UI.UIControllers
                                          };
                     tb.SetBinding(TextBox.TextProperty, b);
 
-                    _containerController.UpdateNoteProperites(CurrentNote);
+                    _containerController.UpdateNoteProperties(CurrentNote);
                 }
             }
             catch (Exception ex)
@@ -1441,7 +1441,7 @@ namespace Evernote.UI.UIControllers
                 // in the note list without waiting for a commit.
                 if (e.Key == Key.Enter || (e.Key == Key.Enter && (InputLanguageManager.Current.CurrentInputLanguage.Name.ToLower() == JP_CULTURE && sender == _control.txtAuthor)))
                 {
-                    _containerController.UpdateNoteProperites(CurrentNote);
+                    _containerController.UpdateNoteProperties(CurrentNote);
                     ((TextBox)sender).ScrollToHome();
 
                     // Move the keyboard focus to the NoteView so that it leaves the text box

@@ -54,7 +54,7 @@ namespace Evernote.UI.UIControllers
 
 				ApplicationController.Instance.BeforeApplicationClosing += Instance_BeforeApplicationClosing;
 				NoteController.Instance.NoteDeleted += Instance_NoteDeleted;
-				NoteController.Instance.AfterEmptyTresh += AfterNotesDeleted;
+				NoteController.Instance.AfterEmptyTrash += AfterNotesDeleted;
 				NotebookController.Instance.NotebookListChanged += Instance_NotebookListChanged;
 				Facade.OnBeforeDatabaseClose += Facade_OnBeforeDatabaseClose;
 
@@ -350,7 +350,7 @@ namespace Evernote.UI.UIControllers
 
 			ApplicationController.Instance.BeforeApplicationClosing -= Instance_BeforeApplicationClosing;
 			NoteController.Instance.NoteDeleted -= Instance_NoteDeleted;
-			NoteController.Instance.AfterEmptyTresh -= AfterNotesDeleted;
+			NoteController.Instance.AfterEmptyTrash -= AfterNotesDeleted;
 			NotebookController.Instance.NotebookListChanged -= Instance_NotebookListChanged;
 			Facade.OnBeforeDatabaseClose -= Facade_OnBeforeDatabaseClose;
 

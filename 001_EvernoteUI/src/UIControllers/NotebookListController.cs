@@ -658,7 +658,7 @@ namespace Evernote.UI.UIControllers
                             ExecuteRemove();
                             break;
 
-                        case CategoryMenuItem.Remane:
+                        case CategoryMenuItem.Rename:
                             ExecuteRename();
                             break;
 

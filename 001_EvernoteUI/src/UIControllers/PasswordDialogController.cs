@@ -195,7 +195,7 @@ namespace Evernote.UI.UIControllers
                         {
                             // The context is updated only when "remember" is checked, so an
                             // unchecked box leaves the stored-password setting unchanged.
-                            ctrl.CurrentContext.StorePasswrod = remember;
+                            ctrl.CurrentContext.StorePassword = remember;
                             ctrl.UpdateContext(ctrl.CurrentContext);
                         }
                         ResetProgress();

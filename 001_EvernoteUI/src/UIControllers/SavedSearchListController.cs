@@ -366,7 +366,7 @@ namespace Evernote.UI.UIControllers
                     case CategoryMenuItem.Delete:
                         ExecuteRemove();
                         break;
-                    case CategoryMenuItem.Remane:
+                    case CategoryMenuItem.Rename:
                         ExecutedRename();
                         break;
                     case CategoryMenuItem.Properties:

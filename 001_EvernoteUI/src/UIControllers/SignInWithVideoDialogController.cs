@@ -1318,14 +1318,14 @@ namespace Evernote.UI.UIControllers
                     _control.lbLoginError.Content = string.Empty;
                     if (File.Exists(fullpath))
                     {
-                        bool storePasswrod = _control.cbStaySignedIn.IsChecked == true;
+                        bool storePassword = _control.cbStaySignedIn.IsChecked == true;
                         var ctx = ApplicationController.Instance.CurrentContext;
                         ctx.UserName = Login;
                         ctx.Password = Password;
-                        ctx.StorePasswrod = storePasswrod;
+                        ctx.StorePassword = storePassword;
                         // Context credentials are set before OpenDatabase here, whereas the online
                         // path sets them only after it succeeds.
-                        if (!Facade.OpenDatabase(fullpath, Login, storePasswrod ? Password : null, _control))
+                        if (!Facade.OpenDatabase(fullpath, Login, storePassword ? Password : null, _control))
                         {
                             EnableInput(true);
                             return false;
@@ -1439,17 +1439,17 @@ namespace Evernote.UI.UIControllers
                             File.Copy(evernote31file, fullpath);
                         }
                     }
-                    bool storePasswrod = _control.cbStaySignedIn.IsChecked == true;
+                    bool storePassword = _control.cbStaySignedIn.IsChecked == true;
                     // The password is passed to OpenDatabase only when "stay signed in" is
                     // checked; otherwise null is passed.
-                    if (!Facade.OpenDatabase(fullpath, Login, storePasswrod ? Password : null, _control))
+                    if (!Facade.OpenDatabase(fullpath, Login, storePassword ? Password : null, _control))
                     {
                         return;
                     }
                     var ctx = ApplicationController.Instance.CurrentContext;
                     ctx.Password = Password;
                     ctx.UserName = Login;
-                    ctx.StorePasswrod = storePasswrod;
+                    ctx.StorePassword = storePassword;
                     // Cleared before Close so EnsureClosed shows the main window instead of
                     // shutting the application down.
                     _isReallyClose = false;

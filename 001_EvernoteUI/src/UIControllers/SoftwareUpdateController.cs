@@ -179,18 +179,18 @@ namespace Evernote.UI.UIControllers
 
     private void SafeEnableDownloadButton( bool value )
     {
-      Action<bool> ed = EanbleDownloadButton;
+      Action<bool> ed = EnableDownloadButton;
       Invoke( ed, value );
     }
 
     public static SoftwareUpdateController CreateForm( string description )
     {
       SoftwareUpdateForm form = new SoftwareUpdateForm();
-      form.Controller.SetDecription( description );
+      form.Controller.SetDescription( description );
       return form.Controller;
     }
 
-    private void SetDecription( string description )
+    private void SetDescription( string description )
     {
       try
       {
@@ -343,7 +343,7 @@ namespace Evernote.UI.UIControllers
       Invoke( _setProgress, value );
     }
 
-    private void EanbleDownloadButton( bool value )
+    private void EnableDownloadButton( bool value )
     {
       _control.btnDownload.IsEnabled = value;
     }

@@ -5,7 +5,7 @@ namespace Evernote.UI.UIControllers
     /// </summary>
     public enum Steps
     {
-        Fisrt,
+        First,
 
         Second,
 

@@ -368,7 +368,7 @@ namespace Evernote.UI.UIControllers
 									mi.IsEnabled = isHeader || !selectionCaseIsDetected;
 									mi.Header = isHeader ? Resources.TagsMenu_CreateTag : Resources.TagsMenu_CreateSubTag;
 									break;
-								case CategoryMenuItem.Remane:
+								case CategoryMenuItem.Rename:
 									mi.IsEnabled = !isHeader && !selectionCaseIsDetected;
 									break;
 								case CategoryMenuItem.Delete:
@@ -778,7 +778,7 @@ namespace Evernote.UI.UIControllers
 					case CategoryMenuItem.Delete:
 						ExecuteRemove();
 						break;
-					case CategoryMenuItem.Remane:
+					case CategoryMenuItem.Rename:
 						ExecutedRename();
 						break;
 					case CategoryMenuItem.Hide:

@@ -151,7 +151,7 @@ namespace Evernote.UI.UIControllers
 			{
 				_canCapture = WebCamViewWrapper.IsWebCamPresent;
 				_control.btnCapture.Focus();
-				InvaliateButtonsStates();
+				InvalidateButtonsStates();
 				SetWebCam();
 			}
 			catch (Exception e)
@@ -160,7 +160,7 @@ namespace Evernote.UI.UIControllers
 			}
 		}
 
-		private void InvaliateButtonsStates()
+		private void InvalidateButtonsStates()
 		{
 			_control.btnCapture.IsEnabled = _canCapture;
 			_control.btnAddToEvernote.IsEnabled = _canCapture;
@@ -216,7 +216,7 @@ namespace Evernote.UI.UIControllers
 				// Toggles between a frozen snapshot and live preview, so the capture button also
 				// works as recapture.
 				_captured = !_captured;
-				InvaliateButtonsStates();
+				InvalidateButtonsStates();
 			}
 			catch (Exception e2)
 			{

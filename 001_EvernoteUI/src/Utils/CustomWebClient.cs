@@ -275,7 +275,7 @@ namespace Evernote.UI.Utils
 					}
 				}
 			}
-			private const string Diggest = "Digest";
+			private const string Digest = "Digest";
 			private const string Basic = "Basic";
 			private const bool Handle403Error = false;
 			private bool _error403CertNeed = false;
@@ -367,11 +367,11 @@ namespace Evernote.UI.Utils
 
 					if (ex.Response is HttpWebResponse && OnProxyCredentialsRequested != null)
 					{
-						HttpWebResponse webRsponce = (HttpWebResponse)ex.Response;
+						HttpWebResponse webResponse = (HttpWebResponse)ex.Response;
 						// On an accepted challenge the error response itself is returned; callers
 						// retry because AuthenticationError is set.
-						retResponse = webRsponce;
-						int errorCode = (int)webRsponce.StatusCode;
+						retResponse = webResponse;
+						int errorCode = (int)webResponse.StatusCode;
 						string login = null;
 						string password = null;
 						string domain = null;
@@ -393,7 +393,7 @@ namespace Evernote.UI.Utils
 
 									// The callback fills login and password by ref; returning true
 									// means a retry with these credentials.
-									if (OnProxyCredentialsRequested(endpoint, realm, ref login, ref password, request, webRsponce))
+									if (OnProxyCredentialsRequested(endpoint, realm, ref login, ref password, request, webResponse))
 									{
 										AuthenticationError = true;
 										ParseLogin(login, out login, out domain);
@@ -409,7 +409,7 @@ namespace Evernote.UI.Utils
 								lock (_lockCheck)
 								{
 									realm = ParseRealm(retResponse.Headers[HttpResponseHeader.WwwAuthenticate]);
-									if (OnProxyCredentialsRequested(request.RequestUri, realm, ref login, ref password, request, webRsponce))
+									if (OnProxyCredentialsRequested(request.RequestUri, realm, ref login, ref password, request, webResponse))
 									{
 										AuthenticationError = true;
 										ParseLogin(login, out login, out domain);
@@ -428,12 +428,12 @@ namespace Evernote.UI.Utils
 						{
 							try
 							{
-								ex.Data["StatusCode"] = string.Format("'{0}' - ({1})", errorCode, webRsponce.StatusCode);
-								ex.Data["Description"] = webRsponce.StatusDescription;
+								ex.Data["StatusCode"] = string.Format("'{0}' - ({1})", errorCode, webResponse.StatusCode);
+								ex.Data["Description"] = webResponse.StatusDescription;
 
 								ex.Data["Endpoint"] = GetServiceEndPoint(request);
 								ex.Data["RequestHeaders"] = GetHeadersForLog(request.Headers);
-								ex.Data["ResponseHeaders"] = GetHeadersForLog(webRsponce.Headers);
+								ex.Data["ResponseHeaders"] = GetHeadersForLog(webResponse.Headers);
 
 								Logger.Instance.Error(ex);
 							}
@@ -488,9 +488,9 @@ namespace Evernote.UI.Utils
 						CredentialsCache = new CredentialCache();
 					// Remove before Add because CredentialCache.Add throws on a duplicate key; the
 					// same credential is stored for both Digest and Basic.
-					CredentialsCache.Remove(proxyHost, Diggest);
+					CredentialsCache.Remove(proxyHost, Digest);
 					CredentialsCache.Remove(proxyHost, Basic);
-					CredentialsCache.Add(proxyHost, Diggest, credentials);
+					CredentialsCache.Add(proxyHost, Digest, credentials);
 					CredentialsCache.Add(proxyHost, Basic, credentials);
 				}
 			}

@@ -10,8 +10,8 @@ namespace Evernote.UI.Utils
 {
     public static class ImageUtils
     {
-        public const string ApplicaitonIconPath = "LocalResources/Evernote.ico";
-        public const string ApplicaitonTratIconPath = "LocalResources/EvernoteTray.ico";
+        public const string ApplicationIconPath = "LocalResources/Evernote.ico";
+        public const string ApplicationTrayIconPath = "LocalResources/EvernoteTray.ico";
 
         [DllImport("gdi32.dll")]
         private static extern bool DeleteObject(IntPtr hObject);
@@ -23,7 +23,7 @@ namespace Evernote.UI.Utils
         /// </summary>
         public static Icon GetTrayIcon()
         {
-            Uri resource = new Uri(ApplicaitonTratIconPath, UriKind.Relative);
+            Uri resource = new Uri(ApplicationTrayIconPath, UriKind.Relative);
             System.Windows.Resources.StreamResourceInfo info = Application.GetResourceStream(resource);
 
             if (info != null && info.Stream != null)
@@ -40,7 +40,7 @@ namespace Evernote.UI.Utils
 
         public static Icon GetApplicationIcon()
         {
-            Uri resource = new Uri(ApplicaitonIconPath, UriKind.Relative);
+            Uri resource = new Uri(ApplicationIconPath, UriKind.Relative);
             System.Windows.Resources.StreamResourceInfo info = Application.GetResourceStream(resource);
 
             if (info != null && info.Stream != null)
@@ -56,7 +56,7 @@ namespace Evernote.UI.Utils
 
         public static Icon GetApplicationIcon(int width, int height)
         {
-            Uri resource = new Uri(ApplicaitonIconPath, UriKind.Relative);
+            Uri resource = new Uri(ApplicationIconPath, UriKind.Relative);
             System.Windows.Resources.StreamResourceInfo info = Application.GetResourceStream(resource);
 
             if (info != null && info.Stream != null)

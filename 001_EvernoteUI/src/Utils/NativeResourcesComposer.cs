@@ -23,7 +23,7 @@ namespace Evernote.UI.Utils
         /// Prefix added to each string key before the resource lookup. The key without the prefix
         /// is used as the XML tag.
         /// </summary>
-        private const string ResourcePreffix = "NATIVE_";
+        private const string ResourcePrefix = "NATIVE_";
         static string[] StringResources = {
                                               "SCREENCAPTURE_RECTSIZETIP",
                                               "SCREENCAPTURE_DESKTOPTITLE",
@@ -83,7 +83,7 @@ namespace Evernote.UI.Utils
                 // A missing resource comes back as null, which AppendFormat writes as an empty
                 // element. Values are written without escaping, so markup characters in a text go
                 // straight into the XML.
-                WriteTag(builder, stringKey, Properties.Resources.ResourceManager.GetString(ResourcePreffix + stringKey, uiCulture), false);
+                WriteTag(builder, stringKey, Properties.Resources.ResourceManager.GetString(ResourcePrefix + stringKey, uiCulture), false);
             }
             builder.AppendLine("</STRING>");
         }

@@ -201,28 +201,28 @@ namespace Evernote.Core.Entities
         {
             if (source != null && destination != null && source is Tag && destination is Tag)
             {
-                Tag custumSource = (Tag)source;
-                Tag custumDestination = (Tag)destination;
+                Tag customSource = (Tag)source;
+                Tag customDestination = (Tag)destination;
 
                 try
                 {
 
-                    custumDestination.BeginEdit();
-                    custumDestination.Name = custumSource.Name;
-                    custumDestination.ParentTag = custumSource.ParentTag;
+                    customDestination.BeginEdit();
+                    customDestination.Name = customSource.Name;
+                    customDestination.ParentTag = customSource.ParentTag;
 
                     // Both tags stop listening before the shared list is assigned; only the
                     // destination listens afterwards.
-                    custumDestination.UnSubscribeNotesChangedEvent();
-                    custumSource.UnSubscribeNotesChangedEvent();
-                    custumDestination.Notes = custumSource.Notes;
+                    customDestination.UnSubscribeNotesChangedEvent();
+                    customSource.UnSubscribeNotesChangedEvent();
+                    customDestination.Notes = customSource.Notes;
                     // Reset last, because the setters above add change flags.
-                    custumDestination.Changes = TagChanges.None;
+                    customDestination.Changes = TagChanges.None;
     
                 }
                 finally
                 {
-                    custumDestination.EndEdit();
+                    customDestination.EndEdit();
                 }
 
             }

@@ -34,9 +34,9 @@ namespace Evernote.Core.NativeObjects
             bool res = Encrypt(ref dataIntPtr, ref size, password);
             if (res)
             {
-                byte[] rdataManag;
-                ArrayUtils.CreateArray(dataIntPtr, size, out rdataManag, true);
-                text = Convert.ToBase64String(rdataManag);
+                byte[] rdataManager;
+                ArrayUtils.CreateArray(dataIntPtr, size, out rdataManager, true);
+                text = Convert.ToBase64String(rdataManager);
             }
             return res;
         }
@@ -53,9 +53,9 @@ namespace Evernote.Core.NativeObjects
             bool res = Decrypt(ref dataIntPtr, ref size, password);
             if (res)
             {
-                byte[] dataManag;
-                ArrayUtils.CreateArray(dataIntPtr, size, out dataManag, true);
-                text = System.Text.Encoding.UTF8.GetString(dataManag);
+                byte[] dataManager;
+                ArrayUtils.CreateArray(dataIntPtr, size, out dataManager, true);
+                text = System.Text.Encoding.UTF8.GetString(dataManager);
             }
             return res;
         }

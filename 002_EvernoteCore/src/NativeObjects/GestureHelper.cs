@@ -18,7 +18,7 @@ namespace Evernote.Core.NativeObjects
 
         [DllImport("Evernote.NativeCore.dll")]
 		private static extern void GuestureHelper_SetGestureHelperCallbacks(IntPtr instance,
-			OnPanGesture panGesure,	OnZoomGesture zoomGesture);
+			OnPanGesture panGesture,	OnZoomGesture zoomGesture);
 
         public GestureHelper()
         {
@@ -33,7 +33,7 @@ namespace Evernote.Core.NativeObjects
 		{
 			GuestureHelper_SetGestureHelperCallbacks(
 				instance: this,
-				panGesure: OnPanGesture,
+				panGesture: OnPanGesture,
 				zoomGesture: OnZoomGesture
 				);
 		}
@@ -42,7 +42,7 @@ namespace Evernote.Core.NativeObjects
 		{
 			GuestureHelper_SetGestureHelperCallbacks(
 				instance: this,
-				panGesure: null,
+				panGesture: null,
 				zoomGesture: null
 				);
 		}

@@ -446,7 +446,7 @@ namespace Evernote.Core.TaskProcessorCore
                 return;
             }
 
-            TaskProcessor prossessorToUse = null;
+            TaskProcessor processorToUse = null;
 
             if (string.IsNullOrEmpty(task.Category))
             {
@@ -475,7 +475,7 @@ namespace Evernote.Core.TaskProcessorCore
                         if (taskCount < minTaskCount)
                         {
                             minTaskCount = taskCount;
-                            prossessorToUse = processor;
+                            processorToUse = processor;
                         }
                     }
                 } 
@@ -483,19 +483,19 @@ namespace Evernote.Core.TaskProcessorCore
                 {
                     // Unknown categories fall back to the first Default processor rather than
                     // failing.
-                    prossessorToUse = threads[DefaultPumpCategory][0];
+                    processorToUse = threads[DefaultPumpCategory][0];
                 }
             }
 
             // Thrown when neither the category nor the Default category has any registered
             // processor.
-            if (prossessorToUse == null)
+            if (processorToUse == null)
             {
                 throw new TaskProcessorException("TaskProcessor with category " + task.Category + " is missing");
             }
 
             // Enqueued outside sync; the processor's own lock protects its queue.
-            prossessorToUse.EnqueTask(task);
+            processorToUse.EnqueTask(task);
         }
 
         public List<TaskProcessor> GetProcessors(string category)

@@ -30,7 +30,7 @@ namespace edcPlugins
         protected System.Net.UploadProgressChangedEventHandler m_progressHandler;
         protected System.Net.UploadDataCompletedEventHandler m_completeHandler;
 
-        public void SetEventHanlders(System.Net.UploadProgressChangedEventHandler progressHandler, System.Net.UploadDataCompletedEventHandler completeHandler)
+        public void SetEventHandlers(System.Net.UploadProgressChangedEventHandler progressHandler, System.Net.UploadDataCompletedEventHandler completeHandler)
         {
             m_progressHandler = progressHandler;
             m_completeHandler = completeHandler;
@@ -183,7 +183,7 @@ namespace edcPlugins
 
         /// <summary>
         /// Always returns true once the request is started; the outcome arrives later through the
-        /// completion handler set by SetEventHanlders, so that must be called first.
+        /// completion handler set by SetEventHandlers, so that must be called first.
         /// </summary>
         public bool UploadImage(DropboxAccessTokenData token, string filename, string contenttype, byte[] image)
         {

@@ -58,7 +58,7 @@ namespace edcPlugins
             {
                 // Handlers are set here, before any upload, so every later UploadImage reports
                 // into this instance.
-                m_api.SetEventHanlders(new UploadProgressChangedEventHandler(m_uploadProgressChanged),
+                m_api.SetEventHandlers(new UploadProgressChangedEventHandler(m_uploadProgressChanged),
                                                   new UploadDataCompletedEventHandler(m_uploadDataCompleted));
                 m_requestToken = m_api.GetRequestToken();
                 

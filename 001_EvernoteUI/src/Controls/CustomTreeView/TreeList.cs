@@ -169,8 +169,8 @@ namespace Evernote.UI.Controls.CustomTreeView
         {
           // Offset is in items, not pixels, so the item index minus half the viewport count
           // roughly centres it; e.g. index 40 with a viewport of 10.6 items gives offset 35.
-          double vertivalOffset = Items.IndexOf(item) - Math.Truncate((viewer.ViewportHeight / 2));
-          viewer.ScrollToVerticalOffset(vertivalOffset);
+          double verticalOffset = Items.IndexOf(item) - Math.Truncate((viewer.ViewportHeight / 2));
+          viewer.ScrollToVerticalOffset(verticalOffset);
         }
       }
     }

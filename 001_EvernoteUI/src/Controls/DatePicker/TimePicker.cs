@@ -581,7 +581,7 @@ namespace Evernote.UI.Controls.DatePicker
                             SelectedHour = MathUtil.ValidateNumber(pressedNumber, HourMinValue, HourMaxValue);
                             selectedDate = SelectedHour.ToString();
 
-                            AdjustCarretIndexOrMoveToNeighbour(_hours, _minutes);
+                            AdjustCaretIndexOrMoveToNeighbour(_hours, _minutes);
                         }
                         else if (changes == Changes.Minute)
                         {
@@ -592,7 +592,7 @@ namespace Evernote.UI.Controls.DatePicker
                             // below.
                             _currentlySelectedTextBox.Text = selectedDate;
                             _currentlySelectedTextBox.CaretIndex = 2;
-                            AdjustCarretIndexOrMoveToNeighbour(_minutes, _timeFormat);
+                            AdjustCaretIndexOrMoveToNeighbour(_minutes, _timeFormat);
                         }
 
                         // If removing the selection left the box empty, the validated value is
@@ -717,7 +717,7 @@ namespace Evernote.UI.Controls.DatePicker
             }
         }
 
-        private static void AdjustCarretIndexOrMoveToNeighbour(TextBox current, TextBox neighbour)
+        private static void AdjustCaretIndexOrMoveToNeighbour(TextBox current, TextBox neighbour)
         {
             // Despite the name, this only moves the caret off position 0; the neighbour is never
             // focused.
