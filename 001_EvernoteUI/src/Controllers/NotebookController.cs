@@ -141,7 +141,7 @@ namespace Evernote.UI.Controllers
 
                             var newIndex = collectionLevel.IndexOf(notebook);
                             (newItems[0].Parent == null ?
-                                _notebooks[0].Items : (NotebookListSource)(object)newItems[0].Parent.Items).Move(indexItem, newIndex);
+                                _notebooks[0].Items : newItems[0].Parent.Items).Move(indexItem, newIndex);
                         }
                     }
 				}

@@ -109,11 +109,11 @@ namespace Evernote.UI.UIControllers
 					// Saves only when the choice differs from the stored default by Uid or by
 					// name, so an unchanged choice writes nothing.
 					if (backup == null
-						|| (notebook.Uid != (int)backup.Uid
+						|| (notebook.Uid != backup.Uid
 							|| notebook.Name != backup.Name)
 						)
 					{
-						Facade.AppSettingsManager.DefaultClippingNotebook = (Notebook)notebook;
+						Facade.AppSettingsManager.DefaultClippingNotebook = notebook;
 					}
 				}
 				else if (Facade.AppSettingsManager.DefaultClippingNotebook != null && _control.rbUseSelectNotebook.IsEnabled)

@@ -153,7 +153,7 @@ namespace Evernote.UI.UIControllers
         {
             try
             {
-                Invoke(new Action<int>(MailFinished), (int)100);
+                Invoke(new Action<int>(MailFinished), 100);
             }
             catch (Exception ex)
             {

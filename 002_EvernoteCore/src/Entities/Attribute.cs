@@ -95,7 +95,7 @@ namespace Evernote.Core.Entities {
                 Parent = this,                
             };
             _childs.CollectionChanged += _subAttributes_CollectionChanged;
-            _notes = new ListHelper<int>((BindableObject) this);
+            _notes = new ListHelper<int>(this);
             _notes.ListItemsChanged += _notes_ListItemsChanged;
             _notes.ListItemsChanging += _notes_ListItemsChanging;
         }

@@ -42,7 +42,7 @@ namespace Evernote.Core.Managers
         /// </summary>
         public InkNoteBanding Open(int resourceId, int htmlImageWidth, int physImageWidth)
         {
-            var banding = new InkNoteBanding((Evernote.Core.Base.NativeObject)this.Facade.CurrentENBase, resourceId, htmlImageWidth, physImageWidth);
+            var banding = new InkNoteBanding(this.Facade.CurrentENBase, resourceId, htmlImageWidth, physImageWidth);
             lock (_sync)
             {
                 _bandings[resourceId] = banding;

@@ -261,7 +261,7 @@ namespace Evernote.Core.Managers
 			if ((flags & Evernote.Core.NativeObjects.ENBase.NoteLoaderLoadFlags.LoadContent) == Evernote.Core.NativeObjects.ENBase.NoteLoaderLoadFlags.LoadContent)
 				note.Content = noteInfo.Content;
 
-			note.NotebookID = (int)noteInfo.NotebookUID;
+			note.NotebookID = noteInfo.NotebookUID;
 			if ((fieldsToLoad & NoteLoad.Title) == NoteLoad.Title)
 			{
 				try
@@ -1040,7 +1040,7 @@ namespace Evernote.Core.Managers
 					if (CheckIfCancel(notes, completelyLoaded, progressHandler)) return;
 					// Notes the store returned but the source does not hold come back null and are
 					// skipped; they never count as completely loaded.
-					Note note = notes[(int)noteInfo.UID];
+					Note note = notes[noteInfo.UID];
 					if (note != null)
 					{
 						if ((flags & Evernote.Core.NativeObjects.ENBase.NoteLoaderLoadFlags.LoadContent) == Evernote.Core.NativeObjects.ENBase.NoteLoaderLoadFlags.LoadContent)
@@ -1050,7 +1050,7 @@ namespace Evernote.Core.Managers
 							GetNoteInfoTags(note, noteInfo);
 						}
 
-						note.NotebookID = (int)noteInfo.NotebookUID;
+						note.NotebookID = noteInfo.NotebookUID;
 						note.Title = noteInfo.Title;
 						note.Author = noteInfo.Author;
 						note.DateCreated = noteInfo.DateCreated;

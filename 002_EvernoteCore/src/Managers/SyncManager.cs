@@ -345,11 +345,11 @@ namespace Evernote.Core.Managers
         {
             HashSet<int> hintList = null;
 
-            hintList = _sentNotesByHint[(object)hint] as HashSet<int>;
+            hintList = _sentNotesByHint[hint] as HashSet<int>;
             if (hintList == null)
             {
                 hintList = new HashSet<int>();
-                _sentNotesByHint[(object)hint] = hintList;
+                _sentNotesByHint[hint] = hintList;
             }
             return hintList;
         }

@@ -405,7 +405,7 @@ namespace edcPlugins
             // m_percent counts finished files, so overall progress is the current file's share
             // plus earlier ones, e.g. 3 files, 1 done, 50% gives 50/3 + 100/3 = 50.
             float fileCount = m_sFiles.Length;
-            object o = (uint)(e.ProgressPercentage / fileCount + ((float)(m_percent * 100) / (float)fileCount));
+            object o = (uint)(e.ProgressPercentage / fileCount + ((float)(m_percent * 100) / fileCount));
             if (m_send != null)
             {
                 // Values outside 0–100 are computed but not sent to the host.
@@ -427,7 +427,7 @@ namespace edcPlugins
             {
                 if (UploadImage((string)m_sFiles.GetValue(m_percent)))
                 {
-                    object o = (uint)((float)(m_percent * 100 / (float)m_sFiles.Length));
+                    object o = (uint)(m_percent * 100 / (float)m_sFiles.Length);
                     if (m_send != null)
                     {
                         m_send.OnChange(CEDCSender.GUID_EDCPBase, "base.scale", out o);
