@@ -884,7 +884,6 @@ namespace Evernote.UI.Controls
             var upperLimit = scrollBottom;
             var itemsControl = ItemsControl.GetItemsOwner(this);
             firstItem = lastItem = -1;
-            var upperLimit2 = upperLimit;
             var startHeight = tempHeight;
             for (var i = 0; i < itemsControl.Items.Count; i++)
             {
@@ -901,7 +900,7 @@ namespace Evernote.UI.Controls
                 if (startHeight + itemHeight > lowerLimit && firstItem == -1)
                     firstItem = i > 0 ? i - 1 : i;
 
-                if (startHeight <= upperLimit2 || (upperLimit2 == 0 && _parentScrollView != null && startHeight <= _parentScrollView.ActualHeight))
+                if (startHeight <= upperLimit || (upperLimit == 0 && _parentScrollView != null && startHeight <= _parentScrollView.ActualHeight))
                     lastItem = i;
 
                 startHeight += itemHeight;

@@ -2501,8 +2501,7 @@ namespace Evernote.UI.Controls
                 }
             }
 
-            double offset1 = GetItemOffset(note);
-            SetVerticalOffset(offset1);
+            SetVerticalOffset(GetItemOffset(note));
         }
 
         private void ItemContainerGenerator_StatusChanged(Object sender, EventArgs e)

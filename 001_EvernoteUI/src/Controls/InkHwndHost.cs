@@ -260,9 +260,7 @@ namespace Evernote.UI.Controls
 	    /// </summary>
 	    protected override HandleRef BuildWindowCore( HandleRef hwndParent )
 		{
-		    string string1 = NoteContentEditorType.ToString();
-
-			IntPtr hWnd = WinAPI.CreateWindowEx( 0, "static", string1,
+			IntPtr hWnd = WinAPI.CreateWindowEx( 0, "static", NoteContentEditorType.ToString(),
 				 WinAPI.Style.WS_CHILD,
 				 0, 0, (int) ActualWidth, (int) ActualHeight,
 				 hwndParent.Handle, IntPtr.Zero, IntPtr.Zero, 0 );

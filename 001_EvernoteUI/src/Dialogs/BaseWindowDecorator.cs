@@ -248,11 +248,10 @@ namespace Evernote.UI.Dialogs
 					             y = point3.Y > 0 ? (Int32) ( point3.Y + 0.5 ) : (Int32) ( point3.Y - 0.5 )
 				             };
 
-			WinAPI.POINT point5 = point4;
 			WinAPI.ClientToScreen( hwndSource.Handle,
-			                       ref point5 );
-			return new Point( point5.x,
-			                  point5.y );
+			                       ref point4 );
+			return new Point( point4.x,
+			                  point4.y );
 		}
 
 		public static void AdjustDialogPosition( Window window,

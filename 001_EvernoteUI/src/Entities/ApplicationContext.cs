@@ -407,8 +407,7 @@ namespace Evernote.UI.Entities
 
 			// The stored type is returned as is. A setting written as a double or an int comes
 			// back as that type, not as a string, so "as string" readers would see null for it.
-			var res = evernoteKey.GetValue(subkey, def);
-			return res;
+			return evernoteKey.GetValue(subkey, def);
 		}
 
 		private static void SetEvernoteKeyValue(string subkey, object value)

@@ -38,14 +38,12 @@ namespace Evernote.UI.Entities
 
         public static ImageStrip FromFile(string fileName)
         {
-            ImageStrip strip = new ImageStrip(fileName);
-            return strip;
+            return new ImageStrip(fileName);
         }
 
         public static ImageStrip FromStream(Stream stream)
         {
-            ImageStrip strip = new ImageStrip(stream);
-            return strip;
+            return new ImageStrip(stream);
         }
 
         public static ImageStrip FromResource(string resourcePath)

@@ -73,8 +73,7 @@ namespace Evernote.UI.Entities
 
         public string GetAttributeString(string query)
         {
-            object qs = _table[query];
-            return (string)qs;
+            return (string)_table[query];
         }
     }
 }

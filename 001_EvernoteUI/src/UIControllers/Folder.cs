@@ -109,8 +109,7 @@ namespace Evernote.UI.UIControllers
         {
             if (string.IsNullOrEmpty(propertyName))
                 return null;
-            PropertyChangedEventArgs args = new PropertyChangedEventArgs(propertyName);
-            return args;
+            return new PropertyChangedEventArgs(propertyName);
         }
     }
 }

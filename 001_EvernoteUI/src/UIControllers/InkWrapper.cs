@@ -608,8 +608,7 @@ namespace Evernote.UI.UIControllers
             GetBitmapEventHandler del = GetBitMapInternal;
             // Blocks until the dispatcher has rendered. The caller owns the returned Bitmap and
             // must dispose it, and it may be null.
-            var result = (Bitmap) SafelyInvoker.Invoke(_dispatcher, del, width, height);
-            return result;
+            return (Bitmap) SafelyInvoker.Invoke(_dispatcher, del, width, height);
         }
 
         public int StartPrintSession(IntPtr devmode, Graphics graphics)
@@ -706,8 +705,7 @@ namespace Evernote.UI.UIControllers
         {
             VerifyDisposed();
             FindEventHandler del = FindInternal;
-            var ret = SafelyInvoker.Invoke(_dispatcher, del, findStr);
-            return (bool)ret;
+            return (bool)SafelyInvoker.Invoke(_dispatcher, del, findStr);
         }
 
         public string GetHtml()

@@ -41,8 +41,7 @@ namespace Evernote.Core.Entities {
             if (string.IsNullOrEmpty(propertyName)) {
                 return null;
             }
-            var args = new PropertyChangedEventArgs(propertyName);
-            return args;
+            return new PropertyChangedEventArgs(propertyName);
         }
 
         /// <summary>

@@ -405,8 +405,7 @@ namespace Evernote.Core.Managers
 					if (IsRecursiveReference(parentTag, s))
 						continue;
 
-                    int tagId1 = s;
-					if (parentTag.SubTags.ToList().Find(t => t.Uid == tagId1) == null)
+					if (parentTag.SubTags.ToList().Find(t => t.Uid == s) == null)
 					{
                         parentTag.SubTags.BaseAdd(GetTag(new Tag { Uid = s, ParentTag = parentTag }));
 					}

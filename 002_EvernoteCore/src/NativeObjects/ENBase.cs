@@ -1353,8 +1353,7 @@ namespace Evernote.Core.NativeObjects
             CENBaseGetNotebookInfo(this, ref info, out error);
             ExceptionManager.ThrowException(error);
 
-            var res = new NotebookInfo(info);
-            return res;
+            return new NotebookInfo(info);
         }
 
         /// <summary>
@@ -2500,8 +2499,7 @@ namespace Evernote.Core.NativeObjects
             ENError error;
             var date = CENBaseGetAcctUploadLimitEnd(this, out error);
             ExceptionManager.ThrowException(error);
-            var res = date.DateTimeFromDouble();
-            return res;
+            return date.DateTimeFromDouble();
         }
 
         public long GetAcctUploadLimit()

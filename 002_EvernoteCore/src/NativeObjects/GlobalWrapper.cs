@@ -94,26 +94,22 @@ namespace Evernote.Core.NativeObjects
 
 		public static bool SetMainFrameWindow(IntPtr hwnd)
 		{
-			var retValue = Global_SetMainFrameWindow(hwnd);
-			return retValue;
+			return Global_SetMainFrameWindow(hwnd);
 		}
 
 		public static bool SetTerminatingFlag(bool terminating)
 		{
-			var retValue = Global_SetTerminatingFlag(terminating);
-			return retValue;
+			return Global_SetTerminatingFlag(terminating);
 		}
 
 		public static bool SetClosingBaseFlag(bool closingBase)
 		{
-			var retValue = Global_SetClosingBaseFlag(closingBase);
-			return retValue;
+			return Global_SetClosingBaseFlag(closingBase);
 		}
 
 		public static bool ExecuteTask(IntPtr pdpc, int taskPrioirty)
 		{
-			var retValue = Global_ExecuteTask(pdpc, taskPrioirty);
-			return retValue;
+			return Global_ExecuteTask(pdpc, taskPrioirty);
 		}
 
 		public static string GetRegistryPath()
@@ -211,8 +207,7 @@ namespace Evernote.Core.NativeObjects
 
 		public static bool HasHtmlPackageImage(string url)
 		{
-			var retValue = Global_HasHtmlPackageImage(url);
-			return retValue;
+			return Global_HasHtmlPackageImage(url);
 		}
 
 		public static void FlushHtmlPackage()
@@ -226,8 +221,7 @@ namespace Evernote.Core.NativeObjects
 		/// <param name="xml">The XML.</param>
 		public static bool LoadNativeResources(string xml)
 		{
-			var retValue = Global_LoadResources(xml);
-			return retValue;
+			return Global_LoadResources(xml);
 		}
 
 		public static string GetSyncLogText()

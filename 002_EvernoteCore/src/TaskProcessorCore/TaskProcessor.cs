@@ -385,8 +385,7 @@ namespace Evernote.Core.TaskProcessorCore
             for (int i = 0; i < tasks.Count; i++)
             {
                 Task taskInQueue = tasks[i];
-                var intInqueue =(byte)taskInQueue.Priority;
-                if ( intInqueue  > (byte)task.Priority)
+                if ((byte)taskInQueue.Priority > (byte)task.Priority)
                 {
                     tasks.Insert(i, task);
                     wasAdded = true;

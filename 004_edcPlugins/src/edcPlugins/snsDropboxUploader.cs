@@ -280,15 +280,13 @@ namespace edcPlugins
         private bool TryLoadDropboxTokenfromProperties(CEDCSender send)
         {
             object val = 0;
-            IntPtr m_nullptr = new IntPtr();
-            m_nullptr = IntPtr.Zero;
             m_accessToken = new DropboxAPI.DropboxAccessTokenData();
             m_accessToken.oauth_token = string.Empty;
             m_accessToken.oauth_token_secret = string.Empty;
 
             // A zero return from Read is taken as success; the value is used only when it is a
             // string.
-            if (uint.MinValue == send.Read("boot.save.dropbox.token", out val, m_nullptr))
+            if (uint.MinValue == send.Read("boot.save.dropbox.token", out val, IntPtr.Zero))
             {
                 if (val.GetType().IsInstanceOfType(m_accessToken.oauth_token))
                 {
@@ -296,7 +294,7 @@ namespace edcPlugins
                 }
             }
 
-            if (uint.MinValue == send.Read("boot.save.dropbox.secret", out val, m_nullptr))
+            if (uint.MinValue == send.Read("boot.save.dropbox.secret", out val, IntPtr.Zero))
             {
                 if (val.GetType().IsInstanceOfType(m_accessToken.oauth_token_secret))
                 {
