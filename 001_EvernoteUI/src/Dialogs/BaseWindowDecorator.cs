@@ -226,7 +226,7 @@ namespace Evernote.UI.Dialogs
 			}
 			var rootVisual = hwndSource.RootVisual;
 			var transformToAncestor = relativeTo.TransformToAncestor( rootVisual );
-			Point point2 = transformToAncestor.Transform( point );
+			Point rootPoint = transformToAncestor.Transform( point );
 			Matrix identity = Matrix.Identity;
 			Transform transform = VisualTreeHelper.GetTransform( rootVisual );
 			if ( transform != null )
@@ -237,21 +237,21 @@ namespace Evernote.UI.Dialogs
 			Vector offset = VisualTreeHelper.GetOffset( rootVisual );
 			identity.Translate( offset.X,
 			                    offset.Y );
-			Point point3 = identity.Transform( point2 );
+			Point devicePoint = identity.Transform( rootPoint );
 			// Converts WPF device-independent units to physical pixels, e.g. 100 at 150% DPI
 			// becomes 150.
-			point3 = hwndSource.CompositionTarget.TransformToDevice.Transform( point3 );
+			devicePoint = hwndSource.CompositionTarget.TransformToDevice.Transform( devicePoint );
 
-			var point4 = new WinAPI.POINT
+			var screenPoint = new WinAPI.POINT
 				             {
-					             x = point3.X > 0 ? (Int32) ( point3.X + 0.5 ) : (Int32) ( point3.X - 0.5 ),
-					             y = point3.Y > 0 ? (Int32) ( point3.Y + 0.5 ) : (Int32) ( point3.Y - 0.5 )
+					             x = devicePoint.X > 0 ? (Int32) ( devicePoint.X + 0.5 ) : (Int32) ( devicePoint.X - 0.5 ),
+					             y = devicePoint.Y > 0 ? (Int32) ( devicePoint.Y + 0.5 ) : (Int32) ( devicePoint.Y - 0.5 )
 				             };
 
 			WinAPI.ClientToScreen( hwndSource.Handle,
-			                       ref point4 );
-			return new Point( point4.x,
-			                  point4.y );
+			                       ref screenPoint );
+			return new Point( screenPoint.x,
+			                  screenPoint.y );
 		}
 
 		public static void AdjustDialogPosition( Window window,
