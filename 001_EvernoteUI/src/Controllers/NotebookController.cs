@@ -1069,7 +1069,7 @@ namespace Evernote.UI.Controllers
             {
                 // A privilege level of 1 or less is treated as a free account, and that user is
                 // offered an upgrade with a Yes/No dialog.
-                if ((int)_notebookManager.Facade.CurrentENBase.GetUserPrivilegeLevel() <= 1)
+                if ((int)_notebookManager.Facade.CurrentENBase.GetUserPrivilegeLevel() <= (int)UserPrivilegeLevel.Free)
                 {
                     var caption = Resources.ImportNotebook_DataImportSuccessful;
                     var text = Resources.ImportNotebookDontFit_freeAlertFormat(notebook.Name);

@@ -65,11 +65,11 @@ namespace Evernote.UI.Controls
         public event Action<int> ShouldChangeThumbnailsZoom;
 
         /// <summary>
-        /// The default size repeats the DefaultOverall* sums, 230 x 270; change both together.
+        /// The default size is DefaultOverallWidth x DefaultOverallHeight, 230 x 270.
         /// AffectsMeasure makes a zoom change re-run virtualization.
         /// </summary>
         public static readonly DependencyProperty ChildSizeProperty = DependencyProperty.RegisterAttached("ChildSize",
-            typeof(Size), typeof(CustomWrapPanel), new FrameworkPropertyMetadata(new Size(230, 35 + 195 + 35 + 5),
+            typeof(Size), typeof(CustomWrapPanel), new FrameworkPropertyMetadata(new Size(DefaultOverallWidth, DefaultOverallHeight),
                 FrameworkPropertyMetadataOptions.AffectsMeasure | FrameworkPropertyMetadataOptions.AffectsArrange));
 
         /// <summary>

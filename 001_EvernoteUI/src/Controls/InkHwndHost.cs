@@ -356,7 +356,7 @@ namespace Evernote.UI.Controls
 		                _ink.FitParent();
 		                handled = true;
 		                break;
-		            case 0x0012:
+		            case (int) WinAPI.WinMessages.QUIT:
 		                _ink.Dispose();
 		                break;
 		            case (int) WinAPI.WinMessages.COMMAND:

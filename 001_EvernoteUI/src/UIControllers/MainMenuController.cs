@@ -1081,7 +1081,7 @@ namespace Evernote.UI.UIControllers
 					context.Email = Facade.AccountDetailsManager.GetUserIncomingEmailAddress;
 					// Privilege levels above 1 are reported as premium. This depends on the
 					// numeric order of the privilege enum.
-					context.IsPremium = (int)Facade.AccountDetailsManager.UserPrivilegeLevel > 1;
+					context.IsPremium = (int)Facade.AccountDetailsManager.UserPrivilegeLevel > (int)UserPrivilegeLevel.Free;
 				}
 				Process.Start(ApplicationConstants.GetEvernoteLink(link, context));
 			}

@@ -209,15 +209,15 @@ namespace Evernote.UI.UIControllers
         /// </summary>
         private void chkOffer_Click( object sender, RoutedEventArgs e )
         {
-            if ( (int)_control.chkOffer.Tag == 1 )
+            if ( (int)_control.chkOffer.Tag == (int)ElementType.SavedSearch )
             {
                 ApplicationContext.ShowConfirmMessageBoxForSavedSearch = _control.chkOffer.IsChecked == false;
             }
-            else if ( (int)_control.chkOffer.Tag == 0 )
+            else if ( (int)_control.chkOffer.Tag == (int)ElementType.Tag )
             {
                 ApplicationContext.ShowConfirmMessageBoxForTag = _control.chkOffer.IsChecked == false;
             }
-            else if ( (int)_control.chkOffer.Tag == 2 )
+            else if ( (int)_control.chkOffer.Tag == (int)ElementType.Note )
             {
                 ApplicationContext.ShowConfirmMessageBoxForNote = _control.chkOffer.IsChecked == false;
             }

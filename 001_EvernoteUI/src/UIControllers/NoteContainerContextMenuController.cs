@@ -223,10 +223,10 @@ namespace Evernote.UI.UIControllers
                                 Note note = selectedNotes[i];
                                 note.NotebookID = selectedNotebook.Uid;
                                 NoteController.Instance.UpdateNote(note, transaction);
-                                // 26214400 bytes is 25 × 1024 × 1024. When the transaction grows
-                                // past this, it is committed partway and the same transaction
-                                // keeps being used for the remaining notes.
-                                if (transaction.Size > 26214400u)
+                                // PreferedTransactionSize is 25 × 1024 × 1024 bytes. When the
+                                // transaction grows past this, it is committed partway and the same
+                                // transaction keeps being used for the remaining notes.
+                                if (transaction.Size > Transaction.PreferedTransactionSize)
                                 {
                                     bool commited = transaction.Commit();
                                     // A failed intermediate commit stops the loop. The remaining

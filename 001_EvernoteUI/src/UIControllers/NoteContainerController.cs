@@ -785,7 +785,7 @@ namespace Evernote.UI.UIControllers
 									tb.Text = header.Content.ToString();
 
 									//Width should be not less than text width
-									column1.Width = Math.Max(AppCommands.Instance.GetTextWidth(tb.Text, tb) + 50, 40);
+									column1.Width = Math.Max(AppCommands.Instance.GetTextWidth(tb.Text, tb) + 50, NoteContainer.MinColumnWidth);
 								}
 								gridView.Columns[1].Width = Math.Max(width - column1.Width, minWidth);
 								// width holds the current width of column 1, so the next column is

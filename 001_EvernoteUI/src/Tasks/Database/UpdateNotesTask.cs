@@ -44,9 +44,9 @@ namespace Evernote.UI.Tasks.Database
 
                     // End the transaction and commit
                     // If transaction is over 25MB
-                    if (transaction.Size > 26214400)
+                    if (transaction.Size > Transaction.PreferedTransactionSize)
                     {
-                        // 26214400 bytes is 25 × 1024 × 1024; committing here keeps each batch
+                        // That is 25 × 1024 × 1024 bytes; committing here keeps each batch
                         // near that size. A failed commit stops the loop and leaves the remaining
                         // notes unsaved.
                         result = transaction.Commit();
