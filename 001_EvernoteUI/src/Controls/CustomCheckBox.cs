@@ -10,7 +10,6 @@ namespace Evernote.UI.Controls
 		/// </summary>
 		protected override void OnKeyDown(System.Windows.Input.KeyEventArgs e)
 		{
-			// fix for bug #119937
 			// when user click on CheckBox with Permission and make is Disabled.
 			// the CheckBox has focus :(((((((((((((((((
 			if (Focusable)

@@ -134,7 +134,7 @@ namespace Evernote.UI.Controls
 					if (IsEditable && IsReadOnly)
 					{
 						var grid = new FrameworkElementFactory(typeof(Grid), "PART_Grid");
-						// Fix for bug #150227 - 155.712 - Tab Stops on Pin/Unpin Toggle, Pane Mode View Toggle
+						// Tab stops on the pin/unpin and pane mode view toggles
 						grid.SetValue(Control.IsTabStopProperty, IsTabStop);
 
 						// set template for the rectangle around text box
@@ -237,7 +237,6 @@ namespace Evernote.UI.Controls
 
 		void textBox_DragEnter(object sender, DragEventArgs e)
 		{
-			// fex #115040
 			SetHitTestVisible(e, false);
 		}
 

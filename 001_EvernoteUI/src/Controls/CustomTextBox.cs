@@ -191,7 +191,6 @@ namespace Evernote.UI.Controls
                 //Scroll to view start point
                 this.ScrollToHome();
 
-                // #24410 
                 if (e != null && e.NewFocus != null && e.NewFocus is ContextMenu && ((ContextMenu)e.NewFocus).PlacementTarget == this)
                 {
                     // Focus is still in a control nested by this class.
@@ -214,7 +213,6 @@ namespace Evernote.UI.Controls
         {
             try
             {
-                // #24410 
                 if (System.Windows.Input.Keyboard.FocusedElement != null
                     && System.Windows.Input.Keyboard.FocusedElement is ContextMenu
                     && ((ContextMenu)System.Windows.Input.Keyboard.FocusedElement).PlacementTarget == this)
@@ -282,7 +280,6 @@ namespace Evernote.UI.Controls
                 // this box's own context menu, so edits survive a trip through the menu.
                 if (this._lastText != this.Text)
                 {
-                    // #24410 
                     if (e != null && e.OldFocus != null && e.OldFocus is ContextMenu && ((ContextMenu)e.OldFocus).PlacementTarget == this)
                     {
                         // Another component in this window is still nested in this class.

@@ -37,7 +37,7 @@ namespace Evernote.UI.Dialogs
                 movieGrid.Children.Remove(movie);
             }
 
-            // #30948: Short Italian string wraps awkwardly at default dialog size
+            // Short Italian string wraps awkwardly at default dialog size
             // Red hole pic is displayed incompletely in Italian
             // ZH & ZHTW - wrong text alignment because of dynamic build
             // Adjusting of width doesn't project to all languages

@@ -270,7 +270,6 @@ namespace Evernote.UI.UIControllers
 		{
 			try
 			{
-				// Added in bug1313: Add AND clicking X shouldn't hide ads 
 				// if user is non premium we prompt "do you wnat to see ads say no to upgrade pro..."
 				UserPrivilegeLevel priv = this.Facade.CurrentENBase.GetUserPrivilegeLevel();
 				// Free users can't dismiss the banner; they are offered an upgrade and ads keep
