@@ -95,17 +95,17 @@ namespace Evernote.UI.Controls
 		}
 
 		/// <summary>
-		/// Cleanup runs only when no earlier handler has cancelled the close; IsClosing stays set
-		/// until the window is activated again.
+		/// Cleanup runs only when neither an override nor a Closing handler has cancelled the close;
+		/// IsClosing stays set until the window is activated again.
 		/// </summary>
 		protected override void OnClosing(CancelEventArgs e)
 		{
+			base.OnClosing(e);
 			if (!e.Cancel)
 			{
 				BeforeClosed();
 				IsClosing = true;
 			}
-			base.OnClosing(e);
 		}
 
 		private void BeforeClosed()
