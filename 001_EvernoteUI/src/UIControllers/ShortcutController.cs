@@ -575,19 +575,13 @@ namespace Evernote.UI.UIControllers
         }
 
         /// <summary>
-        /// Exit runs only when some note controller has focus. With none focused, Ctrl+Q and
-        /// Ctrl+F4 do nothing.
+        /// Ctrl+Q and Ctrl+F4 exit wherever the focus is.
         /// </summary>
         private void AppExit()
         {
             try
             {
-                NoteViewController noteController = NoteViewController.GetFocusedNoteController();
-
-                if (noteController != null)
-                {
-                    _commands.Exit();
-                }
+                _commands.Exit();
             }
             catch (Exception e)
             {
