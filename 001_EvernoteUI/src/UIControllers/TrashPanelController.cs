@@ -206,9 +206,9 @@ namespace Evernote.UI.UIControllers
 
 		private void Instance_NotebookListChanged(NotebookListChangedEventArgs e)
 		{
-			// Only a change of selected notebook can move the trash count; other reasons are
-			// ignored.
-			if (e.ChangeReason != NotebookListChangedReason.Selection)
+			// Only a deleted notebook, whose notes go to the trash, can move the trash count; other
+			// reasons are ignored.
+			if (e.ChangeReason != NotebookListChangedReason.NotebookDeleted)
 			{
 				return;
 			}
