@@ -19,7 +19,7 @@ namespace Tests.UI
             var names = typeof(Resources.ResourceNames).GetFields(BindingFlags.Public | BindingFlags.Static)
                 .Where(f => f.IsLiteral).Select(f => (string)f.GetRawConstantValue()).ToList();
 
-            Assert.Equal(904, names.Count);
+            Assert.Equal(906, names.Count);
             var missing = names.Where(n => !entries.ContainsKey(n) || entries[n] == null || "".Equals(entries[n])).ToList();
             Assert.Empty(missing);
             Assert.IsType<Bitmap>(Resources.ScreenCapture_XHairTip);

@@ -597,7 +597,11 @@ namespace Evernote.UI.Properties {
             
             public const string GeneralTab_UpdateToPreRelease = "GeneralTab_UpdateToPreRelease";
             
+            public const string GEOConverter_East = "GEOConverter_East";
+            
             public const string GEOConverter_North = "GEOConverter_North";
+            
+            public const string GEOConverter_South = "GEOConverter_South";
             
             public const string GEOConverter_West = "GEOConverter_West";
             

@@ -646,12 +646,21 @@ namespace Evernote.UI.Properties {
             }
         }
         
-        /// <summary>
-        /// Only North and West are exposed as keys.
-        /// </summary>
+        public static string GEOConverter_East {
+            get {
+                return ResourceManager.GetString("GEOConverter_East", _resourceCulture);
+            }
+        }
+        
         public static string GEOConverter_North {
             get {
                 return ResourceManager.GetString("GEOConverter_North", _resourceCulture);
+            }
+        }
+        
+        public static string GEOConverter_South {
+            get {
+                return ResourceManager.GetString("GEOConverter_South", _resourceCulture);
             }
         }
         

@@ -45,9 +45,12 @@ namespace Evernote.UI.Utils
             Double.TryParse(values[5].ToString(), out dlongitude);
           if (dlatitude != 0 || dlongitude != 0)
           {
-            string latitude = GetGeoCoordinates(dlatitude);
-            string longitude = GetGeoCoordinates(dlongitude);
-            ret = latitude + " " + Evernote.UI.Properties.Resources.GEOConverter_North + " " + longitude + " " + Evernote.UI.Properties.Resources.GEOConverter_West;
+            // The hemisphere letters carry the signs: south of the equator and west of Greenwich
+            // are the negative values.
+            string latitude = GetGeoCoordinates(Math.Abs(dlatitude));
+            string longitude = GetGeoCoordinates(Math.Abs(dlongitude));
+            ret = latitude + " " + (dlatitude < 0 ? Evernote.UI.Properties.Resources.GEOConverter_South : Evernote.UI.Properties.Resources.GEOConverter_North) + " " +
+              longitude + " " + (dlongitude < 0 ? Evernote.UI.Properties.Resources.GEOConverter_West : Evernote.UI.Properties.Resources.GEOConverter_East);
           }
         }
       }
