@@ -181,6 +181,7 @@ namespace Evernote.Core.Managers
 				}
 				if (tag.Changes != TagChanges.None)
 				{
+					result = true;
 					int parentId = 0;
 					if (tag.ParentTag != null)
 					{
@@ -195,10 +196,8 @@ namespace Evernote.Core.Managers
 					{
 						if ((tag.Changes & TagChanges.Name) == TagChanges.Name)
 						{
-                            // The name result is the starting value for the later checks. Without
-                            // a name change the result stays false, whatever the later calls
-                            // return.
-                            result = CurrentENBase.SetDisplayName(tran, tag.Uid, tag.Name);							
+                            // Each write that is made must succeed for the update to count as saved.
+                            result &= CurrentENBase.SetDisplayName(tran, tag.Uid, tag.Name);							
 						}
 						if ((tag.Changes & TagChanges.Notes) == TagChanges.Notes)
 						{
