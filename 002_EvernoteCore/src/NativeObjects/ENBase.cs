@@ -1040,16 +1040,16 @@ namespace Evernote.Core.NativeObjects
                 CloseThreadConnection();
 
                 ENError error;
-                // The native close result is stored in _connected. A true result clears _path, yet
-                // it also leaves _connected as true after the close.
-                _connected = CENBaseClose(this, out error);
-                if (_connected)
+                // A true native close result marks the base as no longer connected and clears _path.
+                var closed = CENBaseClose(this, out error);
+                if (closed)
                 {
+                    _connected = false;
                     _path = null;
                     Logging.Logger.Instance.Info("Connection closed for thread: " + Thread.CurrentThread.Name);
                 }
                 ExceptionManager.ThrowException(error);
-                return _connected;
+                return closed;
             }
 
             return false;
