@@ -2746,7 +2746,7 @@ namespace Evernote.Core.NativeObjects
             ENError error;
             IntPtr bufferPointer;
 
-            var res = CENBaseGetNoteSourceURL(this, uid, out bufferPointer, out error);
+            var res = CENBaseGetNoteSourceApp(this, uid, out bufferPointer, out error);
             app = GetString(bufferPointer);
 
 
@@ -2757,7 +2757,7 @@ namespace Evernote.Core.NativeObjects
         public bool SetNoteSourceApp(AutoTran tran, int uid, string app)
         {
             ENError error;
-            var res = CENBaseSetNoteSourceURL(this, tran, uid, app, out error);
+            var res = CENBaseSetNoteSourceApp(this, tran, uid, app, out error);
             ExceptionManager.ThrowException(error);
             return res;
         }
