@@ -153,11 +153,7 @@ namespace Evernote.Core.NativeObjects
             InkNoteCtrl_LoadNote(this, uid);
         }
 
-        /// <summary>
-        /// width is passed by value and copied to a local ref, so the native width result is lost;
-        /// only height reaches the caller.
-        /// </summary>
-        public void GetPageSize(int width, ref int height)
+        public void GetPageSize(ref int width, ref int height)
         {
             InkNoteCtrl_GetPageSize(this, ref width, ref height);
         }
