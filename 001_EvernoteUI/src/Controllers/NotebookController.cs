@@ -179,7 +179,6 @@ namespace Evernote.UI.Controllers
 					_selectedNotebook = value;
 					if (SelectedNotebookChanged != null)
 						SelectedNotebookChanged(_selectedNotebook);
-					FireNotebookListChanged(new NotebookListChangedEventArgs(NotebookListChangedReason.Selection, _selectedNotebook));
 				}
 			}
 		}

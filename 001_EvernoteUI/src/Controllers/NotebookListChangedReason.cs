@@ -9,8 +9,7 @@ namespace Evernote.UI.Controllers
         NotebookUpdated,
         NotebookCreated,
         Other,
-        // The selected notebook changed; and the short name some handlers use for a deletion.
-        Selection,
+        // The short name some handlers use for a deletion.
         Deleted = NotebookDeleted
     }
 }
